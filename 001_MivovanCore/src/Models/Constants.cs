@@ -1,0 +1,38 @@
+namespace Mivovan.Core.Models
+{
+    public enum ListMode
+    {
+        Normal, Edit
+    }
+
+    /// <summary>
+    /// Purchase state of a shop item.
+    /// </summary>
+    public enum ShopStatus
+    {
+        Free, AvailableToBuy, BuyingProgress, Bought, Error, NotAvailable, InCart
+    }
+
+    /// <summary>
+    /// BookStatus has Update where BookViewModelState has NotAvailable.
+    /// </summary>
+    public enum BookStatus
+    {
+        NotReady, Downloading, Pause, WaitingForDownload, Error, ReadyForOpen, WaitingForServerResponse, Update
+    }
+        
+    public enum BookViewModelState
+    {
+        NotReady, Downloading, Pause, WaitingForDownload, Error, ReadyForOpen, WaitingForServerResponse, NotAvailable
+    }
+
+    public enum LinkType
+    {
+        Absolute, Relative
+    }
+
+    public enum SchemeTypes
+    {
+        Http, Https
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Mivovan.Core.Network.Common;
+using Mivovan.Core.Network.Models.interfaces;
+
+namespace Mivovan.Core.Network
+{
+    /// <summary>
+    /// Has no body; the bookmark list is fetched with a plain GET.
+    /// </summary>
+    [Request(HttpMethodEnum.Get , "{baseurl}/api/v1/mobile/notepad/bookmarks/")]
+    public class BookmarkRequest : INetworkRequest
+    {
+    }
+}

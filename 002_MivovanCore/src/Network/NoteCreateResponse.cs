@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+
+
+namespace Mivovan.Core.Network
+{
+    /// <summary>
+    /// The create reply has the same shape as a note entry.
+    /// </summary>
+    public class NoteCreateResponse : NoteServer, INetworkResponse
+    {
+        
+    }
+}

@@ -1,0 +1,10 @@
+namespace Mivovan.Core.Services.DownloadService
+{
+    /// <summary>
+    /// Carries no details about the remaining space.
+    /// </summary>
+    public interface ILowSpaceCallback
+    {
+        void OnLowSpace();
+    }
+}

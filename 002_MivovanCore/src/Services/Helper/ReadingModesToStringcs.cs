@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace Mivovan.Core.Services.Helper
+{
+    /// <summary>
+    /// Maps the reading-mode strings "local", "web" and "epubdisk" to ReadingMode values; keys are
+    /// case-sensitive.
+    /// </summary>
+    public static class ReadingModesToStringcs
+    {
+        public static Dictionary<string, ReadingMode> ReadingModesDictionary;
+        static ReadingModesToStringcs()
+        {
+            ReadingModesDictionary = new Dictionary<string, ReadingMode>();
+            ReadingModesDictionary.Add("local", global::ReadingMode.Local);
+            ReadingModesDictionary.Add("web", global::ReadingMode.Web);
+            ReadingModesDictionary.Add("epubdisk", global::ReadingMode.EpubFromDisk);
+        }
+    }
+}

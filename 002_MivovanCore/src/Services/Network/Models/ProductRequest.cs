@@ -1,0 +1,17 @@
+using Mivovan.Core.Network.Common;
+using Mivovan.Core.Network.Models;
+
+
+namespace Mivovan.Core.Services.Network.Models
+{
+    /// <summary>
+    /// {productId} is a path placeholder; the class adds no body fields.
+    /// </summary>
+    [Request(HttpMethodEnum.Get, Url: "api.{baseurl}/api/shop/products/{productId}")]
+    public class ProductRequest : Mivovan.Core.Network.Models.interfaces.INetworkRequest
+    {
+        public ProductRequest()
+        {
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using Mivovan.Core.Models;
+using Xamarin.Forms;
+
+namespace Mivovan.Forms.Core.Views.Converters
+{
+    public class EditModeToVisibility : IValueConverter
+    {
+        /// <summary>
+        /// True only in Edit mode; a null or non-ListMode value throws on the unboxing cast.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch ((ListMode)value)
+            {
+                case ListMode.Default:
+                    return false;
+
+                case ListMode.Edit:
+                    return true;
+
+                default:
+                    return false;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace Mivovan.Forms.Core.Views.Helpers
+{
+	public class JsHelper
+	{
+        #region Fields
+		
+		/// <summary>
+		/// Starts at "0", so a first report of "0" is treated as no change and raises nothing.
+		/// </summary>
+		private string _currentPage = "0";
+
+		#endregion
+
+		public event EventHandler<string> CalnorexCurrentPageChanged;
+
+		#region Functions
+
+		public virtual void getCalnorexCurrentPage(string currentPage)
+		{
+            // Repeated reports of the same page are ignored, so subscribers see each change once.
+            if (this._currentPage == currentPage)
+            {
+                return;
+            }
+
+            this._currentPage = currentPage;
+
+			// Sender is null, and there is no null check, so a subscriber must be attached before
+			// the first change is reported.
+			CalnorexCurrentPageChanged.Invoke(null, currentPage);
+		}
+		#endregion
+	}
+}

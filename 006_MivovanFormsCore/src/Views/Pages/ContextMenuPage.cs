@@ -1,0 +1,25 @@
+using System.CodeDom.Compiler;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using Mivovan.Forms.Core.DIContainer;
+using Mivovan.Forms.Core.Views.Custom;
+using Mivovan.Forms.Core.Views.Controls;
+using Mivovan.Forms.Core.Views.Converters;
+
+using Mivovan.ViewModels.CommandViewModel;
+using Mivovan.ViewModels.PageViewModel;
+
+namespace Mivovan.Forms.Core.Views.Pages
+{
+	[XamlFilePath("Views/Pages/ContextMenuPage.xaml")]
+	public partial class ContextMenuPage : BaseContentPage
+	{
+		public ContextMenuPage ()
+		{
+			// Builds the menu from XAML; the view model comes from the static AppContainer
+			// binding.
+			InitializeComponent ();
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mivovan.ViewModels.EventBus.Messages
+{
+    /// <summary>
+    /// Signal with no payload.
+    /// </summary>
+    public class BookSelectedMessage
+    {
+    }
+}

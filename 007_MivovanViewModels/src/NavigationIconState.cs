@@ -1,0 +1,11 @@
+namespace Mivovan.ViewModels
+{
+    /// <summary>
+    /// Icon shown for navigation.
+    /// </summary>
+    public enum NavigationIconState
+    {
+        BackIcon,
+        Menu
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using Mivovan.Core.Models.Interfaces;
+using Mivovan.ViewModels.Services.ToolbarViewModel;
+
+namespace Mivovan.ViewModels.PageViewModel.ToolbarItems
+{
+	public static class ToolbarItemsExtensions
+	{
+		/// <summary>
+		/// Returns the same list without changing it.
+		/// </summary>
+		public static IList<IToolbarItem> AddSearch(this IList<IToolbarItem> items)
+		{
+			return items;
+		}
+	}
+}
