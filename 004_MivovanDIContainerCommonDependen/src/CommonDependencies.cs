@@ -15,10 +15,12 @@ using Mivovan.Core.Services.DownloadService;
 using Mivovan.Core.Services.HttpService;
 using Mivovan.Core.Services.HttpService.Interfaces;
 using Mivovan.Core.Services.Notes;
+using Mivovan.Core.Services.PaymentService;
 using Mivovan.Core.Services.Reader;
 using Mivovan.Core.Services.Repository;
 using Mivovan.Core.Services.SchoolBagService;
 using Mivovan.Core.Services.Settings;
+using Mivovan.DataProvider.AdHoc;
 using Mivovan.ViewModels;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.ItemViewModel;
@@ -56,6 +58,8 @@ namespace Mivovan.DIContainer.CommonDependencies
             cb.RegisterType<NavigationService>().As<INavigationService>().SingleInstance();
             
             cb.RegisterType<ShopService>().As<IShopService>().SingleInstance();
+
+            cb.RegisterType<PaymentService>().As<IPaymentService>().SingleInstance();
             
             cb.RegisterType<UnitOfWorkRepository>().As<IRepository>().SingleInstance();
            
@@ -87,12 +91,15 @@ namespace Mivovan.DIContainer.CommonDependencies
             cb.RegisterType<ShopItemsViewModel>().As<IShopItemsViewModel>();
 
             /*FACTORYS*/
+            cb.RegisterType<FileDataProvider>().As<IDataProvider>().SingleInstance();
             cb.RegisterType<ContainerFactory>().As<IContainerFactory>().SingleInstance();
             cb.RegisterType<ContainerManager>().As<IContainerManager>().SingleInstance();
             cb.RegisterType<ContentFactory>().As<IContentFactory>().SingleInstance();
 
 
             cb.RegisterType<ReaderCore>().As<IReaderCore>().SingleInstance();
+
+            cb.RegisterType<LocalServerManager>().As<ILocalServerManager>().SingleInstance();
 
             // Sync and local services for bookmarks and notes are all shared singletons, so each
             // feature's sync and local service always see one shared instance rather than

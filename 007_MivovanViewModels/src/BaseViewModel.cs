@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Mivovan.ViewModels
 {
@@ -6,7 +7,7 @@ namespace Mivovan.ViewModels
   {
     public event PropertyChangedEventHandler PropertyChanged;
 
-    public virtual void OnPropertyChanged(string propertyName)
+    public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
       // Copying the event to a local first means a subscriber removed on another thread between
       // the null check and the call cannot cause a null dereference.

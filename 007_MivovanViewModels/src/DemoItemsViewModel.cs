@@ -12,6 +12,7 @@ using System.Linq;
 using Mivovan.ViewModels.PageViewModel;
 using Mivovan.ViewModels.Services.ViewModelNavigation;
 using Mivovan.ViewModels.EventBus;
+using Mivovan.ViewModels.ItemViewModel;
 using Mivovan.Core.Services;
 
 namespace Mivovan.ViewModels

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Mivovan.Core.Models.Interfaces;
-using Mivovan.Core.Models.Messages;
 using Mivovan.Core.Network;
 using Mivovan.Core.Network.Models;
 using Mivovan.Core.Services;
@@ -11,7 +10,6 @@ using Mivovan.Core.Services.Helper;
 using Mivovan.Core.Services.Notes;
 using Mivovan.Core.Services.Repository;
 using Mivovan.Core.Services.Settings;
-using Mivovan.Core.Services.Sync;
 using Mivovan.Forms.Core.Services;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.EventBus.Messages;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using Mivovan.Core.Models.Enums;
 
 namespace Mivovan.Core.Models
 {
@@ -60,7 +59,7 @@ namespace Mivovan.Core.Models
 
         protected string GetScheme()
         {
-            var schemeType = IsHttp ? SchemeTypes.http : SchemeTypes.https;
+            var schemeType = IsHttp ? SchemeTypes.Http : SchemeTypes.Https;
 
             return schemeType.ToString().ToLower();
         }

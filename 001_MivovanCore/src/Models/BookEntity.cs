@@ -1,4 +1,3 @@
-using Mivovan.Core.Services.DataBase.entity;
 using Mivovan.Core.Services.DataBase.@interface;
 using SQLite;
 

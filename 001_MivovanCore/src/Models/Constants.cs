@@ -18,7 +18,9 @@ namespace Mivovan.Core.Models
     /// </summary>
     public enum BookStatus
     {
-        NotReady, Downloading, Pause, WaitingForDownload, Error, ReadyForOpen, WaitingForServerResponse, Update
+        NotReady, Downloading, Pause, WaitingForDownload, Error, ReadyForOpen, WaitingForServerResponse, Update,
+        // Shown by the Android action icon; no other state means archived.
+        Archived
     }
         
     public enum BookViewModelState

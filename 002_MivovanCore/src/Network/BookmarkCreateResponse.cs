@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Mivovan.Core.Network.Models.interfaces;
 using Mivovan.Core.Network;
 
 namespace Mivovan.Core.Network

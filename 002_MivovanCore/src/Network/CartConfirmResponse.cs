@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Mivovan.Core.Network.Models.interfaces;
 using Mivovan.Core.Models;
 using Mivovan.Core.Network.Models;
 using Mivovan.Core.Network.Common;

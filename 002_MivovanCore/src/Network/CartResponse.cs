@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Mivovan.Core.Network.Models.interfaces;
 using Mivovan.Core.Models;
 using Mivovan.Core.Network.Models;
 using Mivovan.Core.Network.Common;

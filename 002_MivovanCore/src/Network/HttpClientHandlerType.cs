@@ -7,6 +7,7 @@ namespace Mivovan.Core.Network
     {
         WebContainer,
         DownloadService,
-        RequestWorker
+        RequestWorker,
+        Global
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Mivovan.Core.Network;
 using Mivovan.Core.Network.Interfaces;
@@ -25,6 +26,11 @@ namespace Mivovan.Core.Network
         readonly BagCollectionResponse bagCollection;
         readonly CatalogsCollectionResponse catalogsCollection;
         readonly ShopCollectionResponse shopCollection;
+        readonly SetupCollectionResponse setupCollection = new SetupCollectionResponse(null);
+        readonly ShowcaseCollectionResponse showcaseCollection = new ShowcaseCollectionResponse(null);
+        readonly List<BookmarkServer> bookmarks = new List<BookmarkServer>();
+        readonly List<NoteServer> notes = new List<NoteServer>();
+        readonly CartResponse cart = new CartResponse { id = "1", state = "new", products = new List<Product>() };
 
         /// <summary>
         /// The three parameters are never read; they are accepted only so this type can be
@@ -130,7 +136,8 @@ namespace Mivovan.Core.Network
             // and bag collections receive nothing, so their results hold no items.
             demoCollection = new DemoCollectionResponse(null);
             bagCollection = new BagCollectionResponse(null);
-            shopCollection = new ShopCollectionResponse(null);
+            // A source with an empty product list, so Products is a list the product below can join.
+            shopCollection = new ShopCollectionResponse(new ShopResponse { Products = new List<Product>() });
             // The shop offers exactly one product, whatever filters GetShopItems receives.
             shopCollection.Products.Add(new Product
             {
@@ -238,6 +245,180 @@ namespace Mivovan.Core.Network
         public Task<SearchResponse> SearchText(string catalogId, string searchText)
         {
             return null;
+        }
+
+        public async Task<SetupCollectionResponse> GetSetupCollection()
+        {
+            await Task.Yield();
+            return setupCollection;
+        }
+
+        /// <summary>
+        /// The offline user holds no certificates.
+        /// </summary>
+        public async Task<int> GetCertificates()
+        {
+            await Task.Yield();
+            return 0;
+        }
+
+        /// <summary>
+        /// Every filter list is empty.
+        /// </summary>
+        public async Task<T> GetShopListsForFilters<T, K>(string accountId) where T : Models.interfaces.INetworkResponse where K : Models.interfaces.INetworkRequest
+        {
+            await Task.Yield();
+            return Activator.CreateInstance<T>();
+        }
+
+        public async Task<List<BookmarkServer>> GetBookmarks()
+        {
+            await Task.Yield();
+            return bookmarks;
+        }
+
+        /// <summary>
+        /// Stores the bookmark under a new id, as the server would.
+        /// </summary>
+        public async Task<BookmarkServer> CreateBookmark(BookmarkServer bookmark)
+        {
+            await Task.Yield();
+            bookmark.id = Guid.NewGuid().ToString("N");
+            bookmark.created_at = bookmark.updated_at = DateTime.UtcNow;
+            bookmarks.Add(bookmark);
+            return bookmark;
+        }
+
+        public async Task<bool> DeleteBookmark(string id)
+        {
+            await Task.Yield();
+            return bookmarks.RemoveAll(b => b.id == id) > 0;
+        }
+
+        public async Task<List<NoteServer>> GetNotes()
+        {
+            await Task.Yield();
+            return notes;
+        }
+
+        public async Task<NoteServer> CreateNote(NoteServer note)
+        {
+            await Task.Yield();
+            note.Id = Guid.NewGuid().ToString("N");
+            note.CreatedAt = note.UpdatedAt = DateTime.UtcNow;
+            notes.Add(note);
+            return note;
+        }
+
+        public async Task<bool> DeleteNote(string id)
+        {
+            await Task.Yield();
+            return notes.RemoveAll(n => n.Id == id) > 0;
+        }
+
+        /// <summary>
+        /// Puts the shop product with this id (or original id) into the cart once; an unknown id
+        /// leaves the cart as it is.
+        /// </summary>
+        public async Task<CartResponse> AddCart(string id)
+        {
+            await Task.Yield();
+            var product = FindProduct(id);
+            if (product != null && !cart.products.Contains(product))
+            {
+                cart.products.Add(product);
+            }
+            cart.sum = (float)cart.products.Sum(p => p.Price ?? 0);
+            return cart;
+        }
+
+        /// <summary>
+        /// Nothing is bought offline, so the cart comes back unchanged.
+        /// </summary>
+        public async Task<CartResponse> QuickPay(string id)
+        {
+            await Task.Yield();
+            return cart;
+        }
+
+        public async Task<CartResponse> DeleteCart(string id)
+        {
+            await Task.Yield();
+            var product = FindProduct(id);
+            cart.products.Remove(product);
+            cart.sum = (float)cart.products.Sum(p => p.Price ?? 0);
+            return cart;
+        }
+
+        public async Task<CartResponse> GetCart()
+        {
+            await Task.Yield();
+            return cart;
+        }
+
+        /// <summary>
+        /// No payment can be made offline, so the cart is never "payed".
+        /// </summary>
+        public async Task<bool> ConfirmCart()
+        {
+            await Task.Yield();
+            return false;
+        }
+
+        /// <summary>
+        /// No store can check a receipt offline, so it is not accepted.
+        /// </summary>
+        public async Task<bool> FinishIosTransaction(string receipt)
+        {
+            await Task.Yield();
+            return false;
+        }
+
+        /// <summary>
+        /// Built from the shop product with this id or original id; null when there is none.
+        /// </summary>
+        public async Task<ProductResponse> GetProduct(string id)
+        {
+            await Task.Yield();
+            var product = FindProduct(id);
+            return product == null
+                ? null
+                : new ProductResponse
+                {
+                    Id = product.Id,
+                    OriginalId = product.OriginalId,
+                    Title = product.Title,
+                    Description = product.Description,
+                    CoverUrl = product.CoverUrl,
+                    Contantables = product.Contentables
+                };
+        }
+
+        /// <summary>
+        /// The showcase is empty whatever page or filter is asked for.
+        /// </summary>
+        public async Task<ShowcaseCollectionResponse> GetShowcaseCollection(string page, string title = null, string authors = null)
+        {
+            await Task.Yield();
+            return showcaseCollection;
+        }
+
+        /// <summary>
+        /// Adding a showcase book uses up a certificate, and the offline user has none.
+        /// </summary>
+        public async Task<ShowcaseAddBookResponse> ShowcaseAddBook(string nomenklatura)
+        {
+            await Task.Yield();
+            return new ShowcaseAddBookResponse
+            {
+                Success = false,
+                Error = new ShowcaseAddBookError { Message = "Нет доступных сертификатов" }
+            };
+        }
+
+        private Product FindProduct(string id)
+        {
+            return shopCollection.Products.FirstOrDefault(p => p.Id == id || p.OriginalId == id);
         }
     }
 }

@@ -1,4 +1,3 @@
-using Mivovan.Core.Module.Art;
 using Mivovan.Core.Models;
 using Mivovan.Core.Network.Exceptions;
 using Mivovan.Core.Network.Interfaces;
@@ -15,14 +14,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Mivovan.Core.Models.Exceptions;
 using Mivovan.Core.Models.Interfaces;
-using Mivovan.Core.Models.Purchases;
-using Mivovan.Core.Models.Purchases.Requests;
-using Mivovan.Core.Models.Purchases.Responses;
-using Mivovan.Core.Network.Models.Purchases.Request;
-using Mivovan.Core.Network.Models.Purchases.Requests;
-using Mivovan.Core.Network.Models.Purchases.Response;
-using Mivovan.Core.Network.Models.Purchases.Responses;
-using Mivovan.Core.Network.Models.Responses;
 
 namespace Mivovan.Core.Network
 {
@@ -91,7 +82,7 @@ namespace Mivovan.Core.Network
             this.TryConnectToNetwork();
             var loginRequest = NetworkServiceRequestFactory.CreateRequest<ShowcaseRequest>();
             var response = await this._requestManager.Request<ShowcaseResponse>(loginRequest
-                , extraUrlParams: new Dictionary<string, string>
+                , templateValues: new Dictionary<string, string>
                 {
                     {"{page}", $"?page=1"},
                     {"{title}", $"&title={WebUtility.UrlEncode(title)}"},
@@ -119,7 +110,7 @@ namespace Mivovan.Core.Network
             this.TryConnectToNetwork();
             var request = NetworkServiceRequestFactory.CreateRequest<ShowcaseAddBookRequest>();
             var response = await this._requestManager.Request<ShowcaseAddBookResponse>(request
-                , extraUrlParams: new Dictionary<string, string>
+                , templateValues: new Dictionary<string, string>
                 {
                     {"{nomenklatura}", nomenklatura}
                 });
@@ -171,7 +162,7 @@ namespace Mivovan.Core.Network
 
             var demoSearchbagRequest = NetworkServiceRequestFactory.CreateRequest<BookSearchRequest>();
             var response = await _requestManager.Request<DemoCollection>(demoSearchbagRequest
-                , extraUrlParams: new Dictionary<string, string>
+                , templateValues: new Dictionary<string, string>
                 {
                     {"{nomenklatura}", nomenklatura}
                 });
@@ -213,7 +204,7 @@ namespace Mivovan.Core.Network
 
             var searchTextRequest = NetworkServiceRequestFactory.CreateRequest<SearchRequest>();
             var response = await this._requestManager.Request<SearchResponse>(searchTextRequest
-            , extraUrlParams: new Dictionary<string, string>
+            , templateValues: new Dictionary<string, string>
                 {
                     {"{catalogId}", catalogId },
                     {"{searchText}", searchText }
@@ -234,7 +225,7 @@ namespace Mivovan.Core.Network
 
             var getUserInfoRequest = NetworkServiceRequestFactory.CreateRequest<UserInfoRequest>();
             var response = await this._requestManager.Request<UserInfoResponse>(getUserInfoRequest
-            , extraUrlParams: new Dictionary<string, string>
+            , templateValues: new Dictionary<string, string>
                 {
                     {"{userId}", userId }
                 });
@@ -293,7 +284,7 @@ namespace Mivovan.Core.Network
             this.TryConnectToNetwork();
             var request = NetworkServiceRequestFactory.CreateRequest<ShopRequest>();
             var response = await this._requestManager.Request<ShopCollectionResponse>(request
-                , extraUrlParams: new Dictionary<string, string>
+                , templateValues: new Dictionary<string, string>
                 {
                     {"{query}", query },
                     {"{page}", $"{page}" },
@@ -479,7 +470,7 @@ namespace Mivovan.Core.Network
         {
             TryConnectToNetwork();
             var request = NetworkServiceRequestFactory.CreateRequest<ProductRequest>();
-            var response = await _requestManager.Request<ProductResponse>(request, extraUrlParams: new Dictionary<string, string>
+            var response = await _requestManager.Request<ProductResponse>(request, templateValues: new Dictionary<string, string>
             {
                 {"{productId}", id }
             });

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using Mivovan.Core.Network.Models.interfaces;
 
 
 namespace Mivovan.Core.Network

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Mivovan.Core.Network.Models.interfaces;
 using Newtonsoft.Json.Serialization;
 using Mivovan.Core.Network;
 

@@ -11,7 +11,7 @@ namespace Mivovan.DataProvider.AdHoc
     /// <summary>
     /// Провайдер данных контейнера.
     /// </summary>
-    public abstract class DataProvider : IDataProvider
+    public abstract class DataProvider : IDataProvider, IDisposable
     {
         /// <summary>
         /// Возвращает множество информаций о всех элементах контейнера данных.

@@ -178,17 +178,13 @@ namespace Mivovan.DataProvider.AdHoc
             // The lock is taken before the inner operation starts and is released only when that
             // operation finishes. Other callers on this wrapper therefore block for the full
             // duration of the operation.
-            Monitor.Enter( _syncRoot );
-            // Unwrap hands the caller the inner task itself, so the caller sees its result, fault
-            // or cancellation and not the continuation's.
-            return _dataProvider.AppendEntryAsync( entryPath, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    // The release happens whether the inner task succeeded, faulted or was
-                    // cancelled, because ContinueWith runs in every case.
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            // A Monitor must be exited on the thread that entered it, so the lock is taken and
+            // released inside one pool task that waits for the inner operation.
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    return _dataProvider.AppendEntryAsync( entryPath, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>
@@ -201,13 +197,11 @@ namespace Mivovan.DataProvider.AdHoc
         {
             // The lock is held across the whole deletion, following the same pattern as
             // AppendEntryAsync.
-            Monitor.Enter( _syncRoot );
-            return _dataProvider.DeleteEntryAsync( entryInformation, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    _dataProvider.DeleteEntryAsync( entryInformation, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>
@@ -220,13 +214,11 @@ namespace Mivovan.DataProvider.AdHoc
         public override Task SetBundleAttrubuteAsync( ContainerAttribute bundleAttribute, byte[] attribute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress )
         {
             // The lock stays taken until the attribute write task completes.
-            Monitor.Enter( _syncRoot );
-            return _dataProvider.SetBundleAttrubuteAsync( bundleAttribute, attribute, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    _dataProvider.SetBundleAttrubuteAsync( bundleAttribute, attribute, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>
@@ -239,13 +231,11 @@ namespace Mivovan.DataProvider.AdHoc
         public override Task<byte[]> GetBundleAttributeAsync( ContainerAttribute bundleAttribute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress )
         {
             // Reads also hold the lock for their whole duration, so they cannot overlap a write.
-            Monitor.Enter( _syncRoot );
-            return _dataProvider.GetBundleAttributeAsync( bundleAttribute, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    return _dataProvider.GetBundleAttributeAsync( bundleAttribute, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>
@@ -258,13 +248,11 @@ namespace Mivovan.DataProvider.AdHoc
         public override Task SetEntryAttributesAsync( IEntryInformation entryInformation, byte[] attrubute, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress )
         {
             // The lock stays taken until the entry attribute write task completes.
-            Monitor.Enter( _syncRoot );
-            return _dataProvider.SetEntryAttributesAsync( entryInformation, attrubute, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    _dataProvider.SetEntryAttributesAsync( entryInformation, attrubute, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>
@@ -277,13 +265,11 @@ namespace Mivovan.DataProvider.AdHoc
         public override Task<byte[]> GetEntryAttributesAsync( IEntryInformation entryInformation, CancellationToken cancellationToken, IProgress<ITransferProgressDescription> progress )
         {
             // The lock stays taken until the entry attribute read task completes.
-            Monitor.Enter( _syncRoot );
-            return _dataProvider.GetEntryAttributesAsync( entryInformation, cancellationToken, progress ).ContinueWith(
-                t =>
-                {
-                    Monitor.Exit( _syncRoot );
-                    return t;
-                } ).Unwrap();
+            return Task.Run( () =>
+            {
+                lock ( _syncRoot )
+                    return _dataProvider.GetEntryAttributesAsync( entryInformation, cancellationToken, progress ).GetAwaiter().GetResult();
+            } );
         }
 
         /// <summary>

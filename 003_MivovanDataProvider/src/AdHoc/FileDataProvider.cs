@@ -71,7 +71,7 @@ namespace Mivovan.DataProvider.AdHoc
             case ContainerOpenMode.CreateNew:
                 createFile = true;
                 break;
-            case ContainerOpenMode.TryOpenOrCreate:
+            case ContainerOpenMode.OpenOrCreate:
                 // Whether the file exists is checked once, before it is opened, so a file created
                 // by someone else in between is treated as new.
                 createFile = !File.Exists( path );

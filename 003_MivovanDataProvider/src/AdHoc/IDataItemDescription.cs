@@ -13,8 +13,9 @@ namespace Mivovan.DataProvider.AdHoc
 
 	/// <summary>
 	/// The Interface that should be implemeted by all types of the <seealso cref="TransferProgressDescription"/>.
+	/// ITransferProgressDescription (DataProvider.cs) inherits these counters from here.
 	/// </summary>
-	public interface ITransferProgressDescription : IOperationProgressDescription
+	public interface IOperationProgressDescription
 	{
 		/// <summary>
 		/// The current value of the transfered data.

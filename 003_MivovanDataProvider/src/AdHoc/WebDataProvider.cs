@@ -130,6 +130,15 @@ namespace Mivovan.DataProvider.AdHoc
             return _dataStream.GetEntryListAsync(cancellationToken, progress);
         }
 
+        /// <summary>
+        /// The container is opened by the constructor from its Uri, so there is nothing to open
+        /// here; DataProvider.Synchronized wraps it when a lock is wanted.
+        /// </summary>
+        public override IDataProvider Init(string path, ContainerOpenMode openMode, ContainerAccessMode accessMode, ContainerShareMode shareMode, byte[] cryptKeyForPath, bool recreateIfFail)
+        {
+            throw new NotSupportedException();
+        }
+
         public override IEntryInformation AppendEntry(string entryPath)
         {
             throw new NotSupportedException();

@@ -505,8 +505,8 @@ namespace Mivovan.DataProvider.IO
             byte[] bytePath;
             using (var cryptographyManager = new CryptographyManager(_cryptKeyForPath,
                 useCrypt
-                    ? CryptographyManager.Mode.Encryption
-                    : CryptographyManager.Mode.NonEncryption, Encoding.Default))
+                    ? CryptographyManager.Mode.Ecb
+                    : CryptographyManager.Mode.None, Encoding.Default))
             {
                 bytePath = cryptographyManager.GetBytes(entryPath);
             }
@@ -635,11 +635,11 @@ namespace Mivovan.DataProvider.IO
         {
             switch (bundleAttribute)
             {
-                case ContainerAttribute.BundlePrivateData:
+                case ContainerAttribute.Private:
                     return AttributeType.EntryNameOrBundlePrivateData;
-                case ContainerAttribute.BundlePublicData:
+                case ContainerAttribute.Public:
                     return AttributeType.EntryAttributeOrBundlePublicData;
-                case ContainerAttribute.BundleSystemData:
+                case ContainerAttribute.System:
                     return AttributeType.BundleSystemData;
                 default:
                     throw new ArgumentOutOfRangeException("bundleAttribute", bundleAttribute, null);
@@ -948,7 +948,7 @@ namespace Mivovan.DataProvider.IO
         /// Lists up to countEntryInformation table entries that pass IsCorrect and searchPredicate,
         /// skipping the first from of them. getPathCallback may supply a path. When it returns
         /// null, the path is read from the name attribute and decoded, or decrypted when a key is
-        /// set. The offset of each entry is taken from the seekable's previous stream position.
+        /// set. The offset of each entry is the stream position of its own slot in the table chain.
         /// </summary>
         private IEntryInformation[] ReadEntryInformation(Seekable seekable, int from, int? countEntryInformation,
             Predicate<TableEntryStructure> searchPredicate, Func<TableEntryStructure, string> getPathCallback, CancellationToken cancellationToken,
@@ -957,13 +957,18 @@ namespace Mivovan.DataProvider.IO
             var result = new List<IEntryInformation>();
             bool useCrypt = _cryptKeyForPath != null && _cryptKeyForPath.Length != 0;
             using (var cryptographyManager = new CryptographyManager(_cryptKeyForPath,
-                    useCrypt ? CryptographyManager.Mode.Encryption : CryptographyManager.Mode.NonEncryption,
+                    useCrypt ? CryptographyManager.Mode.Ecb : CryptographyManager.Mode.None,
                     Encoding.Default))
             {
                 int index = 0;
+                // Slots are counted before Skip and Where, so slotIndex is the place of the current
+                // entry in the table; the chain map turns it into a stream offset.
+                BlockSeekInformation tableSeekInformation = BlockGetBundleBlockSeekInfoFor(_blockCollection, seekable.DataBlockOffset);
+                int slotIndex = -1;
                 foreach (
                     TableEntryStructure tableEntryStructure in
                         EnumerateEntryDescription(seekable, countEntryInformation)
+                            .Select(t => { slotIndex++; return t; })
                             .Skip(from)
                             .Where(t => IsCorrect(_dataSource, t) && (searchPredicate == null || searchPredicate(t)))
                             .Take(countEntryInformation == null ? int.MaxValue : countEntryInformation.Value)
@@ -975,10 +980,12 @@ namespace Mivovan.DataProvider.IO
                     if (path == null && TryReadAttribute(tableEntryStructure, AttributeType.EntryNameOrBundlePrivateData, out bytePath, cancellationToken, null))
                         path = cryptographyManager.GetString(bytePath);
 
-                    // PreviousStreamDataOffset is the stream position where the last block read
-                    // began, not the position of this entry inside that block. It matches the
-                    // entry only when entries are taken from the first slot of a block.
-                    var entryInformation = new EntryInformation(tableEntryStructure, seekable.PreviousStreamDataOffset, 
+                    long slotOffsetInBlock;
+                    BlockInformation slotBlock;
+                    long slotStreamOffset;
+                    GetForwardOffset((long)slotIndex * TableEntryStructure.SizeOf, tableSeekInformation,
+                        out slotOffsetInBlock, out slotBlock, out slotStreamOffset);
+                    var entryInformation = new EntryInformation(tableEntryStructure, slotStreamOffset, 
                         path);
 
                     result.Add(entryInformation);
@@ -1402,6 +1409,23 @@ namespace Mivovan.DataProvider.IO
             public long Total
             {
                 get { return _total; }
+            }
+        }
+
+        /// <summary>
+        /// Reported once when an append or delete has finished; such an operation counts no bytes,
+        /// so only its default (0 of 0) is sent.
+        /// </summary>
+        private struct OperationProgressDescription : IOperationProgressDescription
+        {
+            public long CurrentValue
+            {
+                get { return 0; }
+            }
+
+            public long Total
+            {
+                get { return 0; }
             }
         }
 

@@ -82,18 +82,4 @@ namespace Mivovan.DataProvider.IO
 		/// </summary>
 		void Close();
 	}
-
-	/// <summary>
-	/// Bundle and entry attributes in this interface travel as byte arrays, so a structure stored
-	/// in them must be able to turn itself into raw bytes.
-	/// </summary>
-	internal interface ISpecialStructure
-	{
-		/// <summary>
-		/// Returns the byte form of this structure. It has no declared counterpart that reads the
-		/// bytes back, so the layout produced here is the only description of the format and must
-		/// stay stable for data already written to a bundle.
-		/// </summary>
-		byte[] ToBytes();
-	}
 }

@@ -67,7 +67,7 @@ namespace Mivovan.DataProvider.Misc
             FileMode mode;
             switch (openMode)
             {
-                case ContainerOpenMode.None:
+                case ContainerOpenMode.Open:
                     mode = FileMode.Open;
                     break;
 
@@ -75,7 +75,7 @@ namespace Mivovan.DataProvider.Misc
                     mode = FileMode.OpenOrCreate;
                     break;
 
-                case ContainerOpenMode.Create:
+                case ContainerOpenMode.CreateNew:
                     mode = FileMode.Create;
                     break;
 

@@ -1,14 +1,12 @@
 using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.ViewModels;
 using Mivovan.ViewModels.EventBus;
-using Mivovan.ViewModels.EventBus.Events;
 using Xamarin.Forms;
 using Mivovan.Core.Services.Helper;
 using Xamarin.Forms.Xaml;
 
 namespace Mivovan.Forms.Core.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class RootPageView : ContentPage, IEventBusSubscriber
 	{
         #region Fields

@@ -19,9 +19,7 @@ using Mivovan.Forms.Core.Messages;
 using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.Forms.Core.Services;
 using Mivovan.Forms.Core.DIContainer;
-using Mivovan.Forms.Core.Theme;
 using Xamarin.Forms.Xaml;
-using Mivovan.Core.Services.Service;
 using Mivovan.ViewModels.PageViewModel;
 using Mivovan.ViewModels.PageView;
 using Mivovan.ViewModels.Services.ViewModelNavigation;
@@ -176,7 +174,7 @@ namespace Mivovan.Forms.Core.Views
             });
             // Horizontal shows two pages side by side and vertical shows one. Readers receive this
             // count through OrientationChangedMessage.
-            var paperCount = UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Horizontal ? 2 : 1;
+            var paperCount = UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Album ? 2 : 1;
             _eventBus.Send(new OrientationChangedMessage { PaperPerPage = paperCount });
 
             // The panel, toolbar and padding adjustments below run only when IsTopOffset is set.
@@ -193,7 +191,7 @@ namespace Mivovan.Forms.Core.Views
                 pageBlock.Padding = new Thickness(0, 0, 0, 0);
 
                 //рельный размер нав панели на планшете вертикальный LeftPanelWidth+Top offset
-                if (UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Vertical)
+                if (UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Portrait)
                 {
                     // Vertical toolbar is 20 taller than horizontal (77 versus 57), matching the
                     // 20 top padding given to the panel.
@@ -237,8 +235,8 @@ namespace Mivovan.Forms.Core.Views
                 // Rotation90 and Rotation270 count as horizontal. Rotation0 and Rotation180 count
                 // as vertical.
                 UIHelper.ScreenOrientationMode = orientation == DisplayRotation.Rotation90 || orientation == DisplayRotation.Rotation270
-                    ? UIHelper.ScreenOrientation.Horizontal
-                    : UIHelper.ScreenOrientation.Vertical;
+                    ? UIHelper.ScreenOrientation.Album
+                    : UIHelper.ScreenOrientation.Portrait;
             }
             else
             {
@@ -246,8 +244,8 @@ namespace Mivovan.Forms.Core.Views
                 // Логика отличается от предыдущей идеи (Высота > Ширины):
                 //    Эта реализация опирается на измерения размера страницы текущего приложения
                 UIHelper.ScreenOrientationMode = UIHelper.GetRootViewBound(this).Width > UIHelper.GetRootViewBound(this).Height 
-                    ? UIHelper.ScreenOrientation.Horizontal 
-                    : UIHelper.ScreenOrientation.Vertical;
+                    ? UIHelper.ScreenOrientation.Album 
+                    : UIHelper.ScreenOrientation.Portrait;
             }
             
         }
@@ -388,7 +386,7 @@ namespace Mivovan.Forms.Core.Views
                     // Any page that declares a navigation panel state closes the left panel before
                     // it is shown.
                     if (contentProperties.NavigationPanelPanelBehavior.OpenViewState !=
-                        NavigationPanelState.None)
+                        NavigationPanelState.Default)
                     {
                         await LeftPanel.SetHidden();
                     }

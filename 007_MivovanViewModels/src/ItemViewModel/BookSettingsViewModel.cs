@@ -75,7 +75,7 @@ namespace Mivovan.ViewModels.ItemViewModel
 
 				// Turning multi-page mode on is silently ignored in vertical orientation, and no
 				// change notification is raised.
-				if (value && UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Vertical)
+				if (value && UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Portrait)
 					return;
 
 				_isMultiPageModeEnabled = value;
@@ -223,8 +223,8 @@ namespace Mivovan.ViewModels.ItemViewModel
 				// One paper page per view means vertical orientation, and any other count means
 				// horizontal.
 				UIHelper.ScreenOrientationMode = paperPerPage == 1
-					? UIHelper.ScreenOrientation.Vertical
-					: UIHelper.ScreenOrientation.Horizontal;
+					? UIHelper.ScreenOrientation.Portrait
+					: UIHelper.ScreenOrientation.Album;
 
 				// When ZoomFont is set, only the orientation is updated and the page mode is left
 				// as it is.
@@ -232,7 +232,7 @@ namespace Mivovan.ViewModels.ItemViewModel
 					return;
 
 				// A switch to horizontal keeps single-page mode if the user chose single-page.
-				if (UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Horizontal
+				if (UIHelper.ScreenOrientationMode == UIHelper.ScreenOrientation.Album
 				    && _appSettings.Settings.PagePerContainer == 1)
 					return;
 

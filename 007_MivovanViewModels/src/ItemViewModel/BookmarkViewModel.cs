@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Mivovan.Core.Extensions;
 using Mivovan.Core.Models;
 using Mivovan.Core.Models.Book;
 using Mivovan.Core.Services;
@@ -177,7 +176,7 @@ namespace Mivovan.ViewModels.ItemViewModel
             _bookmarkService.GoToBookmark(obj.PageNumber);
             _eventBus.Send(new PostScriptMessage
             {
-                PostScript = $"scrollToPrintPage({obj.PageNumber})".FormatString()
+                PostScript = $"scrollToPrintPage({obj.PageNumber})"
             });
         }
       

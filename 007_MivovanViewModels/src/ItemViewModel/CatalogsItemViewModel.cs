@@ -199,7 +199,7 @@ namespace Mivovan.ViewModels.ItemViewModel
         public bool SlugIsVisible
         {
             // True only when the slug maps to the video webinar book type.
-            get { return BookUtilities.GetBookType(Slug) == BookType.VideoVebinar; }
+            get { return BookUtilities.GetBookType(Slug) == BookType.Video; }
         }
 
         public string Title

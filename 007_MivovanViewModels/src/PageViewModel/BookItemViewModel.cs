@@ -229,8 +229,8 @@ namespace Mivovan.ViewModels.PageViewModel
 
             // Downloaded books, including ones that are waiting for an update, open from the local
             // bundle folder named by Udid. Other books open from the remote URL.
-            if (_book.State == BookStatus.Downloaded ||
-                _book.State == BookStatus.BookUpdating)
+            if (_book.State == BookStatus.ReadyForOpen ||
+                _book.State == BookStatus.Update)
             {
                 openBookInfo.Path = Path.Combine(PathHelper.BundlesStoragePath, openBookInfo.Udid);
             }
@@ -244,14 +244,14 @@ namespace Mivovan.ViewModels.PageViewModel
 
         /// <summary>
         /// A book that is still queued or downloading is stopped through the download service. Any
-        /// other book is deleted from storage on a background task. The item is marked Nonexistent
+        /// other book is deleted from storage on a background task. The item is marked NotReady
         /// and saved at once, without waiting for the deletion to finish.
         /// </summary>
         private void DeleteBookAction()
         {
-            if (State == BookStatus.NotLoaded ||
-                State == BookStatus.Loading ||
-                State == BookStatus.BookStoreDownloading)
+            if (State == BookStatus.Downloading ||
+                State == BookStatus.WaitingForDownload ||
+                State == BookStatus.WaitingForServerResponse)
             {
                 _downloadService.StopBook(_book);
             }
@@ -260,7 +260,7 @@ namespace Mivovan.ViewModels.PageViewModel
                 Task.Factory.StartNew(() => _schoolbagService.DeleteBook(_book));
             }
 
-            State = BookStatus.Nonexistent;
+            State = BookStatus.NotReady;
 
             SetDownloadState();
 
@@ -279,7 +279,7 @@ namespace Mivovan.ViewModels.PageViewModel
         /// </summary>
         private void OpenBook(OpenBookInfo openBookInfo)
         {
-            if (State == BookStatus.Downloaded || State == BookStatus.BookUpdating)
+            if (State == BookStatus.ReadyForOpen || State == BookStatus.Update)
             {
                 _eventBusManager.Send(new CloseModalWindowMessage());
                 _navigationService.Navigate<ReaderPageViewModel>(openBookInfo);
@@ -325,9 +325,9 @@ namespace Mivovan.ViewModels.PageViewModel
         {
             switch (State)
             {
-                case BookStatus.Nonexistent:
-                case BookStatus.Loaded:
-                case BookStatus.BookUpdating:
+                case BookStatus.NotReady:
+                case BookStatus.Pause:
+                case BookStatus.Update:
                     // The connectivity check comes before the Wi-Fi-only setting. With no network
                     // at all, the user gets the offline notification rather than the Wi-Fi prompt.
                     if (!_networkConnection.CheckNetworkConnection())
@@ -358,15 +358,15 @@ namespace Mivovan.ViewModels.PageViewModel
                         _downloadService.DownloadBook(_book);
                     }
                     break;
-                case BookStatus.NotLoaded:
-                case BookStatus.Loading:
-                case BookStatus.BookStoreDownloading:
+                case BookStatus.Downloading:
+                case BookStatus.WaitingForDownload:
+                case BookStatus.WaitingForServerResponse:
                     _downloadService.StopBook(_book);
                     break;
-                case BookStatus.LoadingError:
+                case BookStatus.Error:
                     _downloadService.StopBook(_book);
                     break;
-                case BookStatus.Downloaded:
+                case BookStatus.ReadyForOpen:
                     BookClickAction();
                     break;
                 default:
@@ -376,12 +376,12 @@ namespace Mivovan.ViewModels.PageViewModel
 
         /// <summary>
         /// Turns State into the three mutually exclusive flags IsLoading, IsLoaded and IsNotLoaded,
-        /// plus a percent label. Only NotLoaded and Loaded show a percentage.
+        /// plus a percent label. Only Downloading and Pause show a percentage.
         /// </summary>
         private void SetDownloadState()
         {
-            if (State == BookStatus.NotLoaded ||
-                State == BookStatus.Loaded)
+            if (State == BookStatus.Downloading ||
+                State == BookStatus.Pause)
             {
                 // Progress is a fraction from 0 to 1, rounded to two places first. For example,
                 // 0.504 rounds to 0.5, which shows as "50%". A negative progress shows as "0%".
@@ -398,21 +398,21 @@ namespace Mivovan.ViewModels.PageViewModel
                 IsLoaded = false;
                 IsNotLoaded = false;
             }
-            else if (State == BookStatus.Loading || State == BookStatus.BookStoreDownloading)
+            else if (State == BookStatus.WaitingForDownload || State == BookStatus.WaitingForServerResponse)
             {
                 ProgressInPercent = "";
                 IsLoading = true;
                 IsLoaded = false;
                 IsNotLoaded = false;
             }
-            else if (State == BookStatus.Downloaded)
+            else if (State == BookStatus.ReadyForOpen)
             {
                 ProgressInPercent = "";
                 IsLoading = false;
                 IsLoaded = true;
                 IsNotLoaded = false;
             }
-            else if (State == BookStatus.LoadingError)
+            else if (State == BookStatus.Error)
             {
                 ProgressInPercent = "";
                 IsLoading = false;
@@ -503,13 +503,13 @@ namespace Mivovan.ViewModels.PageViewModel
 
             // A downloaded book becomes BookUpdating only when the server version is newer and a
             // local version is recorded. A LocalVersion of 0 never counts as outdated.
-            if (ServerVersion > LocalVersion && State == BookStatus.Downloaded && LocalVersion != 0)
-                State = BookStatus.BookUpdating;
+            if (ServerVersion > LocalVersion && State == BookStatus.ReadyForOpen && LocalVersion != 0)
+                State = BookStatus.Update;
 
             ExpireAt = _book.ExpireAt;
-            // Progress is kept only in the NotLoaded and Loaded states, the only ones where
+            // Progress is kept only in the Downloading and Pause states, the only ones where
             // SetDownloadState shows a percentage. In every other state it is reset to 0.
-            Progress = State == BookStatus.NotLoaded || State == BookStatus.Loaded ? _book.Progress : 0.0;
+            Progress = State == BookStatus.Downloading || State == BookStatus.Pause ? _book.Progress : 0.0;
             SetDownloadState();
 
             Publisher = _book.Publisher;
@@ -549,7 +549,7 @@ namespace Mivovan.ViewModels.PageViewModel
             // Auto-update goes through the same path as a user tap, so the network, Wi-Fi-only and
             // DownloadUrl checks still apply. This runs on every UpdateBook call, including ones
             // triggered by BookChange.
-            if (State == BookStatus.BookUpdating && _appSettings.Settings.AutoUpdateBook)
+            if (State == BookStatus.Update && _appSettings.Settings.AutoUpdateBook)
                 DownloadBookAction();
         }
 
@@ -794,12 +794,12 @@ namespace Mivovan.ViewModels.PageViewModel
             {
                 if (string.IsNullOrEmpty(DownloadUrl))
                 {
-                    return BookViewModelState.NotAvaliable;
+                    return BookViewModelState.NotAvailable;
                 }
 
                 // This maps BookStatus to BookViewModelState by numeric value. Both enums must
                 // keep matching underlying values. A missing DownloadUrl always overrides the
-                // state and yields NotAvaliable.
+                // state and yields NotAvailable.
                 return (BookViewModelState) Enum.ToObject(typeof(BookViewModelState), (int) State);
             }
         }
@@ -819,7 +819,7 @@ namespace Mivovan.ViewModels.PageViewModel
 
         /// <summary>
         /// Changing the mode always clears the selection. In selecting mode the action button is
-        /// hidden, and the checkbox appears only when the derived state is not None.
+        /// hidden, and the checkbox appears only when the derived state is not NotReady.
         /// </summary>
         public Mode Mode
         {
@@ -846,7 +846,7 @@ namespace Mivovan.ViewModels.PageViewModel
                         IsSelected = false;
                         // This reads BookViewModelState, so State and DownloadUrl must already be
                         // set when the mode changes.
-                        CheckBoxOpacity = BookViewModelState != BookViewModelState.None ? 1 : 0;
+                        CheckBoxOpacity = BookViewModelState != BookViewModelState.NotReady ? 1 : 0;
                         break;
                 }
             }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Mivovan.Core.Models;
 using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Auth;
+using Mivovan.Core.Services;
 using Mivovan.Core.Services.Helper;
 using Mivovan.Core.Services.KeySource.Interfaces;
 using Mivovan.ViewModels.Helpers;

@@ -210,7 +210,7 @@ namespace Mivovan.ViewModels.PageViewModel
             ToolbarViewModel.Clear(ToolbarItemPosition.Left);
             ToolbarViewModel.IsLogoVisible = true;
             ToolbarViewModel.IsAutorizationViewViewVisible = false;
-            ToolbarViewModel.NavigationButtonState = Services.ToolbarViewModel.NavigationIconState.Menu;
+            ToolbarViewModel.NavigationButtonState = NavigationIconState.Menu;
             ToolbarViewModel.IsTitleVisible = true;
             ToolbarViewModel.Title = PageName;
             ToolbarViewModel.IsCenterViewVisible = false;

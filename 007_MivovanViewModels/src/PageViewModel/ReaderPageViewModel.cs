@@ -932,7 +932,7 @@ namespace Mivovan.ViewModels.PageViewModel
                 _localServerManager.TryToStop();
 
             ClearEpubTracks();
-            BookUtilities.BookType = BookType.Unknown;
+            BookUtilities.BookType = BookType.Other;
             try
             {
                 this.MoveNext = null;
@@ -949,8 +949,8 @@ namespace Mivovan.ViewModels.PageViewModel
             {
                 try
                 {
-                    BookUtilities.ContentType = BookContentType.Unknown;
-                    BookUtilities.BookLocation = BookLocation.Unknown;
+                    BookUtilities.ContentType = BookContentType.Other;
+                    BookUtilities.BookLocation = BookLocation.Other;
                     BookUtilities.AcceptAllNavigations = false;
                     _readerCore.CloseBook();
                     _readerCore.ClearValues();
@@ -1175,7 +1175,7 @@ namespace Mivovan.ViewModels.PageViewModel
             StartNavigation();
 
             // For online books a missing connection is only reported; navigation still goes ahead.
-            if (_bookInfo.ContentType == ContentTypeByPath.Online)
+            if (_bookInfo.ContentType == ContentTypeByPath.Web)
             {
                 if (!_networkConnection.CheckNetworkConnection())
                 {
@@ -1185,18 +1185,18 @@ namespace Mivovan.ViewModels.PageViewModel
 
             switch (e?.Type)
             {
-                case RefType.DocRef:
+                case RefType.Book:
 
                     SetChapterHref(_readerCore.CurrentDocRef);
 
                     // Books of unknown type get no chapter name.
-                    if (BookUtilities.BookType == BookType.Unknown)
+                    if (BookUtilities.BookType == BookType.Other)
                     {
                         ChapterName = "";
                     }
 
                     break;
-                case RefType.OnlineSrc:
+                case RefType.External:
                     FinishNavigation();
                     break;
                 default:
@@ -1287,8 +1287,8 @@ namespace Mivovan.ViewModels.PageViewModel
 
                     string folder = GetTrackFilePath(track.Src);
                     track.BookName = _book.Title;
-                    track.PlayingStatus = EpubTrackPlayingStatus.NotPlaying;
-                    track.Status = EpubTrackStatus.NotLoaded;
+                    track.PlayingStatus = EpubTrackPlayingStatus.Stopped;
+                    track.Status = EpubTrackStatus.NotLoad;
                     if (folder == null)
                         continue;
                     // Path.Combine with a single argument returns that argument unchanged, so the
@@ -1323,7 +1323,7 @@ namespace Mivovan.ViewModels.PageViewModel
         }
 
 
-        public EpubTrackStatus _currentTrackStatus = EpubTrackStatus.NotLoaded;
+        public EpubTrackStatus _currentTrackStatus = EpubTrackStatus.NotLoad;
 
         private void OnTrackSatusChanged(object sender, TrackInfo e)
         {
@@ -1345,10 +1345,10 @@ namespace Mivovan.ViewModels.PageViewModel
 
             switch (e.Status)
             {
-                case EpubTrackStatus.NotLoaded:
+                case EpubTrackStatus.NotLoad:
                     {
                         if (track.Src == CurrentTrack.Src)
-                            CurrentTrackStatus = EpubTrackStatus.NotLoaded;
+                            CurrentTrackStatus = EpubTrackStatus.NotLoad;
                         break;
                     }
                 case EpubTrackStatus.Loaded:
@@ -1480,7 +1480,7 @@ namespace Mivovan.ViewModels.PageViewModel
                 OnPropertyChanged();
                 switch (value)
                 {
-                    case EpubTrackStatus.NotLoaded:
+                    case EpubTrackStatus.NotLoad:
                         {
                             CurrentTrackIsLoaded = false;
                             CurrentTrackIsLoading = false;
@@ -1676,7 +1676,7 @@ namespace Mivovan.ViewModels.PageViewModel
                 var track = EpubTracks.FirstOrDefault(x => x == CurrentTrack);
                 if (track != null)
                 {
-                    track.PlayingStatus = value ? EpubTrackPlayingStatus.Playing : EpubTrackPlayingStatus.NotPlaying;
+                    track.PlayingStatus = value ? EpubTrackPlayingStatus.Playing : EpubTrackPlayingStatus.Stopped;
                 }
             }
         }
@@ -1805,7 +1805,7 @@ namespace Mivovan.ViewModels.PageViewModel
                     await
                         _fileManager.DeleteFile(filePath);
                 }
-                CurrentTrackStatus = EpubTrackStatus.NotLoaded;
+                CurrentTrackStatus = EpubTrackStatus.NotLoad;
 
 
                 var track = EpubTracks.FirstOrDefault(x => x == CurrentTrack);
@@ -2128,9 +2128,9 @@ namespace Mivovan.ViewModels.PageViewModel
             else if (message is BookmarksOrNotesMessage)
             {
                 var msg = (message as BookmarksOrNotesMessage);
-                // Init replays stored bookmarks and notes back to the page. Empty stored values
+                // Open replays stored bookmarks and notes back to the page. Empty stored values
                 // are not sent.
-                if (msg.Method == BookmarksOrNotesMethod.Init)
+                if (msg.Method == BookmarksOrNotesMethod.Open)
                 {
                     var set = _appSettings.Settings;
                     if (set != null)

@@ -122,6 +122,11 @@ namespace Mivovan.ViewModels.PageViewModel
             }
         }
 
+        /// <summary>
+        /// Bound by the error view shown when the bag cannot be loaded.
+        /// </summary>
+        public ErrorViewControlViewModel ErrorViewControlViewModel => _errorViewControlViewModel;
+
         public bool AllDownloadButtonVisible
         {
             get { return _allDownloadButtonVisible; }
@@ -488,7 +493,7 @@ namespace Mivovan.ViewModels.PageViewModel
             var sizeSummary = 0;
             foreach (var item in bookItems)
             {
-                if (item is BookItemViewModel && ((BookItemViewModel)item).State != BookStatus.Loaded)
+                if (item is BookItemViewModel && ((BookItemViewModel)item).State != BookStatus.Pause)
                 {
                     try
                     {
@@ -716,7 +721,7 @@ namespace Mivovan.ViewModels.PageViewModel
             IsErrorViewVisible = true;
             BookEmpyListVisible = false;
 
-            _errorViewControlViewModel.ErrorText = ErrorPhrasesBase.ErrorPhraseText[ErrorPhrases.ConnectionFaildError];
+            _errorViewControlViewModel.ErrorText = ErrorPhrasesBase.ErrorPhraseText[ErrorPhrases.InternetConnectionError];
             _errorViewControlViewModel.ResetText = "Обновить";
         }
 

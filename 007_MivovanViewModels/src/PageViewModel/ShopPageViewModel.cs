@@ -9,7 +9,6 @@ using Mivovan.Core.Services.PaymentService;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.EventBus.Messages;
 using Mivovan.ViewModels.Services.ViewModelNavigation;
-using Mivovan.ViewModels.ViewModelsFactory;
 using Xamarin.Forms;
 using Mivovan.ViewModels.Helpers;
 using Mivovan.ViewModels.PageViewModel.PageViewModelAttributes;
@@ -330,8 +329,8 @@ namespace Mivovan.ViewModels.PageViewModel
             // Math.Abs is used.
             if (_paymentService.IsCartEnable || !(Math.Abs(book.Cost) > 0))
             {
-                if (book.State != ShopStatus.Downloaded)
-                    book.State = ShopStatus.Purchased;
+                if (book.State != ShopStatus.Bought)
+                    book.State = ShopStatus.AvailableToBuy;
             }
 
             Book = book;
@@ -361,7 +360,7 @@ namespace Mivovan.ViewModels.PageViewModel
             _logger.Debug("click: " + Book.Udid);
             // Clicks are ignored while a payment or download is running, after an error, or once
             // the book is downloaded, so a second purchase cannot start on top of one in progress.
-            if (Book.State == ShopStatus.Downloaded || Book.State == ShopStatus.InPayment || Book.State == ShopStatus.InProgress || Book.State == ShopStatus.Error || Book.State == ShopStatus.Downloading)
+            if (Book.State == ShopStatus.Bought || Book.State == ShopStatus.InCart || Book.State == ShopStatus.BuyingProgress || Book.State == ShopStatus.Error)
                 return;
 
             // Buying needs a logged-in user; otherwise the click opens the login page instead.

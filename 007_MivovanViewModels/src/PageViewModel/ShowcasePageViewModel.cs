@@ -324,11 +324,11 @@ namespace Mivovan.ViewModels.PageViewModel
 			foreach (var catalogEntity in catalogItems)
 			{
 				var newItem = new CatalogsItemViewModel(_navigationService, _networkService, _busManager);
-				// An item counts as owned (InLocal) when its Nomenklatura matches an entry in the
+				// An item counts as owned (Got) when its Nomenklatura matches an entry in the
 				// bag fetched in GetCatalogs.
 				catalogEntity.CatalogState = _bag.Any(x => x.Nomenklatura == catalogEntity.Nomenklatura)
-					? ShowcaseState.InLocal
-					: ShowcaseState.Willingness;
+					? ShowcaseState.Got
+					: ShowcaseState.Availible;
 				newItem.Update(catalogEntity);
 				newRange.Add(newItem);
 			}

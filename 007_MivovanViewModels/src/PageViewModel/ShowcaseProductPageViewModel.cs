@@ -187,7 +187,7 @@ namespace Mivovan.ViewModels.PageViewModel
                 _busManager.Send(new CatalogsItemUpdateMessage()
                 {
                     Nomenklatura = Nomenklatura,
-                    State = ShowcaseState.Paid
+                    State = ShowcaseState.Bought
                 });
                 _busManager.Send(new UpdateShowcaseCertCountMessage());
                 _busManager.Send(new CloseModalWindowMessage());

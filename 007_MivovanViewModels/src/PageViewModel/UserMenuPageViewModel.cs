@@ -27,6 +27,7 @@ namespace Mivovan.ViewModels.PageViewModel
             UserActionBaseViewModel = new UserActionBaseViewModel(navigationService, authService, appConst, analytics);
             GoToProfileCommand = new ActionCommand(GoToProfileCommandHadler);
             GoToSettingsCommand = new ActionCommand(GoToSettingsCommandHadler);
+            GoToLogoutCommand = new ActionCommand(GoToLogoutCommandHadler);
             // Seeds the state before subscribing, so the menu is right even if no change event
             // ever fires.
             IsAuthorized = authService.IsAuthorize;
@@ -41,6 +42,7 @@ namespace Mivovan.ViewModels.PageViewModel
 
         public ActionCommand GoToProfileCommand { get; }
         public ActionCommand GoToSettingsCommand { get; }
+        public ActionCommand GoToLogoutCommand { get; }
 
         private void GoToProfileCommandHadler()
         {
@@ -50,6 +52,11 @@ namespace Mivovan.ViewModels.PageViewModel
         private void GoToSettingsCommandHadler()
         {
             _navigationService.NavigateModal<SettingsPageViewModel>(null);
+        }
+
+        private void GoToLogoutCommandHadler()
+        {
+            _authService.Logout();
         }
 
         public bool IsAuthorized

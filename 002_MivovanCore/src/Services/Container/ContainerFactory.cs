@@ -16,7 +16,7 @@ using Mivovan.Core.Network.Proxy;
 namespace Mivovan.Core.Services.Container
 {
     /// <summary>
-    /// Chooses a container for a book path: web, folder, zip, or an empty container when nothing
+    /// Chooses a container for a book path: web, folder, zip, AZBUKA, or an empty container when nothing
     /// matches.
     /// </summary>
     public class ContainerFactory : IContainerFactory
@@ -73,9 +73,15 @@ namespace Mivovan.Core.Services.Container
             // ResolveStream disposes this stream, so the containers below reopen the file by path.
             Stream stream = await _fileManager.OpenRead(path);
 
-            if (ResolveStream(stream) == ContainerType.Zip)
+            ContainerType containerType = ResolveStream(stream);
+            if (containerType == ContainerType.Zip)
             {
                 return new ZipContainer(path, _virtualFileSystem);
+            }
+
+            if (containerType == ContainerType.Azbuka)
+            {
+                return new AzbukaContainer(_dataProvider, path);
             }
 
             return new NullContainer();
@@ -96,11 +102,9 @@ namespace Mivovan.Core.Services.Container
 
             foreach (KeyValuePair<string, ContainerType> dictionaryPair in _fileHeadersDictionary)
             {
-                // Only the "PK" entry can match here, so an "AZBUKA" header still falls through to
-                // Unsupported.
-                if (encodedHeader.StartsWith(dictionaryPair.Key) && dictionaryPair.Key.Contains("PK"))
+                if (encodedHeader.StartsWith(dictionaryPair.Key))
                 {
-                    return ContainerType.Zip;
+                    return dictionaryPair.Value;
                 }
             }
 

@@ -209,10 +209,10 @@ namespace Mivovan.Core.Services.DownloadService
             switch (status)
             {
                 case DownloadStatus.Wait:
-                    ChangeBookState(BookStatus.Wait);
+                    ChangeBookState(BookStatus.WaitingForServerResponse);
                     break;
                 case DownloadStatus.Stop:
-                    ChangeBookState(BookStatus.New);
+                    ChangeBookState(BookStatus.NotReady);
                     OnDownloadStopped();
                     break;
                 case DownloadStatus.Error:
@@ -230,11 +230,11 @@ namespace Mivovan.Core.Services.DownloadService
                     ResetVersions();
                     // Update only when the server is newer than a version that exists; a
                     // LocalVersion of 0 means nothing was ever installed.
-                    var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.Downloaded;
+                    var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.ReadyForOpen;
                     ChangeBookState(newStatus);
                     break;
                 case DownloadStatus.Downloading:
-                    ChangeBookState(BookStatus.Download);
+                    ChangeBookState(BookStatus.Downloading);
                     ChangeDownloadingVersion();
                     break;
                 default:
@@ -281,11 +281,11 @@ namespace Mivovan.Core.Services.DownloadService
         {
             ResetTimer();
             ResetVersions();
-            // A stopped or failed update must not leave an already stored copy marked New or
+            // A stopped or failed update must not leave an already stored copy marked NotReady or
             // Error, so the state is taken back from the stored bundle.
             if (await _fileManager.Exists(Path.Combine(PathHelper.BundlesStoragePath, Book.Udid)))
             {
-                var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.Downloaded;
+                var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.ReadyForOpen;
                 ChangeBookState(newStatus);
             }
             // The partial file in temp storage is deleted on every stop or error.

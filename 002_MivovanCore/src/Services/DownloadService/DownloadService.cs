@@ -1,7 +1,6 @@
 using System;
 using Mivovan.Core.Services.Content.EpubModels;
 using Mivovan.Core.Services.KeySource.Interfaces;
-using Mivovan.Core.Services.Results;
 using System.Threading.Tasks;
 using Mivovan.Core.Models;
 using System.Linq;
@@ -87,7 +86,7 @@ namespace Mivovan.Core.Services.DownloadService
 				});
 
 			_waitingQueue.AddToQueue(book);
-			BookChanged(book, b => b.State = BookStatus.Waiting);
+			BookChanged(book, b => b.State = BookStatus.WaitingForDownload);
 			UpdateBook(book);
 		}
 
@@ -130,14 +129,14 @@ namespace Mivovan.Core.Services.DownloadService
 
 			}
 
-			// State is first reset to Ready. A book folder that already exists then overrides it.
-			BookChanged(book, b => b.State = BookStatus.Ready);
+			// State is first reset to NotReady. A book folder that already exists then overrides it.
+			BookChanged(book, b => b.State = BookStatus.NotReady);
 
 			if (await _fileManager.Exists(System.IO.Path.Combine(PathHelper.BundlesStoragePath, book.Udid ?? string.Empty)))
 			{
-				// NeedUpdate only when the server is ahead of a non-zero local version. Server 3
-				// with local 2 gives NeedUpdate; local 0 gives Downloaded.
-				var status = book.ServerVersion > book.LocalVersion && book.LocalVersion != 0 ? BookStatus.NeedUpdate : BookStatus.Downloaded;
+				// Update only when the server is ahead of a non-zero local version. Server 3
+				// with local 2 gives Update; local 0 gives ReadyForOpen.
+				var status = book.ServerVersion > book.LocalVersion && book.LocalVersion != 0 ? BookStatus.Update : BookStatus.ReadyForOpen;
 				BookChanged(book, b => b.State = status);
 			}
 

@@ -23,22 +23,10 @@ namespace Mivovan.Core.Services.Helper
 		OgeEge,
 		VirtualChemicalLibrary,
 		InteractiveCharts,
-		Tutor
-	}
-
-	public enum BookLocation
-	{
-		Other,
-		ElectronicSchool,
-		CityLibrary
-	}
-
-	public enum BookContentType
-	{
-		Other,
-		Content,
-		Empty,
-		Online
+		Tutor,
+		// Used by the view models (catalog books open offline; access-key books show their slug).
+		Catalog,
+		AccessKey
 	}
 
 	/// <summary>

@@ -12,9 +12,9 @@ namespace Mivovan.Core.Services.Helper
         static ReadingModesToStringcs()
         {
             ReadingModesDictionary = new Dictionary<string, ReadingMode>();
-            ReadingModesDictionary.Add("local", global::ReadingMode.Local);
-            ReadingModesDictionary.Add("web", global::ReadingMode.Web);
-            ReadingModesDictionary.Add("epubdisk", global::ReadingMode.EpubFromDisk);
+            ReadingModesDictionary.Add("local", ReadingMode.Local);
+            ReadingModesDictionary.Add("web", ReadingMode.Web);
+            ReadingModesDictionary.Add("epubdisk", ReadingMode.EpubFromDisk);
         }
     }
 }

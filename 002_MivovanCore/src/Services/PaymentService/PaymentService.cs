@@ -85,12 +85,12 @@ namespace Mivovan.Core.Services.PaymentService
 
         public void BuyItem(ShopEntity book)
         {
-            // Fire-and-forget: failures show up only as a Failed status on the book.
+            // Fire-and-forget: failures show up only as an Error status on the book.
             Task.Run(async () =>
              {
                  try
                  {
-                     StatusChanged?.Invoke(book.Udid, shopEntity => { shopEntity.State = ShopStatus.InProgress; });
+                     StatusChanged?.Invoke(book.Udid, shopEntity => { shopEntity.State = ShopStatus.BuyingProgress; });
                      CartResponse cartResponse;
                      // Paid books go into the cart; free ones are bought at once.
                      if (book.Cost > 0)
@@ -102,7 +102,7 @@ namespace Mivovan.Core.Services.PaymentService
                          cartResponse = await _networkService.QuickPay(book.Udid);
                      }
 
-                     // After adding, every item in the cart is marked Active, not only this book.
+                     // After adding, every item in the cart is marked InCart, not only this book.
                      if (book.Cost > 0)
                      {
                          OnListItemsChanged?.Invoke(this, cartResponse.products);
@@ -112,7 +112,7 @@ namespace Mivovan.Core.Services.PaymentService
                              book.Udid,
                              shopEntity =>
                              {
-                                 shopEntity.State = ShopStatus.Active;
+                                 shopEntity.State = ShopStatus.InCart;
                              });
                          foreach (var product in cartResponse.products)
                          {
@@ -120,13 +120,13 @@ namespace Mivovan.Core.Services.PaymentService
                                  product.OriginalId,
                                  shopEntity =>
                                  {
-                                     shopEntity.State = ShopStatus.Active;
+                                     shopEntity.State = ShopStatus.InCart;
                                  });
                          }
                      }
                      else
                      {
-                         StatusChanged?.Invoke(book.Udid, shopEntity => { shopEntity.State = ShopStatus.Ready; });
+                         StatusChanged?.Invoke(book.Udid, shopEntity => { shopEntity.State = ShopStatus.Bought; });
                          // Runs without awaiting, so a library error never reaches the catch
                          // above.
                          AddBookToRepositiry(book.ContentableId);
@@ -139,7 +139,7 @@ namespace Mivovan.Core.Services.PaymentService
                          book.Udid,
                          shopEntity =>
                          {
-                             shopEntity.State = ShopStatus.Failed;
+                             shopEntity.State = ShopStatus.Error;
                          });
                  }
              });
@@ -169,16 +169,16 @@ namespace Mivovan.Core.Services.PaymentService
                 {
                     var result = await _networkService.DeleteCart(productId);
                     OnListItemsChanged?.Invoke(this, result.products);
-                    // The removed item goes back to Buy before the remaining items are marked
-                    // Active.
-                    StatusChanged?.Invoke(productId, shopEntity => { shopEntity.State = ShopStatus.Buy; });
+                    // The removed item goes back to AvailableToBuy before the remaining items are marked
+                    // InCart.
+                    StatusChanged?.Invoke(productId, shopEntity => { shopEntity.State = ShopStatus.AvailableToBuy; });
                     OnCountChanged?.Invoke(this, result.products.Count);
                     OnTotalAmountChanged?.Invoke(this, (int)result.sum);
                     foreach (var product in result.products)
                     {
                         StatusChanged?.Invoke(
                             product.OriginalId,
-                            shopEntity => { shopEntity.State = ShopStatus.Active; });
+                            shopEntity => { shopEntity.State = ShopStatus.InCart; });
                     }
                 }
                 catch (Exception e)
@@ -188,14 +188,14 @@ namespace Mivovan.Core.Services.PaymentService
                         productId,
                         shopEntity =>
                         {
-                            shopEntity.State = ShopStatus.Failed;
+                            shopEntity.State = ShopStatus.Error;
                         });
                 }
             });
         }
 
         /// <summary>
-        /// Resets listed products to Ready locally, then reloads the cart; no server call deletes
+        /// Resets listed products to Bought locally, then reloads the cart; no server call deletes
         /// them here.
         /// </summary>
         public void Clear(List<Product> products)
@@ -208,14 +208,14 @@ namespace Mivovan.Core.Services.PaymentService
                     {
                         StatusChanged?.Invoke(
                             product.OriginalId,
-                            shopEntity => { shopEntity.State = ShopStatus.Ready; });
+                            shopEntity => { shopEntity.State = ShopStatus.Bought; });
                     }
                     catch (Exception e)
                     {
                         _logger.Error(e);
                         StatusChanged?.Invoke(
                             product.OriginalId,
-                            shopEntity => { shopEntity.State = ShopStatus.Failed; });
+                            shopEntity => { shopEntity.State = ShopStatus.Error; });
                     }
                 }
 
@@ -245,7 +245,7 @@ namespace Mivovan.Core.Services.PaymentService
                                 product.OriginalId,
                                 shopEntity =>
                                 {
-                                    shopEntity.State = ShopStatus.Active;
+                                    shopEntity.State = ShopStatus.InCart;
                                 });
                         }
                     }
@@ -258,6 +258,46 @@ namespace Mivovan.Core.Services.PaymentService
                 });
 
             }
+        }
+
+        /// <summary>
+        /// The store receipt waits in the payment queue until the server accepts it, so a failed
+        /// call does not lose it; each call sends every receipt the user still has queued.
+        /// </summary>
+        public void AddReceiptToProduct(string productId, string receipt)
+        {
+            Task.Run(async () =>
+            {
+                var userId = _authService.UserId;
+                _repository.PaymentQueueRepository.Create(new PaymentQueueEntity
+                {
+                    ProductId = productId,
+                    Receipt = receipt,
+                    UserId = userId
+                });
+
+                foreach (var queued in _repository.PaymentQueueRepository.GetWhere(x => x.UserId == userId).ToList())
+                {
+                    try
+                    {
+                        StatusChanged?.Invoke(queued.ProductId, shopEntity => { shopEntity.State = ShopStatus.BuyingProgress; });
+                        if (await _networkService.FinishIosTransaction(queued.Receipt))
+                        {
+                            _repository.PaymentQueueRepository.Delete(queued);
+                            StatusChanged?.Invoke(queued.ProductId, shopEntity => { shopEntity.State = ShopStatus.Bought; });
+                        }
+                        else
+                        {
+                            StatusChanged?.Invoke(queued.ProductId, shopEntity => { shopEntity.State = ShopStatus.Error; });
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.Error(e);
+                        StatusChanged?.Invoke(queued.ProductId, shopEntity => { shopEntity.State = ShopStatus.Error; });
+                    }
+                }
+            });
         }
 
         public void OnStatusChanged(string productId, ShopStatus status)

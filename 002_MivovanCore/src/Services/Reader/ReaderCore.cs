@@ -5,7 +5,6 @@ using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Auth;
 using Mivovan.Core.Services.Content;
 using Mivovan.Core.Services.Content.EpubModels;
-using Mivovan.Core.Services.Download.Interfaces;
 using Mivovan.Core.Services.Helper;
 using Mivovan.Core.Services.Interfaces;
 using Mivovan.Core.Services.KeySource.Interfaces;

@@ -64,7 +64,7 @@ namespace Mivovan.Core.Services.SchoolBagService
         }
 
         /// <summary>
-        /// Resumes every demo book and user book left Enqueued, Downloading, Updating or in Error
+        /// Resumes every demo book and user book left WaitingForDownload, Downloading or in Error
         /// at the last run.
         /// </summary>
         public async Task Init()
@@ -104,8 +104,8 @@ namespace Mivovan.Core.Services.SchoolBagService
             _localDemoBooks = _repository.DemoBookRepository.GetAll().ToList();
             foreach (var item in _localDemoBooks)
             {
-                if (item.State == BookStatus.Enqueued || item.State == BookStatus.Downloading ||
-                    item.State == BookStatus.Updating || item.State == BookStatus.Error)
+                if (item.State == BookStatus.WaitingForDownload || item.State == BookStatus.Downloading ||
+                    item.State == BookStatus.Downloading || item.State == BookStatus.Error)
                 {
                     await BookDownload(item);
                 }
@@ -114,8 +114,8 @@ namespace Mivovan.Core.Services.SchoolBagService
             _localBooks = _repository.BookRepository.GetWhere(x => x.UserId == _authService.UserId).ToList();
             foreach (var item in _localBooks)
             {
-                if (item.State == BookStatus.Enqueued || item.State == BookStatus.Downloading ||
-                    item.State == BookStatus.Updating || item.State == BookStatus.Error)
+                if (item.State == BookStatus.WaitingForDownload || item.State == BookStatus.Downloading ||
+                    item.State == BookStatus.Downloading || item.State == BookStatus.Error)
                 {
                     await BookDownload(item);
                 }
@@ -227,9 +227,9 @@ namespace Mivovan.Core.Services.SchoolBagService
                 {
                     foreach (var book in _localBooks)
                     {
-                        if (book.State == BookStatus.Enqueued ||
+                        if (book.State == BookStatus.WaitingForDownload ||
                             book.State == BookStatus.Downloading ||
-                            book.State == BookStatus.Updating)
+                            book.State == BookStatus.Downloading)
                         {
                             await BookStop(book);
                         }
@@ -256,20 +256,20 @@ namespace Mivovan.Core.Services.SchoolBagService
 
             foreach (var book in _localBooks)
             {
-                // Books that are Enqueued or Downloading keep their state. Every other book is
+                // Books that are WaitingForDownload or Downloading keep their state. Every other book is
                 // re-checked against the bundle folder, because the file may have been deleted
                 // since the state was saved.
-                if (book.State != BookStatus.Enqueued && book.State != BookStatus.Downloading)
+                if (book.State != BookStatus.WaitingForDownload && book.State != BookStatus.Downloading)
                 {
                     if (await _fileManager.Exists(Path.Combine(PathHelper.BundlesStoragePath, book.Udid ?? "")))
                     {
                         book.State = book.ServerVersion > book.LocalVersion && book.LocalVersion != default
-                            ? BookStatus.UpdateAvailable
-                            : BookStatus.Downloaded;
+                            ? BookStatus.Update
+                            : BookStatus.ReadyForOpen;
                     }
                     else
                     {
-                        book.State = BookStatus.NotExist;
+                        book.State = BookStatus.NotReady;
                         book.LocalVersion = default;
                     }
                 }
@@ -497,22 +497,22 @@ namespace Mivovan.Core.Services.SchoolBagService
                         serverBook.DownloadingVersion = localBook.DownloadingVersion;
 
                         // Books mid-download keep their copied state, so a half-written bundle is
-                        // not reported as Downloaded.
-                        if (localBook.State != BookStatus.Enqueued && localBook.State != BookStatus.Downloading)
+                        // not reported as ReadyForOpen.
+                        if (localBook.State != BookStatus.WaitingForDownload && localBook.State != BookStatus.Downloading)
                         {
                             if (await _fileManager.Exists(Path.Combine(PathHelper.BundlesStoragePath, localBook.Udid ?? "")))
                             {
-                                // UpdateAvailable needs a non-default LocalVersion, so a file with
-                                // no recorded version counts as Downloaded. For example,
-                                // ServerVersion 5 and LocalVersion 3 gives UpdateAvailable, but
-                                // ServerVersion 5 and LocalVersion 0 gives Downloaded.
+                                // Update needs a non-default LocalVersion, so a file with
+                                // no recorded version counts as ReadyForOpen. For example,
+                                // ServerVersion 5 and LocalVersion 3 gives Update, but
+                                // ServerVersion 5 and LocalVersion 0 gives ReadyForOpen.
                                 serverBook.State = serverBook.ServerVersion > serverBook.LocalVersion && serverBook.LocalVersion != default
-                                    ? BookStatus.UpdateAvailable
-                                    : BookStatus.Downloaded;
+                                    ? BookStatus.Update
+                                    : BookStatus.ReadyForOpen;
                             }
                             else
                             {
-                                serverBook.State = BookStatus.NotExist;
+                                serverBook.State = BookStatus.NotReady;
                                 serverBook.LocalVersion = default;
                             }
                         }
@@ -521,17 +521,17 @@ namespace Mivovan.Core.Services.SchoolBagService
                 else
                 {
                     // A server book with no local record can still match a bundle already on disk,
-                    // for instance one left by another account. Then it shows as Downloaded
+                    // for instance one left by another account. Then it shows as ReadyForOpen
                     // without being fetched again.
                     if (await _fileManager.Exists(Path.Combine(PathHelper.BundlesStoragePath, serverBook.Udid ?? "")))
                     {
                         serverBook.State = serverBook.ServerVersion > serverBook.LocalVersion && serverBook.LocalVersion != default
-                            ? BookStatus.UpdateAvailable
-                            : BookStatus.Downloaded;
+                            ? BookStatus.Update
+                            : BookStatus.ReadyForOpen;
                     }
                     else
                     {
-                        serverBook.State = BookStatus.NotExist;
+                        serverBook.State = BookStatus.NotReady;
                         serverBook.LocalVersion = default;
                     }
                 }
@@ -632,12 +632,12 @@ namespace Mivovan.Core.Services.SchoolBagService
         /// <summary>
         /// Books still being fetched are only stopped, and their files and stored row are left
         /// unchanged. Other books lose both the stored bundle and the temp bundle and are marked
-        /// NotExist.
+        /// NotReady.
         /// </summary>
         public async Task DeleteBook(BookEntity book)
         {
-            if (book.State == BookStatus.Enqueued || book.State == BookStatus.Downloading ||
-                book.State == BookStatus.Updating)
+            if (book.State == BookStatus.WaitingForDownload || book.State == BookStatus.Downloading ||
+                book.State == BookStatus.Downloading)
             {
                 _downloadService.StopBook(book);
             }
@@ -645,7 +645,7 @@ namespace Mivovan.Core.Services.SchoolBagService
             {
                 await Task.Run(() => _fileManager.DeleteFile(Path.Combine(PathHelper.BundlesStoragePath, book.Udid)));
                 await Task.Run(() => _fileManager.DeleteFile(Path.Combine(PathHelper.BundlesTempStoragePath, book.Udid)));
-                book.State = BookStatus.NotExist;
+                book.State = BookStatus.NotReady;
                 await Task.Run(() =>
                 {
                     _repository.BookRepository.Update(book);
@@ -673,9 +673,9 @@ namespace Mivovan.Core.Services.SchoolBagService
             {
                 foreach (BookEntity book in _localBooks)
                 {
-                    if (book.State == BookStatus.NotExist ||
+                    if (book.State == BookStatus.NotReady ||
                         book.State == BookStatus.Error ||
-                        book.State == BookStatus.UpdateAvailable)
+                        book.State == BookStatus.Update)
                     {
                         // StopAll sets _isStopDownloading while it runs, so the check skips
                         // queueing that happens during a stop.
@@ -690,7 +690,7 @@ namespace Mivovan.Core.Services.SchoolBagService
 
         /// <summary>
         /// Stops the download service first, then stops each cached book that is not at rest
-        /// (NotExist, Downloaded or UpdateAvailable). The guard flag is cleared at the end.
+        /// (NotReady, ReadyForOpen or Update). The guard flag is cleared at the end.
         /// </summary>
         public async Task StopAll()
         {
@@ -701,9 +701,9 @@ namespace Mivovan.Core.Services.SchoolBagService
             {
                 foreach (BookEntity book in _localBooks)
                 {
-                    if (book.State != BookStatus.NotExist &&
-                        book.State != BookStatus.Downloaded &&
-                        book.State != BookStatus.UpdateAvailable)
+                    if (book.State != BookStatus.NotReady &&
+                        book.State != BookStatus.ReadyForOpen &&
+                        book.State != BookStatus.Update)
                     {
                         BookStop(book);
                     }

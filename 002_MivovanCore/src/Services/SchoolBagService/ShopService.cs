@@ -186,7 +186,7 @@ namespace Mivovan.Core.Services.SchoolBagService
                 OnInternetEnableChanged?.Invoke(this, false);
                 NotifyOnError("Ошибка загрузки магазина");
             }
-            catch (Network.Exceptions.LoseConnectionException e)
+            catch (Mivovan.Core.Network.Exceptions.LoseConnectionException e)
             {
                 OnInternetEnableChanged?.Invoke(this, false);
                 NotifyOnError(e.Message);
@@ -261,7 +261,7 @@ namespace Mivovan.Core.Services.SchoolBagService
             localBook.Cost = serverBook.Price.GetValueOrDefault();
             // Only the state "in_bag" marks an entry as in the bag; any other state counts as not
             // purchased.
-            localBook.State = contentable.State == "in_bag" ? ShopStatus.InBag : ShopStatus.NotPurchased;
+            localBook.State = contentable.State == "in_bag" ? ShopStatus.Bought : ShopStatus.AvailableToBuy;
             localBook.Slug = contentable.Category.ContentType;
 
             return localBook;

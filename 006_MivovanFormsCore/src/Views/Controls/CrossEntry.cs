@@ -9,7 +9,7 @@ namespace Mivovan.Forms.Core.Views.Controls
 	{
 		public static BindableProperty StateProperty = BindableProperty.Create(nameof(State),
 			typeof(Mivovan.ViewModels.PageViewModel.TextBoxState),
-			typeof(CrossEntry), Mivovan.ViewModels.PageViewModel.TextBoxState.Enabled, propertyChanged: null);
+			typeof(CrossEntry), Mivovan.ViewModels.PageViewModel.TextBoxState.Normal, propertyChanged: null);
 
 		public Mivovan.ViewModels.PageViewModel.TextBoxState State
 		{

@@ -45,7 +45,7 @@ namespace Mivovan.Forms.Core.Views.Controls
 			{
 				Content = _modalContent
 			};
-			ModalParent.Style = Resources.StyleResources.ModalStyleResources.ModalParentViewStyle;
+			ModalParent.Style = Mivovan.Forms.Core.Resources.StyleResources.ModalStyleResources.ModalParentViewStyle;
 			// Tapping the backdrop and pressing the close button both go through Close, so both
 			// obey the same modal-state check.
 			tapClose = new TapGestureRecognizer

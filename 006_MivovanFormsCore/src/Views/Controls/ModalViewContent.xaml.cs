@@ -78,8 +78,8 @@ namespace Mivovan.Forms.Core.Views.Controls
                     // Rotation of 90 or 270 degrees is treated as landscape; 0, 180 and unknown
                     // rotations count as portrait.
                     DisplayRotation displayRotation = DeviceDisplay.MainDisplayInfo.Rotation;
-                    if(displayRotation == DisplayRotation.Rotation90Deg || displayRotation == DisplayRotation.Rotation270Deg)
-                        screenOrientation = ScreenOrientation.Landscape;
+                    if(displayRotation == DisplayRotation.Rotation90 || displayRotation == DisplayRotation.Rotation270)
+                        screenOrientation = ScreenOrientation.Album;
 
                     SetOffset(screenOrientation);
                 }
@@ -151,7 +151,7 @@ namespace Mivovan.Forms.Core.Views.Controls
                 var pagesPerMode = orientationChanged.PaperPerPage;
                 var screenOrientation = ScreenOrientation.Portrait;
                 if (pagesPerMode > 1)
-                    screenOrientation = ScreenOrientation.Landscape;
+                    screenOrientation = ScreenOrientation.Album;
 
                 if (IsMobileView)
                 {

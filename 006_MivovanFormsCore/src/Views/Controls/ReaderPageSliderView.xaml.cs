@@ -1,4 +1,5 @@
 using System.Linq;
+using Mivovan.Forms.Core.Views.Controls.ReaderControls;
 using Mivovan.ViewModels.PageViewModel.ReaderPageModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

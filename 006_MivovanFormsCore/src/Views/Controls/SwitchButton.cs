@@ -50,7 +50,7 @@ namespace Mivovan.Forms.Core.Views.Controls
 
             // An empty command is set so the FlatButton click path has a command to run and
             // OnClick is reached.
-            Command = new Command(delegate { });
+            Command = new Command(() => { });
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Mivovan.Forms.Core.Views.Converters
             NavigationIconState state;
             if (value == null)
             {
-                state = NavigationIconState.Back;
+                state = NavigationIconState.BackIcon;
             }
             else
             {
@@ -29,7 +29,7 @@ namespace Mivovan.Forms.Core.Views.Converters
                 }
                 catch (InvalidCastException)
                 {
-                    state = NavigationIconState.Back;
+                    state = NavigationIconState.BackIcon;
                 }
             }
 
@@ -38,8 +38,8 @@ namespace Mivovan.Forms.Core.Views.Converters
 
             switch (state)
             {
-                case NavigationIconState.Back: return ImageHelper.GetImageSource(imageNameBack);
-                case NavigationIconState.Burger: return ImageHelper.GetImageSource(imageNameBurger);
+                case NavigationIconState.BackIcon: return ImageHelper.GetImageSource(imageNameBack);
+                case NavigationIconState.Menu: return ImageHelper.GetImageSource(imageNameBurger);
 
                 default:
                     return ImageHelper.GetImageSource(imageNameBack);

@@ -25,7 +25,7 @@ namespace Mivovan.Forms.Core.Views.Converters
                 return "#88550000";
             }
 
-            if (state == BookViewModelState.Unavailable)
+            if (state == BookViewModelState.NotAvailable)
             {
                 return "#88550000";
             }

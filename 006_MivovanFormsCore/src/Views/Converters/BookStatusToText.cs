@@ -15,21 +15,21 @@ namespace Mivovan.Forms.Core.Views.Converters
 
             switch (state)
             {
-                case BookViewModelState.Unavailable:
+                case BookViewModelState.NotAvailable:
                     return "Недоступно";
-                case BookViewModelState.NotDownloaded:
+                case BookViewModelState.NotReady:
                     return "Скачать";
-                case BookViewModelState.Downloaded:
+                case BookViewModelState.ReadyForOpen:
                     return "Открыть";
                 case BookViewModelState.Downloading:
                     return "Скачивается";
-                case BookViewModelState.InActiveLoad:
+                case BookViewModelState.WaitingForDownload:
                     return "В очереди";
-                case BookViewModelState.Paused:
+                case BookViewModelState.Pause:
                     return "Возобновить";
                 case BookViewModelState.Error:
                     return "Ошибка загрузки";
-                case BookViewModelState.CheckInServer:
+                case BookViewModelState.WaitingForServerResponse:
                     return "Ожидание ответа сервера";
                 default:
                     return string.Empty;

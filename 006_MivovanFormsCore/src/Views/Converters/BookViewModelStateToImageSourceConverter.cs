@@ -17,7 +17,7 @@ namespace Mivovan.Forms.Core.Views.Converters
             BookViewModelState currentState;
             if (value == null)
             {
-                currentState = BookViewModelState.NotDownloaded;
+                currentState = BookViewModelState.NotReady;
             }
             else
             {
@@ -27,15 +27,15 @@ namespace Mivovan.Forms.Core.Views.Converters
                 }
                 catch (InvalidCastException)
                 {
-                    currentState = BookViewModelState.NotDownloaded;
+                    currentState = BookViewModelState.NotReady;
                 }
             }
 
             switch (currentState)
             {
-                case BookViewModelState.NotDownloaded: return ImageHelper.GetImageSource("not_ready_book_state.png");
-                case BookViewModelState.Downloaded: return ImageHelper.GetImageSource("ready_for_open_book_state.png");
-                case BookViewModelState.Paused: return ImageHelper.GetImageSource("pause_book_state.png");
+                case BookViewModelState.NotReady: return ImageHelper.GetImageSource("not_ready_book_state.png");
+                case BookViewModelState.ReadyForOpen: return ImageHelper.GetImageSource("ready_for_open_book_state.png");
+                case BookViewModelState.Pause: return ImageHelper.GetImageSource("pause_book_state.png");
                 default:
                     return ImageHelper.GetImageSource("not_ready_book_state.png");
             }

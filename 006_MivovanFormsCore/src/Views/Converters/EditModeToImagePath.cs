@@ -16,7 +16,7 @@ namespace Mivovan.Forms.Core.Views.Converters
         {
             switch ((ListMode) value)
             {
-                case ListMode.Default:
+                case ListMode.Normal:
                     return false;
 
                 case ListMode.Edit:

@@ -1,4 +1,3 @@
-using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
@@ -9,7 +8,6 @@ using Mivovan.Forms.Core.Views.Controls;
 
 namespace Mivovan.Forms.Core.Views.Pages
 {
-	[XamlFilePath("Views/Pages/AgreementViewerPage.xaml")]
 	public partial class AgreementViewerPage :  BaseContentPage
 	{
 		public AgreementViewerPage ()

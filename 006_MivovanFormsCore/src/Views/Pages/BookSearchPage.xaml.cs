@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Autofac;
-using Mivovan.ViewModels.Common;
 using Mivovan.Forms.Core.DIContainer;
 using Xamarin.Forms.Xaml;
 using Mivovan.Forms.Core.Views.Controls;
@@ -15,7 +14,6 @@ using Mivovan.Core.Services.Helper;
 
 namespace Mivovan.Forms.Core.Views.Pages
 {
-	[XamlFilePath("Views/Pages/BookSearchPage.xaml")]
 	public partial class BookSearchPage : BaseContentPage, IEventBusSubscriber
 	{
 

@@ -1,18 +1,14 @@
-using System.CodeDom.Compiler;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Mivovan.Forms.Core.DIContainer;
-using Mivovan.Forms.Core.Views.Custom;
 using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.Forms.Core.Views.Converters;
 
-using Mivovan.ViewModels.CommandViewModel;
 using Mivovan.ViewModels.PageViewModel;
 
 namespace Mivovan.Forms.Core.Views.Pages
 {
-	[XamlFilePath("Views/Pages/ContextMenuPage.xaml")]
 	public partial class ContextMenuPage : BaseContentPage
 	{
 		public ContextMenuPage ()

@@ -4,7 +4,6 @@ using Autofac;
 using Mivovan.Core.Services.Helper;
 using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views.Controls;
-using Mivovan.ViewModels.ActionService;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.EventBus.Messages;
 using Mivovan.ViewModels.PageViewModel;

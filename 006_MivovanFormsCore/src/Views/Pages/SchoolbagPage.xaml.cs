@@ -4,11 +4,8 @@ using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Helper;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.EventBus.Messages;
-using Mivovan.ViewModels.ViewModels.Base;
-using Mivovan.ViewModels.ViewModels.ContentBlocks;
 using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views.Controls;
-using Mivovan.Forms.Core.Views.Controls.DialogAlertControls;
 using Mivovan.Forms.Core.Views.Controls.SchoolbagControls;
 using Xamarin.Forms;
 

@@ -6,13 +6,11 @@ using Mivovan.Core.Services;
 using Mivovan.Core.Services.Interfaces;
 using Mivovan.Forms.Core.DIContainer;
 using Mivovan.ViewModels.EventBus;
-using Mivovan.ViewModels.EventBus.Events;
 using Mivovan.ViewModels.PageViewModel;
 using Xamarin.Forms;
 
 namespace Mivovan.Forms.Core.Views.Pages
 {
-    [XamlFilePath("Views/Pages/ShopPage.xaml")]
     public partial class ShopPage : BaseContentPage, IEventBusSubscriber
     {
         readonly IEventBusManager _eventBus;

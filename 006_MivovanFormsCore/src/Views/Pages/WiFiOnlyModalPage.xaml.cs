@@ -4,7 +4,6 @@ namespace Mivovan.Forms.Core.Views.Pages
     using Mivovan.ViewModels.PageViewModel;
     using Xamarin.Forms.Xaml;
 
-    [XamlFilePathAttribute("Views/Pages/WiFIOnlyModalPage.xaml")]
     public partial class WiFiOnlyModalPage : BaseContentPage
     {
         public WiFiOnlyModalPage()

@@ -13,5 +13,8 @@ namespace Mivovan.ViewModels.EventBus.Messages
 
         //вопрос - ответ
         GetPageCount,
+
+        // Reported by the content: its current page (0-based) changed.
+        PageChange,
     }
 }

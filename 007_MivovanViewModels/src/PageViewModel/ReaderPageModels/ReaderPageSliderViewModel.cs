@@ -97,7 +97,7 @@ namespace Mivovan.ViewModels.PageViewModel.ReaderPageModels
 				// Internal addresses disable the page views and open the interactive page modally,
 				// in mobile form on small displays. The views are enabled again when a
 				// SetIsEnabledMessage arrives.
-				case RefType.Internal:
+				case RefType.Interactive:
 					foreach (var readerPageContainerViewModel in ReaderPageContainerViewModels)
 					{
 						readerPageContainerViewModel.SetIsEnable(false);

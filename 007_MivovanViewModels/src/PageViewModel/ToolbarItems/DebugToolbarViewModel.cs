@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using Mivovan.ViewModels.Services.ToolbarViewModel;
 using Mivovan.ViewModels.Helpers;
 using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services;

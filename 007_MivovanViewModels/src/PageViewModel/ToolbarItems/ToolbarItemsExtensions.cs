@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Mivovan.Core.Models.Interfaces;
-using Mivovan.ViewModels.Services.ToolbarViewModel;
 
 namespace Mivovan.ViewModels.PageViewModel.ToolbarItems
 {

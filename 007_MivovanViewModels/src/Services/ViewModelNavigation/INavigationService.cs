@@ -1,5 +1,4 @@
 using System;
-using Mivovan.Core.Services.Navigation;
 using Mivovan.ViewModels.PageViewModel;
 using Xamarin.Forms;
 

@@ -11,7 +11,7 @@ namespace Mivovan.Core.Services.Network.Models
     /// The host keeps the {baseurl} placeholder and is prefixed with "api."; the API version is
     /// fixed in the query string.
     /// </summary>
-    [Request(HttpMethodEnum.Post, Url: "api.{baseurl}/api/users/sessions?api-version=3")]
+    [Request(HttpMethodEnum.Post, uri: "api.{baseurl}/api/users/sessions?api-version=3")]
     public class LoginRequestRu : INetworkRequest
     {
         [JsonProperty("client_id")]

@@ -7,7 +7,7 @@ namespace Mivovan.Core.Services.Network.Models
     /// <summary>
     /// {productId} is a path placeholder; the class adds no body fields.
     /// </summary>
-    [Request(HttpMethodEnum.Get, Url: "api.{baseurl}/api/shop/products/{productId}")]
+    [Request(HttpMethodEnum.Get, uri: "api.{baseurl}/api/shop/products/{productId}")]
     public class ProductRequest : Mivovan.Core.Network.Models.interfaces.INetworkRequest
     {
         public ProductRequest()

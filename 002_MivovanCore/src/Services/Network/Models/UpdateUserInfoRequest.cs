@@ -9,7 +9,7 @@ namespace Mivovan.Core.Services.Network.Models
     /// <summary>
     /// The user object is sent as a PATCH, wrapped under the "user" key.
     /// </summary>
-    [Request(HttpMethodEnum.Patch, Url: "api.{baseurl}/api/users/{userId}")]
+    [Request(HttpMethodEnum.Patch, uri: "api.{baseurl}/api/users/{userId}")]
     public class UpdateUserInfoRequest : INetworkRequest
     {
         [JsonProperty("user")]

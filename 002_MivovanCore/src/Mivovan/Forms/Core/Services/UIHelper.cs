@@ -186,7 +186,11 @@ namespace Mivovan.Forms.Core.Services
             /// <summary>
             /// Album means landscape orientation.
             /// </summary>
-            Album
+            Album,
+            /// <summary>
+            /// Both means free rotation, neither mode fixed.
+            /// </summary>
+            Both
         }
 
         public static ScreenOrientation ScreenOrientationMode { get; set; }
