@@ -41,7 +41,7 @@ namespace Mivovan.Stubs.Server
     {
         // Django REST framework's own messages (ru locale): the app reacts to the exact text.
         private const string InvalidToken = "Недопустимый токен.";
-        private const string InvalidHeader = "Недопустимый заголовок токена. Не предоставлены учётные данные.";
+        private const string InvalidHeader = "Недопустимый заголовок токена. Не предоставлены учетные данные.";
         private const string NotProvided = "Учетные данные не были предоставлены.";
         private const string NoPermission = "У вас нет прав для выполнения этой операции.";
         private const string NotFound = "Не найдено.";
@@ -49,7 +49,7 @@ namespace Mivovan.Stubs.Server
         public static async Task Main(string[] args)
         {
             var port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : (int?)null;
-            var dataDir = args.Length > 1 && !args[1].StartsWith("--") ? args[1] : null;
+            var dataDir = port != null && args.Length > 1 && !args[1].StartsWith("--") ? args[1] : null;
             var app = Create(args, port ?? (args.Contains("--urls") ? (int?)null : 5080), dataDir, true);
             await app.StartAsync();
             Console.WriteLine("Server stand-in listening on " + string.Join(", ", app.Urls));
@@ -357,7 +357,7 @@ namespace Mivovan.Stubs.Server
                 if (RequireUser(ctx, store, out var u) is IResult refused) return refused;
                 var code = (await ReadBody(ctx))?["code"]?.GetValue<string>();
                 if (string.IsNullOrWhiteSpace(code))
-                    return FieldError("code", "required", "Обязательное поле");
+                    return FieldError("code", "required", "Это поле обязательно");
                 return store.Activate(u, code) switch
                 {
                     null => Json(new { status = "activated" }),
@@ -392,7 +392,7 @@ namespace Mivovan.Stubs.Server
             {
                 if (RequireUser(ctx, store, out var u) is IResult refused) return refused;
                 if ((await ReadBody(ctx))?[item] is not JsonObject fields)
-                    return FieldError(item, "required", "Обязательное поле");
+                    return FieldError(item, "required", "Это поле обязательно");
                 var now = DateTime.UtcNow;
                 fields["id"] = store.NextId();
                 fields["action"] = "create";

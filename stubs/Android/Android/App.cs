@@ -146,7 +146,7 @@ namespace Android.App
             return path;
         }
 
-        private static string DefaultDataFolder()
+        internal static string DefaultDataFolder()
         {
             var dir = System.Environment.GetEnvironmentVariable("MIVOVAN_DATA_DIR");
             if (!string.IsNullOrEmpty(dir))

@@ -69,14 +69,11 @@ namespace Android.OS
         private readonly LinkedList<Message> _messages = new LinkedList<Message>();
         private bool _quitting;
 
-        /// <summary>True while a message is running or one is due now.</summary>
-        public bool IsBusy
+        /// <summary>True while a message is running or one is due within the given time.</summary>
+        public bool HasWorkWithin(long millis)
         {
-            get
-            {
-                lock (_messages)
-                    return Dispatching || (_messages.First != null && _messages.First.Value.When <= SystemClock.UptimeMillis());
-            }
+            lock (_messages)
+                return Dispatching || (_messages.First != null && _messages.First.Value.When <= SystemClock.UptimeMillis() + millis);
         }
 
         public bool Dispatching { get; set; }

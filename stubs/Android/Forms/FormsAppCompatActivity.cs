@@ -1,0 +1,88 @@
+// Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts a
+// Forms Application. It makes the app current, shows its MainPage (Appearing while the activity is
+// in front, Disappearing when it leaves), passes the activity's life to the app (Start, Sleep,
+// Resume) and the back button to the page. There is no renderer: the page is shown as its element tree.
+using System.ComponentModel;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public class FormsAppCompatActivity : global::Android.App.Activity
+    {
+        private Xamarin.Forms.Application _application;
+        private Page _shownPage;
+        private bool _resumed;
+        private bool _started;
+
+        /// <summary>The page on screen.</summary>
+        internal Page ShownPage => _shownPage;
+
+        protected void LoadApplication(Xamarin.Forms.Application application)
+        {
+            _application = application ?? throw new System.ArgumentNullException(nameof(application));
+            Xamarin.Forms.Application.SetCurrentApplication(application);
+            application.PropertyChanged += OnApplicationPropertyChanged;
+            ShowMainPage();
+        }
+
+        private void OnApplicationPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(Xamarin.Forms.Application.MainPage))
+                ShowMainPage();
+        }
+
+        private void ShowMainPage()
+        {
+            var page = _application.MainPage;
+            if (page == _shownPage)
+                return;
+            if (_resumed)
+                _shownPage?.SendDisappearing();
+            _shownPage = page;
+            if (_resumed)
+                page?.SendAppearing();
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            if (_started)
+                return;
+            _started = true;
+            _application?.SendStart();
+        }
+
+        protected override void OnRestart()
+        {
+            base.OnRestart();
+            _application?.SendResume();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            _resumed = true;
+            _shownPage?.SendAppearing();
+        }
+
+        protected override void OnPause()
+        {
+            _resumed = false;
+            _shownPage?.SendDisappearing();
+            base.OnPause();
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            _application?.SendSleep();
+        }
+
+        /// <summary>The page may take the back button; if it doesn't, the activity finishes.</summary>
+        public override void OnBackPressed()
+        {
+            if (_shownPage?.SendBackButtonPressed() == true)
+                return;
+            base.OnBackPressed();
+        }
+    }
+}

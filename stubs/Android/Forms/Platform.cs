@@ -1,0 +1,33 @@
+// Stand-in for Xamarin.Forms.Platform.Android.Platform's renderer lookup: the renderer attached to
+// an element, and a new one for an element (the one registered with [assembly: ExportRenderer] for
+// its type, else a plain default), given the element. This is how a renderer is made on demand
+// (005's GetOrCreateRenderer); nothing here makes renderers by itself.
+using AContext = global::Android.Content.Context;
+
+namespace Xamarin.Forms.Platform.Android
+{
+    public static class Platform
+    {
+        private static readonly BindableProperty RendererProperty =
+            BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), default(IVisualElementRenderer));
+
+        public static IVisualElementRenderer GetRenderer(VisualElement bindable) =>
+            (IVisualElementRenderer)bindable.GetValue(RendererProperty);
+
+        public static void SetRenderer(VisualElement bindable, IVisualElementRenderer value) =>
+            bindable.SetValue(RendererProperty, value);
+
+        public static IVisualElementRenderer CreateRendererWithContext(VisualElement element, AContext context)
+        {
+            var renderer = Internals.Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(element, context)
+                ?? new DefaultRenderer(context);
+            renderer.SetElement(element);
+            return renderer;
+        }
+
+        private sealed class DefaultRenderer : VisualElementRenderer<VisualElement>
+        {
+            public DefaultRenderer(AContext context) : base(context) { }
+        }
+    }
+}
