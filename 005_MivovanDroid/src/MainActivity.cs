@@ -106,7 +106,7 @@ namespace Mivovan.Droid {
 
       // Other orientation values are ignored and leave the current request unchanged.
       switch ( msg.Orientation ) {
-        case ScreenOrientationValue.None: {
+        case ScreenOrientationValue.Sensor: {
             RequestedOrientation = ScreenOrientation.Sensor;
             break;
           }

@@ -175,6 +175,8 @@ namespace Mivovan.Stubs.Server
             catalog_id = b.CatalogId,
             title = b.Title,
             description = b.Description,
+            // Relative, like download_url: the app puts its api_url before a cover that is not https.
+            cover_url = $"/media/covers/{b.Id}.png",
             authors = Authors(s, b).Select(Author),
             units = Units(s, b).Select(u => new { id = u.Id, title = $"{u.Number} класс", number = u.Number.ToString() }),
             subject = new { id = b.SubjectId, title = Subject(s, b).Title, is_top = Subject(s, b).IsTop },
@@ -315,6 +317,10 @@ namespace Mivovan.Stubs.Server
                 if (!new FileExtensionContentTypeProvider().TryGetContentType(file, out var type)) type = "application/octet-stream";
                 return Results.File(bytes, type.StartsWith("text/") ? type + "; charset=utf-8" : type, enableRangeProcessing: true);
             });
+
+            // Covers are public, as on a CDN: the image loader sends no token.
+            site.MapGet("/media/covers/{id}.png", (string id) =>
+                store.Book(id) is BookData book && book.Files.TryGetValue("cover.png", out var cover) ? Results.File(cover, "image/png") : Results.NotFound());
 
             site.MapGet("/api/v1/mobile/certificates/", (HttpContext ctx) =>
             {

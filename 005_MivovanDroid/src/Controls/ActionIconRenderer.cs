@@ -18,6 +18,8 @@ using Mivovan.Core.Models;
 
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.ActionIcon), typeof(Mivovan.Droid.Controls.ActionIconRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
     /// <summary>
@@ -120,25 +122,25 @@ namespace Mivovan.Droid.Controls
             {
                 switch (status)
                 {
-                    case BookStatus.Saved:
+                    case BookStatus.ReadyForOpen:
                         iconView.SetImageResource(Resource.Drawable.record_download);
                         break;
 
-                    case BookStatus.Initializing:
+                    case BookStatus.WaitingForDownload:
                         iconView.SetImageResource(Resource.Drawable.record_downloading);
                         SetProgress(0);
                         break;
 
-                    case BookStatus.Empty:
+                    case BookStatus.NotReady:
                         iconView.SetImageResource(Resource.Drawable.record_favorite);
                         break;
 
-                    case BookStatus.OnlineAvailable:
-                    case BookStatus.PartialSaved:
+                    case BookStatus.Update:
+                    case BookStatus.Pause:
                         iconView.SetImageResource(Resource.Drawable.record_download);
                         break;
 
-                    case BookStatus.OnlineNotAvailable:
+                    case BookStatus.Error:
                         iconView.SetImageResource(Resource.Drawable.record_download);
                         break;
 

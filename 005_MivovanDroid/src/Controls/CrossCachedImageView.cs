@@ -13,6 +13,8 @@ using Xamarin.Forms.Platform.Android;
 using ALayout = Android.Views.View.MeasureSpec;
 using Com.Bumptech.Glide;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.CrossCachedImageView), typeof(Mivovan.Droid.Controls.CrossCachedImageRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
     /// <summary>

@@ -6,16 +6,18 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using Java.Lang;
-using Mivovan.Forms.Core.Resources.FontNames;
 using Mivovan.Forms.Core.Resources.StyleResources;
 using Mivovan.Forms.Core.Services;
 using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.ViewModels;
+using PageViewModel = Mivovan.ViewModels.PageViewModel;
 using System;
 using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
 using Color = Android.Graphics.Color;
 using Object = Java.Lang.Object;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.CrossEntry), typeof(Mivovan.Droid.Controls.CrossEntryRenderer))]
 
 namespace Mivovan.Droid.Controls
 {
@@ -191,7 +193,7 @@ namespace Mivovan.Droid.Controls
             
             switch (state)
             {
-                case PageViewModel.TextBoxState.Focused:
+                case PageViewModel.TextBoxState.Appbar:
                     var colorDrawableFocused = new GradientDrawable(
                         GradientDrawable.Orientation.BlTr,
                         new[]

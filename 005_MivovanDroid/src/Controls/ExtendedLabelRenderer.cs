@@ -9,6 +9,8 @@ using Mivovan.Core.Services.Helper;
 using Android.Widget;
 using Android.Runtime;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Label), typeof(Mivovan.Droid.Controls.ExtendedLabelRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
     /// <summary>

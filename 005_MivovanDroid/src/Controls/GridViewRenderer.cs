@@ -26,6 +26,8 @@ using Autofac;
 
 using Android.Runtime;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.GridView), typeof(Mivovan.Droid.Controls.GridViewRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
     /// <summary>
@@ -103,7 +105,7 @@ namespace Mivovan.Droid.Controls
 
         public GridViewRenderer()
         {
-            _logger = DIContainer.AppContainer.Container.Resolve<ILogger>();
+            _logger = Mivovan.Forms.Core.DIContainer.AppContainer.Container.Resolve<ILogger>();
         }
 
         public void ReloadData()

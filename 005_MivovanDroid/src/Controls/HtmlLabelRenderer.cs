@@ -1,9 +1,10 @@
 using Android.Text;
 using Android.Widget;
-using Mivovan.Forms.Core.Resources.FontNames;
 using System;
 using System.ComponentModel;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.HtmlLabel), typeof(Mivovan.Droid.Controls.HtmlLabelRenderer))]
 
 namespace Mivovan.Droid.Controls
 {

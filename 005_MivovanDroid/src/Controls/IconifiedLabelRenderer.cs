@@ -2,6 +2,8 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.IconifiedLabel), typeof(Mivovan.Droid.Controls.IconifiedLabelRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
     public class IconifiedLabelRenderer : LabelRenderer
@@ -18,7 +20,7 @@ namespace Mivovan.Droid.Controls
             {
                 if (iconifiedTypeface == null)
                 {
-                    iconifiedTypeface = Typeface.CreateFromAsset(Forms.Context.Assets, "Lecto_font.ttf");
+                    iconifiedTypeface = Typeface.CreateFromAsset(Xamarin.Forms.Forms.Context.Assets, "Lecto_font.ttf");
                 }
 
                 return iconifiedTypeface;

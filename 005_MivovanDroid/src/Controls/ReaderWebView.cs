@@ -7,6 +7,7 @@ using Android.Views;
 using Android.Webkit;
 using Java.Interop;
 using Mivovan.Droid.Extentions;
+using Mivovan.Forms.Core.Resources;
 using System;
 using System.Linq;
 using Math = Android.Graphics.Rect;

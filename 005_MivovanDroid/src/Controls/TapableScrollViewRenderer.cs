@@ -5,6 +5,8 @@ using Mivovan.Forms.Core.Extensions.Effects;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.TapableScrollView), typeof(Mivovan.Droid.Controls.TapableScrollViewRenderer))]
+
 namespace Mivovan.Droid.Controls
 {
 	public class TapableScrollViewRenderer : ScrollViewRenderer

@@ -7,11 +7,9 @@ using Android.Runtime;
 using Android.Util;
 using Android.Webkit;
 using Autofac;
-using Mivovan.Core.Extensions.Extensions;
 using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Network.Interfaces;
 using Mivovan.Core.Services.Auth;
-using Mivovan.Core.Services.Features;
 using Mivovan.Core.Services.Reader;
 using Mivovan.Core.Services.Settings;
 using Mivovan.Droid.Extentions;
@@ -25,6 +23,8 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static Android.Provider.MediaStore;
+
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Mivovan.Forms.Core.Views.Controls.WebViewControl), typeof(Mivovan.Droid.Controls.WebViewDroid))]
 
 namespace Mivovan.Droid.Controls
 {
@@ -204,8 +204,8 @@ namespace Mivovan.Droid.Controls
             _eventBus.Send(new BookmarksOrNotesMessage()
             {
                 Message = bookmarks,
-                Type = BookmarksOrNotesType.bookmarks_get,
-                Method = BookmarksOrNotesMethod.get
+                Type = BookmarksOrNotesType.Bookmarks,
+                Method = BookmarksOrNotesMethod.Open
             });
         }
 
@@ -217,8 +217,8 @@ namespace Mivovan.Droid.Controls
             _eventBus.Send(new BookmarksOrNotesMessage()
             {
                 Message = notes,
-                Type = BookmarksOrNotesType.notes_get,
-                Method = BookmarksOrNotesMethod.get
+                Type = BookmarksOrNotesType.Notes,
+                Method = BookmarksOrNotesMethod.Open
             });
         }
     }

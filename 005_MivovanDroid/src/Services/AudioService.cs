@@ -13,7 +13,6 @@ using Xamarin.Forms;
 using Mivovan.ViewModels.EventBus.Messages;
 using Mivovan.ViewModels.EventBus;
 using Mivovan.Core.Services.DownloadService;
-using Mivovan.Core.Services.ManageContent.Logic;
 
 namespace Mivovan.Droid.Services
 {

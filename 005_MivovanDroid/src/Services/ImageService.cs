@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using Android.App;
 using Com.Bumptech.Glide;
@@ -10,12 +11,17 @@ namespace Mivovan.Droid.Services
     public class ImageService : IImageService
     {
         /// <summary>
+        /// The URLs whose download has finished into Glide's cache.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, bool> _cached = new ConcurrentDictionary<string, bool>();
+
+        /// <summary>
         /// Width and height are in device-independent units and are converted to pixels. Failures
         /// are ignored.
         /// </summary>
         public void CacheImage(string url, int width, int height)
         {
-            var context = Application.Context;
+            var context = Android.App.Application.Context;
             Task.Run(() =>
             {
                 try
@@ -24,11 +30,14 @@ namespace Mivovan.Droid.Services
                     Glide.With(context)
                         .Load(url)
                         .DownloadOnly((int)context.ToPixels(width), (int)context.ToPixels(height)).Get();
+                    _cached[url] = true;
                 }
                 catch (Exception)
                 {
                 }
             });
         }
+
+        public bool IsCached(string url) => url != null && _cached.ContainsKey(url);
     }
 }

@@ -11,7 +11,7 @@ namespace Mivovan.Droid.Services
     /// <summary>
     /// Object exposed to page JavaScript. Page scripts call its exported methods by name.
     /// </summary>
-    public class JavaScriptBridge : Java.Lang.Object
+    public partial class JavaScriptBridge : Java.Lang.Object
     {
         /// <summary>
         /// A weak reference, so the bridge held by the web view does not keep the renderer alive.

@@ -23,10 +23,10 @@ namespace Mivovan.Droid.Services
     /// Object exposed to the page's script. Each Export name is what the page calls. These calls
     /// arrive off the UI thread, so scripts go through SafeEvaluateJavascript.
     /// </summary>
-    public class JavaScriptBridge : Java.Lang.Object
+    public partial class JavaScriptBridge : Java.Lang.Object
     {
         public JsInjector _injector { get; set; } = new JsInjector();
-        private WebView _xwalkView;
+        private Android.Webkit.WebView _xwalkView;
         private IEventBusManager _busManager;
         private IReaderCore _readerCore;
         private WebViewControl _element;
@@ -34,7 +34,6 @@ namespace Mivovan.Droid.Services
         private ScreenMode _screenMode;
         public string PostScripts { get; set; } = "";
         public string NotesPostScript { get; set; } = "";
-        public string PaperPageScript { get; set; } = "";
 
         /// <summary>
         /// Handle constructor for the Java interop runtime. It sets none of the fields.
@@ -50,7 +49,7 @@ namespace Mivovan.Droid.Services
         /// </summary>
         private string addClickForNotes = "$('span[id]').on('click', function() { readingSystem.onNoteClick( $(this).attr('id'));});";
 
-        public JavaScriptBridge(WebViewControl element, WebView view)
+        public JavaScriptBridge(WebViewControl element, Android.Webkit.WebView view)
         {
             _element = element;
             var v = view;

@@ -84,7 +84,22 @@ namespace Mivovan.Droid.Services
             var response = client.GetAsync().Result;
             var userJson = response.Raw;
             // Only the Id field of the user info JSON is used.
-            return JsonConvert.DeserializeObject<UserInfoResponse>(userJson).Id;
+            return JsonConvert.DeserializeObject<Mivovan.Core.Network.Models.UserInfoResponse>(userJson).Id;
+        }
+
+        /// <summary>
+        /// Takes the redirect the sign-in page ends on (RedirectUri with code and state): the
+        /// state must be the one of the latest authorize URL, and the code is exchanged for the
+        /// signed-in user. Any other redirect verifies nobody (null).
+        /// </summary>
+        public UserInfo Verify(string uri)
+        {
+            var query = new Uri(uri).Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries)
+                .Select(p => p.Split('=', 2))
+                .ToDictionary(p => Uri.UnescapeDataString(p[0]), p => p.Length > 1 ? Uri.UnescapeDataString(p[1]) : "");
+            if (!query.TryGetValue("code", out var code) || !query.TryGetValue("state", out var state) || state != _currentCSRFToken)
+                return null;
+            return new UserInfo { UserId = GetToken(code).UserId };
         }
 
         public string GetVerifyAuthorizationUrl()

@@ -19,6 +19,6 @@ namespace Mivovan.Droid.Services
 
         public void ForceLandscape() => _busManager.Send(new ChangeOrientationMessage { Orientation = ScreenOrientationValue.Landscape });
 
-        public void ForceBoth() => _busManager.Send(new ChangeOrientationMessage { Orientation = ScreenOrientationValue.Both });
+        public void ForceBoth() => _busManager.Send(new ChangeOrientationMessage { Orientation = ScreenOrientationValue.Sensor });
     }
 }

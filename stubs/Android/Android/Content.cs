@@ -35,6 +35,9 @@ namespace Android.Content
         /// <summary>Starts the app service whose filter takes the intent; the app declares none, so nothing starts (null).</summary>
         public Java.Lang.Object StartService(Intent service) => null;
 
+        /// <summary>Starts the activity the intent names; the system's own screens aren't modelled, so it is logged.</summary>
+        public void StartActivity(Intent intent) => Android.Util.Log.Info("ActivityManager", "START " + intent.Action);
+
         public Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)

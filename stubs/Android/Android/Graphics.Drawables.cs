@@ -47,7 +47,7 @@ namespace Android.Graphics.Drawables
     {
         public ColorDrawable(Color color) { Color = color; }
 
-        public Color Color { get; }
+        internal Color Color { get; }
     }
 
     public class LayerDrawable : Drawable

@@ -32,6 +32,9 @@ namespace Xamarin.Forms
             Context = activity;
             Device.SetIdiom(TargetIdiom.Phone);
             Device.PlatformServices = new AndroidPlatformServices(activity);
+            // Animations tick on this start's main looper (a ticker left from an earlier start in the
+            // process would wait on a looper that has quit).
+            Ticker.SetDefault(null);
             Device.Info = new AndroidDeviceInfo(activity.Resources);
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResourcesProvider>();
             if (!s_renderersRegistered)

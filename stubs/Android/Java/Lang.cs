@@ -27,7 +27,7 @@ namespace Java.Lang
 
         public Class Class => new Class(GetType());
 
-        public bool IsDisposed { get; private set; }
+        internal bool IsDisposed { get; private set; }
 
         public void Dispose()
         {

@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Threading;
+using Autofac;
+using Mivovan.Core.Services.Auth;
+using Mivovan.Droid;
+using Mivovan.Forms.Core.DIContainer;
+using Mivovan.Forms.Core.Views;
+using Mivovan.Forms.Core.Views.Pages;
+using Mivovan.Stubs.Android;
+using Mivovan.ViewModels.PageViewModel;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Mivovan.Tests.Droid
+{
+    /// <summary>
+    /// The app started as Android starts it: MainActivity on a fresh data folder, with 005's Setup.
+    /// </summary>
+    [Collection("App")]
+    public class AppStartTests
+    {
+        private static string NewDataFolder() =>
+            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mivovan-droid-" + Guid.NewGuid())).FullName;
+
+        /// <summary>The page shown in the root page once it is there (shown from a continuation of the start).</summary>
+        private static View WaitForContent(AndroidHost host)
+        {
+            var root = Assert.IsType<RootPageView>(host.CurrentPage);
+            View page = null;
+            SpinWait.SpinUntil(() => (page = host.Invoke(() => root.FindByName<ContentView>("ContentPanel").Content)) != null, 10000);
+            return page;
+        }
+
+        [Fact]
+        public void StartShowsSchoolBagPageSignedOut()
+        {
+            using var host = AndroidHost.Launch<MainActivity>(NewDataFolder());
+
+            var page = Assert.IsType<SchoolbagPage>(WaitForContent(host));
+            Assert.Same(AppContainer.Container.Resolve<SchoolbagPageViewModel>(), host.Invoke(() => page.BindingContext));
+            Assert.False(AppContainer.Container.Resolve<IAuthService>().IsAuthorize);
+            Assert.Null(host.Crash);
+        }
+
+        [Fact]
+        public void BackOnFirstPageClosesApp()
+        {
+            using var host = AndroidHost.Launch<MainActivity>(NewDataFolder());
+            WaitForContent(host);
+
+            host.Back();
+
+            Assert.True(SpinWait.SpinUntil(() => host.IsFinished, 10000));
+            Assert.Null(host.Crash);
+        }
+    }
+}
