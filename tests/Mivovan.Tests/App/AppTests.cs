@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using Autofac;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Mivovan.Core.Models;
+using Mivovan.Core.Models.Interfaces;
+using Mivovan.Core.Services.Auth;
+using Mivovan.Core.Services.DataBase;
+using Mivovan.Droid;
+using Mivovan.Forms.Core.DIContainer;
+using Mivovan.Forms.Core.Views.Controls;
+using Mivovan.Stubs.Android;
+using Mivovan.Stubs.Server;
+using Mivovan.ViewModels.ItemViewModel;
+using Mivovan.ViewModels.PageViewModel;
+using Xamarin.Forms;
+using Xunit;
+
+// Not "Mivovan.Tests.App": that namespace would hide the App class from the other test folders.
+namespace Mivovan.Tests.AppRuns
+{
+    /// <summary>
+    /// What the app tests share: the server stand-in on a free port, a fresh data folder whose
+    /// settings.json points the app at it, the app started from MainActivity, and the user's steps.
+    /// </summary>
+    internal static class AppRun
+    {
+        public static async Task<(WebApplication server, Store store, string data)> StartServer()
+        {
+            var server = await Program.StartAsync(0);
+            var files = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mivovan-app-" + Guid.NewGuid(), "files")).FullName;
+            // The sample of stubs/Server/settings.json with the server's port, and the bag's search by
+            // number shown (enable_ext_efu).
+            File.WriteAllText(Path.Combine(files, "settings.json"), "{\"use_proxy\":true,\"proxy\":{\"adresss\":\"127.0.0.1\",\"port\":\"" +
+                Program.GetPort(server) + "\"},\"debug_settings\":{\"use_api_url\":true,\"api_url\":\"http://media.test\",\"enable_ext_efu\":true}}");
+            return (server, server.Services.GetRequiredService<Store>(), Path.GetDirectoryName(files));
+        }
+
+        /// <summary>Starts the app as a new process would find it (see EndProcess).</summary>
+        public static AndroidHost Launch(string data)
+        {
+            EndProcess();
+            return AndroidHost.Launch<MainActivity>(data);
+        }
+
+        /// <summary>
+        /// What ends with the app's process on Android but not here: the database connection Core
+        /// keeps for the process (SQLiteRepositoryConnection takes only the first one).
+        /// </summary>
+        public static void EndProcess() =>
+            typeof(SQLiteRepositoryConnection).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
+        public static T Resolve<T>() => AppContainer.Container.Resolve<T>();
+
+        public static IEnumerable<T> Find<T>(Element element) => ((IElementController)element).LogicalChildren
+            .SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(Find<T>(c)));
+
+        /// <summary>
+        /// Waits for what the user would see. Not WaitForIdle: once a page is left, its loading
+        /// spinner (GifControl) keeps turning, so the app never goes idle.
+        /// </summary>
+        public static void Until(AndroidHost host, Func<bool> done) =>
+            Assert.True(SpinWait.SpinUntil(() => host.Invoke(done), 15000));
+
+        /// <summary>Taps the bag's sign-in prompt and gives the sign-in page's web view once it holds the authorize URL.</summary>
+        public static WebViewControl OpenSignIn(AndroidHost host)
+        {
+            var login = Resolve<SchoolbagPageViewModel>().GoToLoginCommand;
+            TapGestureRecognizer prompt = null;
+            Until(host, () => (prompt = Find<View>(host.CurrentPage).SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>())
+                .FirstOrDefault(t => t.Command == login)) != null);
+            host.Invoke(() => prompt.SendTapped(null));
+            var authorize = Resolve<IAppConst>().UrlAuthorize;
+            WebViewControl web = null;
+            Until(host, () => (web = Find<WebViewControl>(host.CurrentPage).SingleOrDefault()) != null &&
+                ((web.Source as UrlWebViewSource)?.Url ?? "").StartsWith(authorize + "?"));
+            return web;
+        }
+
+        /// <summary>The redirect the sign-in page sends back to the app, as the web view reports it.</summary>
+        public static void Redirect(AndroidHost host, WebViewControl web, string query)
+        {
+            host.Invoke(() => web.ShouldCancelNavigatingToUrlEvent("mivovan://oauth/?" + query));
+        }
+
+        public static void SignIn(AndroidHost host, string code)
+        {
+            var web = OpenSignIn(host);
+            Redirect(host, web, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
+            Until(host, () => Books().Any());
+        }
+
+        public static List<BookItemViewModel> Books() =>
+            Resolve<SchoolbagPageViewModel>().SchoolBagItemsViewModel.SchoolBagItemViewModels.OfType<BookItemViewModel>().ToList();
+
+        public static IEnumerable<string> Titles(Store store, string userId) =>
+            store.Users.Single(u => u.Id == userId).Books.Select(id => store.Book(id).Title);
+    }
+
+    /// <summary>Sign-in through the provider's redirect and sign-out from the user menu, from the app's start.</summary>
+    [Collection("App")]
+    public class SignInTests : IDisposable
+    {
+        public void Dispose() => AppRun.EndProcess();
+
+        [Fact]
+        public async Task RedirectWithCodeSignsInAndSignOutClearsTheToken()
+        {
+            var (server, store, data) = await AppRun.StartServer();
+            try
+            {
+                using (var host = AppRun.Launch(data))
+                {
+                    var auth = AppRun.Resolve<IAuthService>();
+                    var web = AppRun.OpenSignIn(host);
+                    var state = Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value;
+
+                    // The user turned the provider down: the redirect carries no code.
+                    AppRun.Redirect(host, web, "error=access_denied&state=" + state);
+                    Assert.False(auth.IsAuthorize);
+                    Assert.False(host.IsFinished);
+
+                    AppRun.Redirect(host, web, "code=code-101&state=" + state);
+                    AppRun.Until(host, () => AppRun.Books().Any());
+                    Assert.Equal("token-101", auth.GetToken().AcсessToken);
+                    Assert.Contains("\"Анна\"", host.Screen());
+                    Assert.Equal(AppRun.Titles(store, "101"), AppRun.Books().Select(b => b.Title));
+
+                    host.Invoke(() => AppRun.Resolve<UserMenuPageViewModel>().GoToLogoutCommand.Execute(null));
+                    AppRun.Until(host, () => !AppRun.Resolve<SchoolbagPageViewModel>().IsAutorized);
+                    Assert.Null(auth.GetToken());
+                    Assert.Empty(AppRun.Books());
+                }
+            }
+            finally
+            {
+                await server.DisposeAsync();
+            }
+        }
+
+        [Fact]
+        public async Task TokenTheServerRefusesSignsTheUserOutOnTheNextStart()
+        {
+            var (server, store, data) = await AppRun.StartServer();
+            try
+            {
+                using (var host = AppRun.Launch(data))
+                    AppRun.SignIn(host, "code-101");
+                // Revoked on the server: the stored token is now unknown there.
+                store.Users.Single(u => u.Id == "101").Token = "token-revoked";
+
+                using (var host = AppRun.Launch(data))
+                {
+                    AppRun.Until(host, () => AppRun.Resolve<IAuthService>().GetToken() == null && !AppRun.Resolve<SchoolbagPageViewModel>().IsAutorized);
+                    Assert.Empty(AppRun.Books());
+                }
+            }
+            finally
+            {
+                await server.DisposeAsync();
+            }
+        }
+    }
+
+    /// <summary>The school bag after sign-in: the list, search by number and clear, and the kept list offline.</summary>
+    [Collection("App")]
+    public class SchoolBagTests : IDisposable
+    {
+        public void Dispose() => AppRun.EndProcess();
+
+        [Fact]
+        public async Task BagListsSearchesByNumberAndShowsKeptBooksWithTheServerStopped()
+        {
+            var (server, store, data) = await AppRun.StartServer();
+            var titles = AppRun.Titles(store, "102").ToList();
+            using (var host = AppRun.Launch(data))
+            {
+                AppRun.SignIn(host, "code-102");
+                var books = AppRun.Books();
+                Assert.Equal(titles, books.Select(b => b.Title));
+                Assert.Equal("Данилов А. А.", books[0].Authors);
+                Assert.All(books, b => Assert.Equal(BookStatus.NotReady, b.State));
+
+                var bag = AppRun.Resolve<SchoolbagPageViewModel>();
+                CrossEntry entry = null;
+                AppRun.Until(host, () => (entry = AppRun.Find<CrossEntry>(host.CurrentPage).SingleOrDefault()) != null);
+                host.Invoke(() => entry.Text = "120504");
+                host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchNumCommand).Command.Execute(null));
+                AppRun.Until(host, () => AppRun.Books().Count == 1);
+                Assert.Equal("Биология. 7 класс", AppRun.Books()[0].Title);
+
+                host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchClearCommand).Command.Execute(null));
+                AppRun.Until(host, () => AppRun.Books().Count == 3);
+            }
+            await server.DisposeAsync();
+
+            using (var host = AppRun.Launch(data))
+            {
+                AppRun.Until(host, () => AppRun.Books().Count == 3);
+                Assert.Equal(titles, AppRun.Books().Select(b => b.Title));
+            }
+        }
+    }
+}
