@@ -185,8 +185,9 @@ namespace Mivovan.Core.Network
             var registrationRequest = NetworkServiceRequestFactory.CreateActivateCodeRequest(code);
             var response = await this._requestManager.Request<ActivateCodeResponse>(registrationRequest);
 
+            // The text RequestManager made from the reply (e.g. "Этот код уже активирован.").
             if (!response.IsSuccess)
-                throw new ActivateCodeException("Ошибка активации кода");
+                throw new ActivateCodeException(response.Errors.FirstOrDefault()?.Detail ?? "Ошибка активации кода");
         }
 
         /// <summary>

@@ -189,9 +189,10 @@ namespace Mivovan.ViewModels.PageViewModel
             // this mapping.
             IsListViewVertical = ListModeText != ListModeList.ElementAt(0).Name;
 
-            // A new SettingsEntity replaces the whole settings object. DebugSettings and
-            // DownloadCookies are copied from the current settings because this page does not edit
-            // them; any field left out of this initializer takes its default value on every save.
+            // A new SettingsEntity replaces the whole settings object. DebugSettings, DownloadCookies
+            // and the reader's Bookmarks and Notes are copied from the current settings because this
+            // page does not edit them; any field left out of this initializer takes its default value
+            // on every save.
             _appSettings.Settings = new SettingsEntity()
             {
                 IsBackFromBag = IsLogoutSet,
@@ -204,7 +205,9 @@ namespace Mivovan.ViewModels.PageViewModel
                 ProxyModel = proxymodel,
                 PagePerContainer = PagePerContainer,
                 IsListViewVertical = IsListViewVertical,
-                DownloadCookies = _appSettings.Settings.DownloadCookies
+                DownloadCookies = _appSettings.Settings.DownloadCookies,
+                Bookmarks = _appSettings.Settings.Bookmarks,
+                Notes = _appSettings.Settings.Notes
 
             };
             // Settings are persisted before the list mode message is sent, so a handler that reads

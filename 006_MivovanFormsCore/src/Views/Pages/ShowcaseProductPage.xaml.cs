@@ -6,6 +6,9 @@ using Mivovan.Forms.Core.Views.Controls;
 
 namespace Mivovan.Forms.Core.Views.Pages
 {
+	// Compiled like the other pages: runtime loading sets the XAML's BindingContext before
+	// coverImage is assigned, and OnBindingContextChanged then throws.
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ShowcaseProductPage : BaseContentPage
 	{
         public ShowcaseProductPage()
