@@ -56,6 +56,10 @@ namespace Mivovan.Droid
             cb.RegisterType<ResetService>().As<IResetService>().SingleInstance();
             cb.RegisterType<VirtualFileSystemDroid>().As<IVirtualFileSystem>().SingleInstance();
             cb.RegisterType<AgreementSourceDroid>().As<IAgreementSource>().SingleInstance();
+
+            // Registered after base, so it replaces the shared no-op manager.
+            cb.RegisterType<LocalHttpServerDroid>().As<LocalHttpServer>().SingleInstance();
+            cb.RegisterType<LocalServerManagerDroid>().As<ILocalServerManager>().SingleInstance();
         }
     }
 }

@@ -86,7 +86,8 @@ namespace Mivovan.ViewModels.PageViewModel.ReaderPageModels
 
 			switch (e.Type)
 			{
-				// External addresses are loaded into every container.
+				// Book pages and external addresses are loaded into every container.
+				case RefType.Book:
 				case RefType.External:
 					foreach (var readerPageContainerViewModel in ReaderPageContainerViewModels)
 					{
