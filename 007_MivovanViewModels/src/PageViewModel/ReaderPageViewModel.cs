@@ -854,6 +854,21 @@ namespace Mivovan.ViewModels.PageViewModel
             }
         }
 
+        private SearchViewModel _search;
+        public SearchViewModel Search
+        {
+            get => _search;
+            set
+            {
+                if (Equals(_search, value))
+                    return;
+
+                _search = value;
+
+                OnPropertyChanged();
+            }
+        }
+
         private ReaderPageSliderViewModel _readerPageSliderViewModel;
         public ReaderPageSliderViewModel ReaderPageSliderViewModel
         {
@@ -902,6 +917,7 @@ namespace Mivovan.ViewModels.PageViewModel
 
             InitAndSubscribeReaderPageSlide();
             SubscribetoReaderCore();
+            SubscribeBookmarksAndNotes();
             IsDemo = _book.IsDemo;
 
             this.MoveNext = new ActionCommand(GoToRightHandler);
@@ -965,6 +981,7 @@ namespace Mivovan.ViewModels.PageViewModel
 
             ClearViewModelValues();
             UnsubscribeReaderCore();
+            UnsubscribeBookmarksAndNotes();
 
             // _book is cleared last, because the calls above still read it.
             _book = null;
@@ -1044,6 +1061,9 @@ namespace Mivovan.ViewModels.PageViewModel
             _bookSearchService.SetCatalogId(_book.CatalogId);
             _bookSearchService.GotToPaperPage += OnGotToPaperPage;
 
+            Search = new SearchViewModel(_busManager, _bookSearchService, _threadService);
+            Search.Subscribe();
+
             Bookmarks = new BookmarkViewModel(_busManager, _bookmarkService, _threadService);
             ToolbarViewModel.Bookmarks = Bookmarks;
             Bookmarks.Subscribe();
@@ -1091,6 +1111,9 @@ namespace Mivovan.ViewModels.PageViewModel
             if (_book != null)
             {
                 _bookSearchService.GotToPaperPage -= OnGotToPaperPage;
+
+                Search.UnSubscribe();
+                Search = null;
 
                 Bookmarks.Unsubscribe();
                 Bookmarks = null;

@@ -1,0 +1,122 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Mivovan.Core.Services.Repository;
+using Mivovan.Stubs.Android;
+using Mivovan.Stubs.Server;
+using Mivovan.ViewModels.EventBus;
+using Mivovan.ViewModels.EventBus.Messages;
+using Mivovan.ViewModels.PageViewModel;
+using Xunit;
+
+namespace Mivovan.Tests.AppRuns
+{
+    /// <summary>
+    /// Bookmarks, notes and search in a book opened online by user 101: what the reader's view models
+    /// send through the sync queue reaches the server's Store.
+    /// </summary>
+    [Collection("App")]
+    public class BookmarksNotesTests
+    {
+        /// <summary>Opens the bag's book as its Open button does and gives the reader once the book has loaded.</summary>
+        private static ReaderPageViewModel OpenBook(AndroidHost host, string udid)
+        {
+            host.Invoke(() => AppRun.Books().Single(b => b.Udid == udid).OpenBookCommand.Execute(null));
+            var reader = AppRun.Resolve<ReaderPageViewModel>();
+            AppRun.Until(host, () => reader.Bookmarks != null && reader.Notes != null && !reader.IsOpenning);
+            return reader;
+        }
+
+        /// <summary>What the web view's script sends back once asked for a CFI or once text is selected.</summary>
+        private static void FromWebView(object message) => AppRun.Resolve<IEventBusManager>().Send(message);
+
+        [Fact]
+        public async Task BookmarkAndNoteReachTheServerAndAreDeleted()
+        {
+            var (server, store, data) = await AppRun.StartServer();
+            try
+            {
+                using (var host = AppRun.Launch(data))
+                {
+                    AppRun.SignIn(host, "code-101");
+                    var reader = OpenBook(host, "5001");
+
+                    host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                    FromWebView(new CFICreatedMessage { CFI = "/6/4!/4/2" });
+                    AppRun.Until(host, () => store.Bookmarks.TryGetValue("101", out var list) && list.Count == 1);
+                    Assert.Equal("epubcfi(/6/4!/4/2)", store.Bookmarks["101"][0]["fragment_cfi"].ToString());
+
+                    // Once the server's copy is back, the same button on this page removes it.
+                    AppRun.Until(host, () => reader.Bookmarks.ContainsBookmark && reader.Bookmarks.Items.Count == 1 && reader.Bookmarks.Items[0].ServerId != null);
+                    host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                    AppRun.Until(host, () => store.Bookmarks["101"].Count == 0);
+
+                    FromWebView(new CreatedRangeCfiMessage { CFI = "/6/4!/4/2,/1:0,/1:17", Text = "Натуральные числа" });
+                    AppRun.Until(host, () => store.Notes.TryGetValue("101", out var list) && list.Count == 1);
+                    Assert.Equal("Натуральные числа", store.Notes["101"][0]["metadata"]["text"].ToString());
+
+                    AppRun.Until(host, () => reader.Notes.Items.Count == 1 && reader.Notes.Items[0].ServerId != null);
+                    host.Invoke(() => reader.Notes.DeleteCommand.Execute(reader.Notes.Items[0]));
+                    AppRun.Until(host, () => store.Notes["101"].Count == 0);
+                }
+            }
+            finally
+            {
+                await server.DisposeAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SearchInTheOpenBookGivesTheServersExcerpts()
+        {
+            var (server, _, data) = await AppRun.StartServer();
+            try
+            {
+                using (var host = AppRun.Launch(data))
+                {
+                    AppRun.SignIn(host, "code-101");
+                    var reader = OpenBook(host, "5001");
+
+                    host.Invoke(() => reader.Search.SearchCommand.Execute("натуральн"));
+                    AppRun.Until(host, () => reader.Search.Items.Count > 0);
+
+                    Assert.All(reader.Search.Items, i => Assert.Equal(1, i.PaperPageNumber));
+                    Assert.Equal(new[] { "Натуральные", "натуральными", "Натуральные" }, reader.Search.Items.Select(i => i.Word));
+                    Assert.Contains("называют натуральными", reader.Search.Items[1].FullText);
+                }
+            }
+            finally
+            {
+                await server.DisposeAsync();
+            }
+        }
+
+        [Fact]
+        public async Task BookmarkMadeWhileTheServerIsDownIsSentWhenTheBookOpensAgain()
+        {
+            var (server, _, data) = await AppRun.StartServer();
+            var port = Program.GetPort(server);
+            using (var host = AppRun.Launch(data))
+            {
+                AppRun.SignIn(host, "code-101");
+                var reader = OpenBook(host, "5001");
+                await server.DisposeAsync();
+
+                host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                FromWebView(new CFICreatedMessage { CFI = "/6/4!/4/2" });
+                var queue = AppRun.Resolve<IRepository>().BookmarkQueryRepository;
+                AppRun.Until(host, () => queue.Count() == 1);
+
+                // The server is back; the queue for a book is replayed when the book is opened.
+                server = await Program.StartAsync(port);
+                var store = server.Services.GetRequiredService<Store>();
+                host.Back();
+                AppRun.Until(host, () => reader.Bookmarks == null);
+                OpenBook(host, "5001");
+                AppRun.Until(host, () => store.Bookmarks.TryGetValue("101", out var list) && list.Count == 1);
+                AppRun.Until(host, () => queue.Count() == 0);
+            }
+            await server.DisposeAsync();
+        }
+    }
+}
