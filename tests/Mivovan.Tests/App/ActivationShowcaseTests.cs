@@ -44,7 +44,8 @@ namespace Mivovan.Tests.AppRuns
 
                     Activate(host, " act-5004-2026 ");
 
-                    AppRun.Until(host, () => AppRun.Books().Count == 4);
+                    // The bag reloads on the message sent before the success is set: both are waited for.
+                    AppRun.Until(host, () => AppRun.Books().Count == 4 && host.Screen().Contains("\"Код успешно активирован!\""));
                     Assert.Equal("101", store.Codes.Single(c => c.Code == "ACT-5004-2026").UsedBy);
                     Assert.Equal(AppRun.Titles(store, "101"), AppRun.Books().Select(b => b.Title));
                     Assert.Contains("Биология. 7 класс", AppRun.Books().Select(b => b.Title));
@@ -136,7 +137,8 @@ namespace Mivovan.Tests.AppRuns
                     host.Invoke(() => AppRun.Resolve<RootViewModel>().DemoMenuItem.OpenCommand.Execute(null));
 
                     var demo = AppRun.Resolve<DemoPageViewModel>();
-                    AppRun.Until(host, () => demo.DemoItemsViewModel.DemoItemViewModels.Count == 2);
+                    // The title is set after the list is filled.
+                    AppRun.Until(host, () => demo.DemoItemsViewModel.DemoItemViewModels.Count == 2 && host.Screen().Contains("\"Учебники (2)\""));
                     Assert.Equal(store.Books.Where(b => b.Demo).Select(b => b.Title),
                         demo.DemoItemsViewModel.DemoItemViewModels.OfType<BookItemViewModel>().Select(b => b.Title));
                     Assert.Contains("\"Учебники (2)\"", host.Screen());

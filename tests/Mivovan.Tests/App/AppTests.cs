@@ -13,6 +13,7 @@ using Mivovan.Core.Models;
 using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Auth;
 using Mivovan.Core.Services.DataBase;
+using Mivovan.Core.Services.Repository;
 using Mivovan.Droid;
 using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views.Controls;
@@ -20,6 +21,7 @@ using Mivovan.Stubs.Android;
 using Mivovan.Stubs.Server;
 using Mivovan.ViewModels.ItemViewModel;
 using Mivovan.ViewModels.PageViewModel;
+using SQLite;
 using Xamarin.Forms;
 using Xunit;
 
@@ -43,19 +45,32 @@ namespace Mivovan.Tests.AppRuns
             return (server, server.Services.GetRequiredService<Store>(), Path.GetDirectoryName(files));
         }
 
-        /// <summary>Starts the app as a new process would find it (see EndProcess).</summary>
+        /// <summary>
+        /// Starts the app as a new process would find it. Core keeps the first database connection of
+        /// the process (SQLiteRepositoryConnection), so the one the app opens for this data folder
+        /// (SQLiteImplementation: files/LECTASQLite.db3) is put in place first, never leaving it null.
+        /// </summary>
         public static AndroidHost Launch(string data)
         {
-            EndProcess();
+            var files = Directory.CreateDirectory(Path.Combine(data, "files")).FullName;
+            SetConnection(new SQLiteConnection(Path.Combine(files, "LECTASQLite.db3"),
+                SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.SharedCache, true));
             return AndroidHost.Launch<MainActivity>(data);
         }
 
         /// <summary>
-        /// What ends with the app's process on Android but not here: the database connection Core
-        /// keeps for the process (SQLiteRepositoryConnection takes only the first one).
+        /// What ends with the app's process on Android but not here: work the app still has running
+        /// (a bag reload, a download's status) goes on after a test. It gets an empty database of its
+        /// own, with the app's tables, rather than the next test's.
         /// </summary>
-        public static void EndProcess() =>
-            typeof(SQLiteRepositoryConnection).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        public static void EndProcess()
+        {
+            SetConnection(new SQLiteConnection(":memory:"));
+            new UnitOfWorkRepository(null);
+        }
+
+        private static void SetConnection(SQLiteConnection connection) =>
+            typeof(SQLiteRepositoryConnection).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, connection);
 
         public static T Resolve<T>() => AppContainer.Container.Resolve<T>();
 
@@ -94,7 +109,8 @@ namespace Mivovan.Tests.AppRuns
         {
             var web = OpenSignIn(host);
             Redirect(host, web, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
-            Until(host, () => Books().Any());
+            // The bag reloads on the sign-in; it is over once the page shows the user signed in.
+            Until(host, () => Books().Any() && Resolve<SchoolbagPageViewModel>().IsAutorized);
         }
 
         public static List<BookItemViewModel> Books() =>

@@ -8,6 +8,7 @@ using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views;
 using Mivovan.Forms.Core.Views.Pages;
 using Mivovan.Stubs.Android;
+using Mivovan.Tests.AppRuns;
 using Mivovan.ViewModels.PageViewModel;
 using Xamarin.Forms;
 using Xunit;
@@ -18,8 +19,10 @@ namespace Mivovan.Tests.Droid
     /// The app started as Android starts it: MainActivity on a fresh data folder, with 005's Setup.
     /// </summary>
     [Collection("App")]
-    public class AppStartTests
+    public class AppStartTests : IDisposable
     {
+        public void Dispose() => AppRun.EndProcess();
+
         private static string NewDataFolder() =>
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mivovan-droid-" + Guid.NewGuid())).FullName;
 
@@ -35,7 +38,7 @@ namespace Mivovan.Tests.Droid
         [Fact]
         public void StartShowsSchoolBagPageSignedOut()
         {
-            using var host = AndroidHost.Launch<MainActivity>(NewDataFolder());
+            using var host = AppRun.Launch(NewDataFolder());
 
             var page = Assert.IsType<SchoolbagPage>(WaitForContent(host));
             Assert.Same(AppContainer.Container.Resolve<SchoolbagPageViewModel>(), host.Invoke(() => page.BindingContext));
@@ -46,7 +49,7 @@ namespace Mivovan.Tests.Droid
         [Fact]
         public void BackOnFirstPageClosesApp()
         {
-            using var host = AndroidHost.Launch<MainActivity>(NewDataFolder());
+            using var host = AppRun.Launch(NewDataFolder());
             WaitForContent(host);
 
             host.Back();

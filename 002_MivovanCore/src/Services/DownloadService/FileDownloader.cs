@@ -158,7 +158,9 @@ namespace Mivovan.Core.Services.DownloadService
                     {
                         handler.MaxRequestContentBufferSize = MAX_REQUEST_BUFFER_SIZE;
 
-                        // Carries the stored session cookie into this request.
+                        // Carries the stored session cookie into this request. Parallel downloads
+                        // share the list, so it is read and changed under its lock.
+                        lock (BookUtilities.DownloadCookies)
                         foreach (var o in BookUtilities.DownloadCookies)
                         {
                             if (o.Name == "unisession")
@@ -190,7 +192,9 @@ namespace Mivovan.Core.Services.DownloadService
 
                                     _logger.Debug(response.RequestMessage.RequestUri.AbsoluteUri);
                                     // Keeps whichever session cookie expires later and saves it to
-                                    // settings, so the session survives across runs.
+                                    // settings, so the session survives across runs. One download
+                                    // at a time: a save that meets another fails and resets the settings.
+                                    lock (BookUtilities.DownloadCookies)
                                     foreach (Cookie item in cookies)
                                     {
                                         if (item.Name == "unisession")
