@@ -109,8 +109,16 @@ namespace Mivovan.Tests.AppRuns
         {
             var web = OpenSignIn(host);
             Redirect(host, web, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
-            // The bag reloads on the sign-in; it is over once the page shows the user signed in.
-            Until(host, () => Books().Any() && Resolve<SchoolbagPageViewModel>().IsAutorized);
+            // The bag reloads on the sign-in and again when the sign-in page goes back to it: the user
+            // goes on once the page shows the user signed in and its loading spinner has been still a second.
+            var bag = Resolve<SchoolbagPageViewModel>();
+            var still = DateTime.Now;
+            Until(host, () =>
+            {
+                if (bag.WaiterEnable || !bag.IsAutorized || !Books().Any())
+                    still = DateTime.Now;
+                return DateTime.Now - still > TimeSpan.FromSeconds(1);
+            });
         }
 
         public static List<BookItemViewModel> Books() =>
@@ -209,8 +217,7 @@ namespace Mivovan.Tests.AppRuns
                 AppRun.Until(host, () => (entry = AppRun.Find<CrossEntry>(host.CurrentPage).SingleOrDefault()) != null);
                 host.Invoke(() => entry.Text = "120504");
                 host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchNumCommand).Command.Execute(null));
-                AppRun.Until(host, () => AppRun.Books().Count == 1);
-                Assert.Equal("Биология. 7 класс", AppRun.Books()[0].Title);
+                AppRun.Until(host, () => AppRun.Books().Select(b => b.Title).SequenceEqual(new[] { "Биология. 7 класс" }));
 
                 host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchClearCommand).Command.Execute(null));
                 AppRun.Until(host, () => AppRun.Books().Count == 3);
