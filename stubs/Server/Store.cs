@@ -197,6 +197,10 @@ namespace Mivovan.Stubs.Server
                             using (var entry = archive.CreateEntry(name).Open())
                                 entry.Write(bytes, 0, bytes.Length);
                         }
+                        // A textbook's pictures and audio make it a few megabytes (the app offers a
+                        // download from the card only from 2 MB on); these stand in for them.
+                        using (var media = archive.CreateEntry("media.bin", CompressionLevel.NoCompression).Open())
+                            media.Write(new byte[2 << 20], 0, 2 << 20);
                     }
                     book.Zip = zip.ToArray();
                 }

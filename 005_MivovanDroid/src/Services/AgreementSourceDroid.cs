@@ -3,10 +3,13 @@ using Mivovan.Core.Services.Settings;
 namespace Mivovan.Droid.Services
 {
     /// <summary>
-    /// The user agreement's location on Android; none is known to the app, so the default (empty)
-    /// path of AgreementSource stands.
+    /// The user agreement ships as an asset of the app.
     /// </summary>
     public class AgreementSourceDroid : AgreementSource
     {
+        public override string SourcePath()
+        {
+            return "file:///android_asset/agreement.html";
+        }
     }
 }

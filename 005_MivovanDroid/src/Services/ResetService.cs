@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using Android.Webkit;
+using ICSharpCode.SharpZipLib.Zip;
+using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services;
 using Mivovan.Core.Services.Helper;
 
@@ -10,6 +13,13 @@ namespace Mivovan.Droid.Services
     /// </summary>
     public class ResetService : IResetService
     {
+        private readonly ILogger _logger;
+
+        public ResetService(ILogger logger)
+        {
+            _logger = logger;
+        }
+
         /// <summary>
         /// The school bag loads the covers again once they are gone.
         /// </summary>
@@ -35,10 +45,19 @@ namespace Mivovan.Droid.Services
         }
 
         /// <summary>
-        /// Logger writes to logcat only, which the system keeps; the app holds no log file to pack.
+        /// Logger writes to logcat, so the package is the app's logcat output, zipped in the
+        /// external storage under the date and time it was made.
         /// </summary>
         public void MakeLogPackage()
         {
+            var path = Path.Combine(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath, $"logs_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}.zip");
+            var logcat = Java.Lang.Runtime.GetRuntime().Exec("logcat -d");
+            using (var zip = new ZipOutputStream(File.Create(path)))
+            {
+                zip.PutNextEntry(new ZipEntry("logcat.txt"));
+                logcat.InputStream.CopyTo(zip);
+            }
+            _logger.Info($"Архив с логами: {path}");
         }
 
         private static void DeleteFolder(string path)

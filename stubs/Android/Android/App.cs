@@ -37,20 +37,30 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
-        /// <summary>Landscape turns the device's screen; Sensor follows the device, which stands upright.</summary>
+        /// <summary>Landscape or Portrait holds the screen so; otherwise it follows the device.</summary>
         public ScreenOrientation RequestedOrientation
         {
             get => _requestedOrientation;
             set
             {
                 _requestedOrientation = value;
-                var wanted = value == ScreenOrientation.Landscape ? Orientation.Landscape : Orientation.Portrait;
-                if (DeviceState.Resources.Configuration.Orientation == wanted)
-                    return;
-                DeviceState.Rotate(wanted);
-                // ConfigurationChanges on the activity says it handles rotation itself.
-                RunOnUiThread(() => OnConfigurationChanged(DeviceState.Resources.Configuration));
+                ApplyOrientation();
             }
+        }
+
+        /// <summary>Turns the screen to the orientation the app asks for, else to the device's.</summary>
+        internal void ApplyOrientation()
+        {
+            var wanted = _requestedOrientation == ScreenOrientation.Landscape ? Orientation.Landscape
+                : _requestedOrientation == ScreenOrientation.Portrait ? Orientation.Portrait
+                : DeviceState.DeviceOrientation;
+            if (DeviceState.Resources.Configuration.Orientation == wanted)
+                return;
+            DeviceState.Rotate(wanted);
+            // The window takes the turned screen.
+            Window.DecorView.Layout(0, 0, DeviceState.Resources.DisplayMetrics.WidthPixels, DeviceState.Resources.DisplayMetrics.HeightPixels);
+            // ConfigurationChanges on the activity says it handles rotation itself.
+            RunOnUiThread(() => OnConfigurationChanged(DeviceState.Resources.Configuration));
         }
 
         public void Finish()
@@ -124,6 +134,9 @@ namespace Android.App
         public static string DataFolder = DefaultDataFolder();
 
         public static string PackageName = "mivovan.droid";
+
+        /// <summary>How the user holds the device.</summary>
+        public static Orientation DeviceOrientation = Orientation.Portrait;
 
         /// <summary>Where Resources looks for the app's generated Resource class.</summary>
         public static System.Reflection.Assembly AppAssembly;

@@ -69,15 +69,6 @@ namespace Android.OS
         private readonly LinkedList<Message> _messages = new LinkedList<Message>();
         private bool _quitting;
 
-        /// <summary>True while a message is running or one is due within the given time.</summary>
-        public bool HasWorkWithin(long millis)
-        {
-            lock (_messages)
-                return Dispatching || (_messages.First != null && _messages.First.Value.When <= SystemClock.UptimeMillis() + millis);
-        }
-
-        public bool Dispatching { get; set; }
-
         public bool Enqueue(Message msg, long when)
         {
             lock (_messages)
@@ -188,9 +179,7 @@ namespace Android.OS
                 var msg = me.Queue.Next();
                 if (msg == null)
                     return;
-                me.Queue.Dispatching = true;
-                try { msg.Target.DispatchMessage(msg); }
-                finally { me.Queue.Dispatching = false; }
+                msg.Target.DispatchMessage(msg);
             }
         }
 

@@ -160,12 +160,8 @@ namespace Xamarin.Forms
         private Timer _timer;
         private int _pending;
 
-        /// <summary>True while an animation runs.</summary>
-        internal static bool IsRunning { get; private set; }
-
         protected override void EnableTimer()
         {
-            IsRunning = true;
             _timer?.Dispose();
             _timer = new Timer(_ =>
             {
@@ -182,7 +178,6 @@ namespace Xamarin.Forms
 
         protected override void DisableTimer()
         {
-            IsRunning = false;
             _timer?.Dispose();
             _timer = null;
         }

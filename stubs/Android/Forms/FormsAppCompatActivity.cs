@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts a
 // Forms Application. It makes the app current, shows its MainPage (Appearing while the activity is
 // in front, Disappearing when it leaves), passes the activity's life to the app (Start, Sleep,
-// Resume) and the back button to the page. There is no renderer: the page is shown as its element tree.
+// Resume) and the back button to the page. There is no renderer: the page is shown as its element
+// tree, each element marked as having its platform view (as a renderer would mark it, so Forms measures
+// and lays it out), laid out at the screen's size (again when the screen turns).
 using System.ComponentModel;
 
 namespace Xamarin.Forms.Platform.Android
@@ -38,8 +40,34 @@ namespace Xamarin.Forms.Platform.Android
             if (_resumed)
                 _shownPage?.SendDisappearing();
             _shownPage = page;
+            if (page != null)
+            {
+                EnablePlatform(page);
+                page.DescendantAdded += (sender, e) => EnablePlatform(e.Element);
+            }
             if (_resumed)
                 page?.SendAppearing();
+            LayoutPage();
+        }
+
+        private static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                EnablePlatform(child);
+        }
+
+        private void LayoutPage()
+        {
+            var metrics = Resources.DisplayMetrics;
+            _shownPage?.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
+        }
+
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            LayoutPage();
         }
 
         protected override void OnStart()

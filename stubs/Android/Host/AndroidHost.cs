@@ -1,9 +1,13 @@
 // Stand-in for Android starting an app (the system's ActivityThread): it makes the main thread with
 // its looper, creates the activity there and takes it through its life (OnCreate, OnStart, OnResume;
-// OnPause, OnStop, OnDestroy when it finishes), and passes the back button on. The looper runs until
-// the activity has finished; an exception thrown on the main thread ends the app, as a crash would.
-// Used by the launcher and by tests.
+// OnPause, OnStop, OnDestroy when it finishes), and passes the user's input on: the back button, a
+// finger on what the screen shows, the keyboard into a text field, a link inside a web page, the
+// device turned. The looper runs until the activity has finished; an exception thrown on the main
+// thread ends the app, as a crash would. Used by the launcher and by tests.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -48,6 +52,7 @@ namespace Mivovan.Stubs.Android
         {
             DeviceState.DataFolder = dataFolder ?? DeviceState.DefaultDataFolder();
             // A new start finds the device upright.
+            DeviceState.DeviceOrientation = global::Android.Content.Res.Orientation.Portrait;
             if (DeviceState.Resources.Configuration.Orientation != global::Android.Content.Res.Orientation.Portrait)
                 DeviceState.Rotate(global::Android.Content.Res.Orientation.Portrait);
             DeviceState.AppAssembly = typeof(TActivity).Assembly;
@@ -124,37 +129,6 @@ namespace Mivovan.Stubs.Android
 
         public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
-        /// <summary>
-        /// Waits until the main thread (its queue up to settleMs ahead, animations) and the thread
-        /// pool have had nothing to do for settleMs (or the app ended, or timeoutMs passed).
-        /// Returns false on timeout.
-        /// </summary>
-        public bool WaitForIdle(int settleMs = 300, int timeoutMs = 30000)
-        {
-            var deadline = System.Environment.TickCount64 + timeoutMs;
-            var idleSince = System.Environment.TickCount64;
-            while (!IsFinished)
-            {
-                var now = System.Environment.TickCount64;
-                if (_looper.Queue.HasWorkWithin(settleMs) || AndroidTicker.IsRunning || ThreadPoolBusy())
-                    idleSince = now;
-                else if (now - idleSince >= settleMs)
-                    return true;
-                if (now > deadline)
-                    return false;
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
-        private static bool ThreadPoolBusy()
-        {
-            ThreadPool.GetAvailableThreads(out var available, out _);
-            ThreadPool.GetMaxThreads(out var max, out _);
-            var busy = max - available - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
-            return busy > 0 || ThreadPool.PendingWorkItemCount > 0;
-        }
-
         /// <summary>The page on screen: the top modal page, else the shown main page.</summary>
         public Page CurrentPage => Invoke(() =>
         {
@@ -167,18 +141,174 @@ namespace Mivovan.Stubs.Android
         public string Screen() => Invoke(() => ScreenPrinter.Print(CurrentPage));
 
         /// <summary>The back button. An exception it causes crashes the app, as on a device.</summary>
-        public void Back()
+        public void Back() => Post(() => Activity.OnBackPressed());
+
+        /// <summary>
+        /// Runs the user's input on the main thread and returns once it has run. An exception it
+        /// causes crashes the app, as on a device.
+        /// </summary>
+        private void Post(Action input)
         {
             var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             if (IsFinished || !new Handler(_looper).Post(() =>
             {
-                try { Activity.OnBackPressed(); }
+                try { input(); }
                 finally { done.TrySetResult(true); }
             }))
             {
                 throw new InvalidOperationException("The app has ended.");
             }
             Task.WaitAny(done.Task, _ended.Task);
+        }
+
+        /// <summary>
+        /// Waits until what the screen shows has settled: the same for a second and a half (a
+        /// loading spinner keeps turning, so the app need not go idle), at most timeoutMs.
+        /// </summary>
+        public void Settle(int timeoutMs = 15000)
+        {
+            var deadline = System.Environment.TickCount64 + timeoutMs;
+            string screen = null;
+            var sameSince = System.Environment.TickCount64;
+            while (!IsFinished && System.Environment.TickCount64 < deadline)
+            {
+                string now;
+                try { now = Screen(); }
+                catch (InvalidOperationException) { return; }
+                if (now != screen)
+                {
+                    screen = now;
+                    sameSince = System.Environment.TickCount64;
+                }
+                else if (System.Environment.TickCount64 - sameSince >= 1500)
+                {
+                    return;
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        /// <summary>
+        /// A finger on the element that shows the text (an exact match first, else one that
+        /// contains it; of several, the one on top, printed last; "N:TEXT" takes the Nth): it
+        /// reaches the first that takes a tap, from that element up (in a grid, a sibling in the
+        /// same cell lies beneath it): a button, a tap gesture, a switch or a check box. Returns
+        /// false when nothing there takes it.
+        /// </summary>
+        public bool Tap(string text)
+        {
+            var tap = Invoke(() =>
+            {
+                for (var element = Shown(text, null); element != null; element = element.Parent)
+                {
+                    var action = TapAction(element);
+                    // A sibling laid over this one in the same cell of a grid: the touch goes on to it.
+                    if (action == null && element.Parent is Grid grid && element is View view)
+                    {
+                        action = grid.Children.Take(grid.Children.IndexOf(view)).Reverse()
+                            .Where(c => c.IsVisible && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view))
+                            .Select(TapAction).FirstOrDefault(a => a != null);
+                    }
+                    if (action != null)
+                        return action;
+                }
+                return null;
+            });
+            if (tap != null)
+                Post(tap);
+            return tap != null;
+        }
+
+        /// <summary>What a tap on the element itself does, or null when it takes none.</summary>
+        private static Action TapAction(Element element)
+        {
+            for (var e = element; e != null; e = e.Parent)
+            {
+                if (e is VisualElement v && v.InputTransparent)
+                    return null;
+            }
+            var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired == 1).ToList();
+            if (element is VisualElement visual && !visual.IsEnabled && (taps?.Count > 0 || element is Button || element is Switch || element is CheckBox))
+                return () => { };
+            switch (element)
+            {
+                case Button button:
+                    return () =>
+                    {
+                        ((IButtonController)button).SendPressed();
+                        ((IButtonController)button).SendReleased();
+                        ((IButtonController)button).SendClicked();
+                    };
+                case Switch toggle:
+                    return () => toggle.IsToggled = !toggle.IsToggled;
+                case CheckBox box:
+                    return () => box.IsChecked = !box.IsChecked;
+            }
+            if (taps?.Count > 0)
+                return () => taps.ForEach(t => t.SendTapped((View)element));
+            return null;
+        }
+
+        /// <summary>
+        /// The keyboard: the text field whose placeholder or text is the label, or else the first
+        /// that follows the line showing the label, gets the value, then the enter key.
+        /// </summary>
+        public void Type(string label, string value)
+        {
+            var field = Invoke(() =>
+            {
+                var lines = ScreenPrinter.Lines(CurrentPage);
+                var fields = lines.Where(l => l.Element is InputView).ToList();
+                var named = fields.FirstOrDefault(l => l.Texts.Contains(label));
+                if (named != null)
+                    return (InputView)named.Element;
+                var line = lines.IndexOf(lines.Single(l => l.Element == Shown(label, lines)));
+                return (InputView)(lines.Skip(line + 1).FirstOrDefault(l => l.Element is InputView)?.Element
+                    ?? throw new ArgumentException("No text field follows \"" + label + "\"."));
+            });
+            Post(() =>
+            {
+                ((IElementController)field).SetValueFromRenderer(InputView.TextProperty, value);
+                (field as Entry)?.SendCompleted();
+                (field as Editor)?.SendCompleted();
+            });
+        }
+
+        /// <summary>
+        /// A link inside the page of the web view on screen: the web view element decides, as its
+        /// web view client asks it (ShouldCancelNavigatingToUrlEvent), whether the link loads in place
+        /// or goes to its view model.
+        /// </summary>
+        public void Open(string url)
+        {
+            var web = Invoke(() => ScreenPrinter.Lines(CurrentPage).LastOrDefault(l => l.Element is WebView)?.Element
+                ?? throw new ArgumentException("No web view on screen."));
+            var decide = web.GetType().GetMethod("ShouldCancelNavigatingToUrlEvent", new[] { typeof(string) })
+                ?? throw new ArgumentException("The web view on screen takes no links.");
+            Post(() => decide.Invoke(web, BindingFlags.DoNotWrapExceptions, null, new object[] { url }, null));
+        }
+
+        /// <summary>The device turned: the screen follows unless the app holds it in one orientation.</summary>
+        public void Rotate(global::Android.Content.Res.Orientation orientation)
+        {
+            DeviceState.DeviceOrientation = orientation;
+            Post(() => Activity.ApplyOrientation());
+        }
+
+        /// <summary>The element on screen that shows the text (see Tap).</summary>
+        private Element Shown(string text, List<ScreenPrinter.Line> lines)
+        {
+            lines = lines ?? ScreenPrinter.Lines(CurrentPage);
+            var colon = text.IndexOf(':');
+            var nth = colon > 0 && int.TryParse(text.Substring(0, colon), out var n) && n > 0 ? n : 0;
+            if (nth > 0)
+                text = text.Substring(colon + 1);
+            var shown = lines.Where(l => l.Texts.Contains(text)).ToList();
+            if (shown.Count == 0)
+                shown = lines.Where(l => l.Texts.Any(t => t.Contains(text))).ToList();
+            if (shown.Count == 0 || nth > shown.Count)
+                throw new ArgumentException("Nothing on screen shows \"" + text + "\"" + (nth > 0 ? " " + nth + " times." : "."));
+            return shown[nth > 0 ? nth - 1 : shown.Count - 1].Element;
         }
 
         /// <summary>Closes the app (its activity finishes) and waits for the end.</summary>

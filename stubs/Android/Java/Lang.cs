@@ -1,6 +1,9 @@
 // Stand-in for the Java.Lang binding of Mono.Android (java.lang.Object, Class, String, Runnable,
-// CharSequence): plain managed objects, there is no Java VM here.
+// CharSequence, Runtime.Exec): plain managed objects, there is no Java VM here. The only program
+// Runtime.Exec runs is "logcat -d", answered from Android.Util.Log's buffer.
 using System;
+using System.IO;
+using System.Text;
 using Android.Runtime;
 
 namespace Java.Lang
@@ -72,5 +75,27 @@ namespace Java.Lang
         public Runnable(Action action) { _action = action; }
 
         public virtual void Run() => _action?.Invoke();
+    }
+
+    public sealed class Runtime : Object
+    {
+        private static readonly Runtime s_runtime = new Runtime();
+
+        public static Runtime GetRuntime() => s_runtime;
+
+        public Process Exec(string command)
+        {
+            if (command.Trim() != "logcat -d")
+                throw new IOException("Cannot run program \"" + command + "\"");
+            return new Process(Encoding.UTF8.GetBytes(Android.Util.Log.Dump()));
+        }
+    }
+
+    public class Process : Object
+    {
+        internal Process(byte[] output) { InputStream = new MemoryStream(output, false); }
+
+        /// <summary>The program's standard output.</summary>
+        public Stream InputStream { get; }
     }
 }

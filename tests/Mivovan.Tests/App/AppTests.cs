@@ -154,8 +154,10 @@ namespace Mivovan.Tests.AppRuns
                     AppRun.Redirect(host, web, "code=code-101&state=" + state);
                     AppRun.Until(host, () => AppRun.Books().Any());
                     Assert.Equal("token-101", auth.GetToken().AcсessToken);
-                    Assert.Contains("\"Анна\"", host.Screen());
-                    Assert.Equal(AppRun.Titles(store, "101"), AppRun.Books().Select(b => b.Title));
+                    // The toolbar shows the name, and the bag its books, once the sign-in page has gone
+                    // back to the bag (which reloads it).
+                    AppRun.Until(host, () => host.Screen().Contains("\"Анна\"") &&
+                        AppRun.Books().Select(b => b.Title).SequenceEqual(AppRun.Titles(store, "101")));
 
                     host.Invoke(() => AppRun.Resolve<UserMenuPageViewModel>().GoToLogoutCommand.Execute(null));
                     AppRun.Until(host, () => !AppRun.Resolve<SchoolbagPageViewModel>().IsAutorized);

@@ -116,6 +116,52 @@ namespace Mivovan.Tests.AppRuns
         }
 
         [Fact]
+        public async Task AgreementPageShowsTheAgreementAssetFromItsAddress()
+        {
+            var (server, _, data) = await AppRun.StartServer();
+            using (var host = AppRun.Launch(data))
+            {
+                var page = OpenSettings(host);
+                Tap(host, host.Invoke(() => Button(page, "Пользовательское соглашение")));
+
+                string url = null;
+                AppRun.Until(host, () => Content(host) is AgreementViewerPage agreement &&
+                    (url = (AppRun.Find<WebViewControl>(agreement).Single().Source as UrlWebViewSource)?.Url) != null);
+                Assert.StartsWith("file:///android_asset/", url);
+                Assert.Contains(url, host.Screen());
+                // Android's web view serves such an address from the app's assets.
+                using (var asset = new StreamReader(Android.App.Application.Context.Assets.Open(url.Substring("file:///android_asset/".Length))))
+                    Assert.Contains("<h1>Пользовательское соглашение</h1>", asset.ReadToEnd());
+            }
+            await server.DisposeAsync();
+        }
+
+        [Fact]
+        public async Task SupportReportThroughItsDialogZipsTheLogInTheExternalStorage()
+        {
+            var (server, _, data) = await AppRun.StartServer();
+            using (var host = AppRun.Launch(data))
+            {
+                var page = OpenSettings(host);
+                Tap(host, host.Invoke(() => Button(page, "Отправить отчёт в техподдержку")));
+                AppRun.Until(host, () => Shows<DialogModalPage>(host));
+                Tap(host, host.Invoke(() => Modal(host).ItemContent.FindByName<FlatButton>("OkButton")));
+                AppRun.Until(host, () => !Modal(host).IsVisible);
+
+                var zip = Assert.Single(Directory.GetFiles(Path.Combine(data, "sdcard"), "*.zip"));
+                using (var archive = System.IO.Compression.ZipFile.OpenRead(zip))
+                using (var log = new StreamReader(archive.Entries.Single().Open()))
+                {
+                    var text = log.ReadToEnd();
+                    Assert.Contains("I/AppMetrica: event open_schoolbag", text);
+                    Assert.Contains("I/Info: ", text);
+                    Assert.Contains("Запущена процедура формирования архива с логами", text);
+                }
+            }
+            await server.DisposeAsync();
+        }
+
+        [Fact]
         public async Task BackClosesTheOpenModalBeforeItClosesTheApp()
         {
             var (server, _, data) = await AppRun.StartServer();
