@@ -109,8 +109,15 @@ namespace Mivovan.Tests.AppRuns
         {
             var web = OpenSignIn(host);
             Redirect(host, web, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
-            // The bag reloads on the sign-in and again when the sign-in page goes back to it: the user
-            // goes on once the page shows the user signed in and its loading spinner has been still a second.
+            BagSettled(host);
+        }
+
+        /// <summary>
+        /// The bag reloads on the sign-in and again when the sign-in page goes back to it: the user
+        /// goes on once the page shows the user signed in and its loading spinner has been still a second.
+        /// </summary>
+        public static void BagSettled(AndroidHost host)
+        {
             var bag = Resolve<SchoolbagPageViewModel>();
             var still = DateTime.Now;
             Until(host, () =>
@@ -152,12 +159,10 @@ namespace Mivovan.Tests.AppRuns
                     Assert.False(host.IsFinished);
 
                     AppRun.Redirect(host, web, "code=code-101&state=" + state);
-                    AppRun.Until(host, () => AppRun.Books().Any());
+                    AppRun.BagSettled(host);
                     Assert.Equal("token-101", auth.GetToken().AcсessToken);
-                    // The toolbar shows the name, and the bag its books, once the sign-in page has gone
-                    // back to the bag (which reloads it).
-                    AppRun.Until(host, () => host.Screen().Contains("\"Анна\"") &&
-                        AppRun.Books().Select(b => b.Title).SequenceEqual(AppRun.Titles(store, "101")));
+                    AppRun.Until(host, () => host.Screen().Contains("\"Анна\""));
+                    Assert.Equal(AppRun.Titles(store, "101"), AppRun.Books().Select(b => b.Title));
 
                     host.Invoke(() => AppRun.Resolve<UserMenuPageViewModel>().GoToLogoutCommand.Execute(null));
                     AppRun.Until(host, () => !AppRun.Resolve<SchoolbagPageViewModel>().IsAutorized);

@@ -116,11 +116,13 @@ namespace Mivovan.Core.Services.Auth
             // Log text kept in Russian, as the log readers expect.
             _logger.Info("Пользователь вышел из аккаунта");
 
-            _token = null;
-
             _oauthService.ClearSession();
 
             _repository.AuthEntityRepository.DeleteAll();
+
+            // Cleared only once the stored token is gone: GetToken answers from this cache until then,
+            // and afterwards finds nothing in the database to cache again.
+            _token = null;
 
             // Runs while UserId still holds the old user, so that user's books are detached;
             // UserId itself is not cleared.
