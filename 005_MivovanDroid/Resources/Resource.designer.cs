@@ -7,12 +7,13 @@ namespace Mivovan.Droid
     {
         public partial class Drawable
         {
-            public const int cell_background = 2130837504;
-            public const int ic_launcher = 2130837505;
-            public const int record_download = 2130837506;
-            public const int record_downloading = 2130837507;
-            public const int record_favorite = 2130837508;
-            public const int record_play = 2130837509;
+            public const int book_loading = 2130837504;
+            public const int cell_background = 2130837505;
+            public const int ic_launcher = 2130837506;
+            public const int record_download = 2130837507;
+            public const int record_downloading = 2130837508;
+            public const int record_favorite = 2130837509;
+            public const int record_play = 2130837510;
         }
 
         public partial class Id

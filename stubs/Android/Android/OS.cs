@@ -139,6 +139,12 @@ namespace Android.OS
                 Monitor.PulseAll(_messages);
             }
         }
+
+        public void Reopen()
+        {
+            lock (_messages)
+                _quitting = false;
+        }
     }
 
     public sealed class Looper : Java.Lang.Object
@@ -147,26 +153,24 @@ namespace Android.OS
         private static Looper s_mainLooper;
 
         internal readonly MessageQueue Queue = new MessageQueue();
-        internal readonly Thread Thread;
 
-        private Looper(Thread thread) { Thread = thread; }
+        private Looper() { }
 
         public static Looper MainLooper => s_mainLooper;
 
         public static Looper MyLooper() => t_looper;
 
-        internal static void Prepare()
+        /// <summary>
+        /// Makes this thread's looper the main one; awaits on it continue on it, as in Xamarin.Android.
+        /// A process has one main looper: an app started again in the same process (as tests do)
+        /// loops the same one, so handlers the app keeps in static fields still reach it.
+        /// </summary>
+        internal static void PrepareMainLooper()
         {
             if (t_looper != null)
                 throw new InvalidOperationException("Only one Looper may be created per thread");
-            t_looper = new Looper(Thread.CurrentThread);
-        }
-
-        /// <summary>Makes this thread's looper the main one; awaits on it continue on it, as in Xamarin.Android.</summary>
-        internal static void PrepareMainLooper()
-        {
-            Prepare();
-            s_mainLooper = t_looper;
+            s_mainLooper?.Queue.Reopen();
+            t_looper = s_mainLooper = s_mainLooper ?? new Looper();
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(t_looper));
         }
 

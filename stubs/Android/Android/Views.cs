@@ -1,5 +1,6 @@
-// Stand-in for Android.Views (Mono.Android): View and ViewGroup as a plain tree (no drawing, no
-// touch dispatch), Window with its decor view, measure specs, key/motion events and action modes.
+// Stand-in for Android.Views (Mono.Android): View and ViewGroup as a plain tree (no drawing; a touch
+// given to a view goes to its touch listeners), Window with its decor view, measure specs, key/motion
+// events and action modes.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -44,6 +45,13 @@ namespace Android.Views
     {
         Primary = 0,
         Floating = 1,
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
     }
 
     public enum KeyEventActions
@@ -105,6 +113,8 @@ namespace Android.Views
 
         internal ViewGroup Parent { get; set; }
 
+        internal void RemoveFromParent() => Parent?.RemoveView(this);
+
         internal Window AttachedWindow => (RootView as DecorView)?.Window;
 
         public View RootView
@@ -134,6 +144,23 @@ namespace Android.Views
         }
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public event EventHandler<TouchEventArgs> Touch;
+
+        /// <summary>A touch on this view: its touch listeners take it first, else the view itself.</summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (Touch != null)
+            {
+                var args = new TouchEventArgs(true, e);
+                Touch(this, args);
+                if (args.Handled)
+                    return true;
+            }
+            return OnTouchEvent(e);
+        }
+
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         public static int GenerateViewId() => Interlocked.Increment(ref s_nextId);
 
@@ -201,6 +228,19 @@ namespace Android.Views
         public virtual ActionMode StartActionMode(ActionMode.ICallback callback, [GeneratedEnum] ActionModeType type) =>
             Parent?.StartActionModeForChild(this, callback, type);
 
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e)
+            {
+                Handled = handled;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public MotionEvent Event { get; }
+        }
+
         public class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
@@ -228,12 +268,20 @@ namespace Android.Views
 
         protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        internal IReadOnlyList<View> Children => _children;
+
         public void AddView(View child)
         {
             child.Parent = this;
             _children.Add(child);
             if (AttachedWindow != null)
                 child.DispatchAttachedToWindow();
+        }
+
+        public void RemoveView(View child)
+        {
+            if (_children.Remove(child))
+                child.Parent = null;
         }
 
         public void SetClipToPadding(bool clipToPadding) { }
@@ -336,11 +384,14 @@ namespace Android.Views
         private readonly float _x;
         private readonly float _y;
 
-        internal MotionEvent(float x, float y)
+        internal MotionEvent(MotionEventActions action, float x, float y)
         {
+            Action = action;
             _x = x;
             _y = y;
         }
+
+        public MotionEventActions Action { get; }
 
         public float GetX() => _x;
 

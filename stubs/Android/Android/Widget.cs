@@ -1,5 +1,5 @@
 // Stand-in for Android.Widget (Mono.Android): ImageView, TextView/EditText and RelativeLayout as
-// plain views that keep what is set on them; nothing is drawn.
+// plain views that keep what is set on them (a text view measures its text by estimate); nothing is drawn.
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -51,6 +51,22 @@ namespace Android.Widget
         public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString() ?? "";
 
         public void SetHintTextColor(Color color) => HintTextColor = color;
+
+        /// <summary>Nothing is drawn: the text's size is estimated from its length and text size, wrapped to the width it may take.</summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var density = Resources.DisplayMetrics.Density;
+            var width = (int)Math.Ceiling(Math.Max(1, Text.Length) * TextSize * 0.55 * density) + PaddingLeft + PaddingRight;
+            if (MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.Exactly ||
+                MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.AtMost && width > MeasureSpec.GetSize(widthMeasureSpec))
+                width = MeasureSpec.GetSize(widthMeasureSpec);
+            var lines = (int)Math.Ceiling(Math.Max(1, Text.Length) * TextSize * 0.55 * density / Math.Max(1, width - PaddingLeft - PaddingRight));
+            var height = (int)Math.Ceiling(lines * TextSize * 1.2 * density) + PaddingTop + PaddingBottom;
+            if (MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.Exactly ||
+                MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.AtMost && height > MeasureSpec.GetSize(heightMeasureSpec))
+                height = MeasureSpec.GetSize(heightMeasureSpec);
+            SetMeasuredDimension(width, height);
+        }
 
         public enum BufferType
         {

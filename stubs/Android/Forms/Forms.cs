@@ -39,7 +39,8 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, AndroidSystemResourcesProvider>();
             if (!s_renderersRegistered)
             {
-                // Picks up the app's [assembly: ExportRenderer] lines, as on Android.
+                // Picks up the app's [assembly: ExportRenderer] lines, as on Android, and its
+                // [assembly: ExportEffect] lines under its ResolutionGroupName.
                 Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
                 s_renderersRegistered = true;
             }

@@ -1,9 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: the activity that hosts a
 // Forms Application. It makes the app current, shows its MainPage (Appearing while the activity is
 // in front, Disappearing when it leaves), passes the activity's life to the app (Start, Sleep,
-// Resume) and the back button to the page. There is no renderer: the page is shown as its element
-// tree, each element marked as having its platform view (as a renderer would mark it, so Forms measures
-// and lays it out), laid out at the screen's size (again when the screen turns).
+// Resume) and the back button to the page. The page gets its renderer in the window, which gives each
+// of its elements theirs, and is laid out at the screen's size (again when the screen turns).
 using System.ComponentModel;
 
 namespace Xamarin.Forms.Platform.Android
@@ -39,23 +38,18 @@ namespace Xamarin.Forms.Platform.Android
                 return;
             if (_resumed)
                 _shownPage?.SendDisappearing();
+            if (_shownPage != null)
+                Platform.GetRenderer(_shownPage)?.Dispose();
             _shownPage = page;
             if (page != null)
             {
-                EnablePlatform(page);
-                page.DescendantAdded += (sender, e) => EnablePlatform(e.Element);
+                var renderer = Platform.CreateRendererWithContext(page, this);
+                Platform.SetRenderer(page, renderer);
+                ((global::Android.Views.ViewGroup)Window.DecorView).AddView(renderer.ViewGroup);
             }
             if (_resumed)
                 page?.SendAppearing();
             LayoutPage();
-        }
-
-        private static void EnablePlatform(Element element)
-        {
-            if (element is VisualElement visual)
-                visual.IsPlatformEnabled = true;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-                EnablePlatform(child);
         }
 
         private void LayoutPage()

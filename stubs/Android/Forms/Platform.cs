@@ -1,7 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android.Platform's renderer lookup: the renderer attached to
-// an element, and a new one for an element (the one registered with [assembly: ExportRenderer] for
-// its type, else a plain default), given the element. This is how a renderer is made on demand
-// (005's GetOrCreateRenderer); nothing here makes renderers by itself.
+// an element (an element with one has its platform view, so Forms measures and lays it out), and a
+// new one for an element (the one registered with [assembly: ExportRenderer] for its type, else a
+// plain default), given the element.
 using AContext = global::Android.Content.Context;
 
 namespace Xamarin.Forms.Platform.Android
@@ -9,7 +9,8 @@ namespace Xamarin.Forms.Platform.Android
     public static class Platform
     {
         private static readonly BindableProperty RendererProperty =
-            BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), default(IVisualElementRenderer));
+            BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), default(IVisualElementRenderer),
+                propertyChanged: (bindable, oldValue, newValue) => ((VisualElement)bindable).IsPlatformEnabled = newValue != null);
 
         public static IVisualElementRenderer GetRenderer(VisualElement bindable) =>
             (IVisualElementRenderer)bindable.GetValue(RendererProperty);

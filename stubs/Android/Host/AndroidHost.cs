@@ -14,6 +14,8 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
 using Android.Util;
+using MotionEvent = Android.Views.MotionEvent;
+using MotionEventActions = Android.Views.MotionEventActions;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -162,8 +164,9 @@ namespace Mivovan.Stubs.Android
         }
 
         /// <summary>
-        /// Waits until what the screen shows has settled: the same for a second and a half (a
-        /// loading spinner keeps turning, so the app need not go idle), at most timeoutMs.
+        /// Waits until what the screen shows has settled: the same for two and a half seconds (a
+        /// loading spinner keeps turning, so the app need not go idle; 005's grid holds its cells
+        /// back for two seconds after its layout changes), at most timeoutMs.
         /// </summary>
         public void Settle(int timeoutMs = 15000)
         {
@@ -180,7 +183,7 @@ namespace Mivovan.Stubs.Android
                     screen = now;
                     sameSince = System.Environment.TickCount64;
                 }
-                else if (System.Environment.TickCount64 - sameSince >= 1500)
+                else if (System.Environment.TickCount64 - sameSince >= 2500)
                 {
                     return;
                 }
@@ -192,8 +195,8 @@ namespace Mivovan.Stubs.Android
         /// A finger on the element that shows the text (an exact match first, else one that
         /// contains it; of several, the one on top, printed last; "N:TEXT" takes the Nth): it
         /// reaches the first that takes a tap, from that element up (in a grid, a sibling in the
-        /// same cell lies beneath it): a button, a tap gesture, a switch or a check box. Returns
-        /// false when nothing there takes it.
+        /// same cell lies beneath it): a button, a tap gesture, a switch, a check box or a touch
+        /// effect. Returns false when nothing there takes it.
         /// </summary>
         public bool Tap(string text)
         {
@@ -228,7 +231,8 @@ namespace Mivovan.Stubs.Android
                     return null;
             }
             var taps = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired == 1).ToList();
-            if (element is VisualElement visual && !visual.IsEnabled && (taps?.Count > 0 || element is Button || element is Switch || element is CheckBox))
+            var touch = ScreenPrinter.AttachedEffect(element);
+            if (element is VisualElement visual && !visual.IsEnabled && (taps?.Count > 0 || touch != null || element is Button || element is Switch || element is CheckBox))
                 return () => { };
             switch (element)
             {
@@ -246,6 +250,16 @@ namespace Mivovan.Stubs.Android
             }
             if (taps?.Count > 0)
                 return () => taps.ForEach(t => t.SendTapped((View)element));
+            if (touch != null)
+            {
+                // A finger down and up in the middle of the view the touch effect listens on.
+                var view = touch.Control ?? touch.Container;
+                return () =>
+                {
+                    view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, view.Width / 2f, view.Height / 2f));
+                    view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, view.Width / 2f, view.Height / 2f));
+                };
+            }
             return null;
         }
 

@@ -1,23 +1,24 @@
 // Part of the Android stand-in host: with no renderer, "the screen" is told as text. Walks a page's
 // Forms element tree and writes one line per visible element that shows text (Text, Placeholder,
 // a page's Title), holds items (ItemsSource), an image (its file's name) or a web page (its address),
-// indented under the printed elements above it; what is hidden or slid beside the screen is left out. A grid of cells (005's GridView: ItemsSource and an ItemTemplate of cells) shows
-// each item as its cell, made from the template and bound to the item as 005's GridViewAdapter makes
-// them (FastGridCell.PrepareCell, then the item as BindingContext); a grid keeps its cells while it
-// holds their items, so a tap reaches the cell that was printed.
+// indented under the printed elements above it; what is hidden or slid beside the screen is left out.
+// Elements that an element's renderer shows in its native view without being its children (the cells
+// of a grid's list) follow its children.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using AView = global::Android.Views.View;
+using AViewGroup = global::Android.Views.ViewGroup;
 
 namespace Mivovan.Stubs.Android
 {
     public static class ScreenPrinter
     {
-        private static readonly ConditionalWeakTable<Element, Dictionary<object, Cell>> s_cells =
-            new ConditionalWeakTable<Element, Dictionary<object, Cell>>();
+        private static readonly System.Reflection.FieldInfo s_inner =
+            typeof(RoutingEffect).GetField("Inner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
         /// <summary>One printed line: the element and the texts it shows.</summary>
         internal sealed class Line
@@ -58,14 +59,17 @@ namespace Mivovan.Stubs.Android
             var description = Describe(element);
             if (description != null)
             {
-                var texts = new[] { Text(element), Placeholder(element), (element as Page)?.Title, Picture(element) };
+                var texts = new[] { Text(element), Placeholder(element), (element as Page)?.Title, Picture(element), description == "(touch)" ? description : null };
                 lines.Add(new Line { Element = element, Depth = depth, Description = description, Texts = texts.Where(t => !string.IsNullOrEmpty(t)).ToArray() });
                 depth++;
             }
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Walk(child, depth, lines);
-            foreach (var cell in Cells(element))
-                Walk(((ViewCell)cell).View, depth, lines);
+            if (element is VisualElement shown && Platform.GetRenderer(shown) is IVisualElementRenderer renderer)
+            {
+                foreach (var nested in Nested(renderer.ViewGroup, element))
+                    Walk(nested, depth, lines);
+            }
         }
 
         /// <summary>True when the element lies left or right of the screen (a side panel slid away).</summary>
@@ -80,34 +84,27 @@ namespace Mivovan.Stubs.Android
             return e is Page page && page.Width > 0 && (left + visual.Width <= 0 || left >= page.Width);
         }
 
-        /// <summary>The cells of a grid's items (none for other elements), made on first sight.</summary>
-        private static IEnumerable<Cell> Cells(Element element)
+        /// <summary>The elements whose renderers lie in the native view, other than the element's children.</summary>
+        private static IEnumerable<Element> Nested(AView view, Element element)
         {
-            var type = element.GetType();
-            if (!(type.GetProperty("ItemTemplate")?.GetValue(element) is DataTemplate template) ||
-                !(type.GetProperty("ItemsSource")?.GetValue(element) is IEnumerable items))
-                return Enumerable.Empty<Cell>();
-            var known = s_cells.GetOrCreateValue(element);
-            var cells = new Dictionary<object, Cell>();
-            foreach (var item in items)
+            foreach (var child in (view as AViewGroup)?.Children ?? new List<AView>())
             {
-                if (item == null || cells.ContainsKey(item))
-                    continue;
-                if (!known.TryGetValue(item, out var cell))
+                if (child is IVisualElementRenderer renderer)
                 {
-                    if (!(template.CreateContent() is ViewCell viewCell))
-                        return Enumerable.Empty<Cell>();
-                    cell = viewCell;
-                    cell.GetType().GetMethod("PrepareCell", System.Type.EmptyTypes)?.Invoke(cell, null);
-                    cell.BindingContext = item;
+                    if (renderer.Element != null && renderer.Element.Parent != element)
+                        yield return renderer.Element;
                 }
-                cells[item] = cell;
+                else
+                {
+                    foreach (var nested in Nested(child, element))
+                        yield return nested;
+                }
             }
-            known.Clear();
-            foreach (var pair in cells)
-                known[pair.Key] = pair.Value;
-            return cells.Values;
         }
+
+        /// <summary>The platform side of the element's first attached effect (routed by its id), or null.</summary>
+        internal static PlatformEffect AttachedEffect(Element element) =>
+            element.Effects.OfType<RoutingEffect>().Select(e => s_inner.GetValue(e)).OfType<PlatformEffect>().FirstOrDefault(e => e.Element != null);
 
         private static string Text(Element element) => element is Label label && label.FormattedText != null
             ? label.FormattedText.ToString()
@@ -135,6 +132,8 @@ namespace Mivovan.Stubs.Android
             var title = element is Page page ? page.Title : null;
             var address = ((element as WebView)?.Source as UrlWebViewSource)?.Url;
             var picture = Picture(element);
+            // An area that shows nothing of its own but takes a finger through a touch effect (a check box).
+            var touch = AttachedEffect(element) != null && text == null && picture == null ? "(touch)" : null;
             var parts = new[]
             {
                 text != null ? "\"" + text.Replace("\n", "\\n") + "\"" : null,
@@ -143,6 +142,7 @@ namespace Mivovan.Stubs.Android
                 !string.IsNullOrEmpty(title) ? "\"" + title + "\"" : null,
                 !string.IsNullOrEmpty(address) ? "(address " + address + ")" : null,
                 !string.IsNullOrEmpty(picture) ? "(image " + picture + ")" : null,
+                touch,
             }.Where(p => p != null).ToArray();
             return parts.Length == 0 ? null : string.Join(" ", parts);
         }

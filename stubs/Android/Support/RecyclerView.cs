@@ -1,7 +1,9 @@
 // Stand-in for Android.Support.V7.Widget (Xamarin.Android.Support.v7.RecyclerView): RecyclerView
-// with its adapter, layout manager, scroll listeners and decorations. Nothing lays out or scrolls
-// here, so no item view is created and no scroll event comes.
+// with its adapter, layout manager, scroll listeners and decorations. The list asks its adapter for
+// a holder for each item and binds it (again when the adapter's data changes) and lays the item views
+// out in the layout manager's columns; nothing scrolls here, so no scroll event comes.
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Views;
@@ -13,6 +15,7 @@ namespace Android.Support.V7.Widget
         public const int ScrollStateIdle = 0;
 
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
+        private readonly List<ViewHolder> _holders = new List<ViewHolder>();
         private LayoutManager _layout;
         private ItemAnimator _itemAnimator;
         private int _itemViewCacheSize = 2;
@@ -35,13 +38,56 @@ namespace Android.Support.V7.Widget
 
         public void SetItemAnimator(ItemAnimator animator) => _itemAnimator = animator;
 
-        public void SetAdapter(Adapter adapter) => CurrentAdapter = adapter;
+        public void SetAdapter(Adapter adapter)
+        {
+            if (CurrentAdapter != null)
+                CurrentAdapter.RecyclerView = null;
+            CurrentAdapter = adapter;
+            if (adapter != null)
+                adapter.RecyclerView = this;
+            Populate();
+        }
+
+        /// <summary>A holder for each of the adapter's items, bound to its position; the others leave.</summary>
+        private void Populate()
+        {
+            var count = CurrentAdapter?.ItemCount ?? 0;
+            for (; _holders.Count > count; _holders.RemoveAt(_holders.Count - 1))
+                RemoveView(_holders[_holders.Count - 1].ItemView);
+            for (var position = 0; position < count; position++)
+            {
+                if (position == _holders.Count)
+                {
+                    _holders.Add(CurrentAdapter.OnCreateViewHolder(this, 0));
+                    AddView(_holders[position].ItemView);
+                }
+                CurrentAdapter.OnBindViewHolder(_holders[position], position);
+            }
+            if (Width > 0)
+                OnLayout(true, 0, 0, Width, Height);
+        }
 
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
 
         public void SetItemViewCacheSize(int size) => _itemViewCacheSize = size;
 
-        protected override void OnLayout(bool changed, int l, int t, int r, int b) { }
+        /// <summary>Rows of the layout manager's span count, each as tall as its tallest item.</summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            var span = System.Math.Max(1, (_layout as GridLayoutManager)?.SpanCount ?? 1);
+            var columnWidth = (r - l - PaddingLeft - PaddingRight) / span;
+            var top = PaddingTop;
+            for (var first = 0; first < _holders.Count; first += span)
+            {
+                var row = _holders.Skip(first).Take(span).Select(h => h.ItemView).ToList();
+                foreach (var item in row)
+                    item.Measure(MeasureSpec.MakeMeasureSpec(columnWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
+                var height = row.Max(v => v.MeasuredHeight);
+                for (var column = 0; column < row.Count; column++)
+                    row[column].Layout(PaddingLeft + column * columnWidth, top, PaddingLeft + (column + 1) * columnWidth, top + height);
+                top += height;
+            }
+        }
 
         public abstract class OnScrollListener : Java.Lang.Object
         {
@@ -54,8 +100,8 @@ namespace Android.Support.V7.Widget
         {
             internal RecyclerView RecyclerView { get; set; }
 
-            /// <summary>Item views attached: none, nothing is laid out.</summary>
-            public int ChildCount => 0;
+            /// <summary>Item views attached.</summary>
+            public int ChildCount => RecyclerView?.Children.Count ?? 0;
 
             public int ItemCount => RecyclerView?.CurrentAdapter?.ItemCount ?? 0;
         }
@@ -76,21 +122,23 @@ namespace Android.Support.V7.Widget
 
         public abstract class Adapter : Java.Lang.Object
         {
+            internal RecyclerView RecyclerView { get; set; }
+
             public abstract int ItemCount { get; }
 
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
 
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
-            /// <summary>Would rebind the visible items; none are shown here.</summary>
-            public void NotifyDataSetChanged() { }
+            /// <summary>The list rebinds its items to the adapter's data.</summary>
+            public void NotifyDataSetChanged() => RecyclerView?.Populate();
         }
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        /// <summary>No item is laid out, so none is visible: -1 (NO_POSITION).</summary>
-        public int FindFirstVisibleItemPosition() => -1;
+        /// <summary>Nothing scrolls: the first item, else -1 (NO_POSITION).</summary>
+        public int FindFirstVisibleItemPosition() => ItemCount > 0 ? 0 : -1;
     }
 
     public class GridLayoutManager : LinearLayoutManager
