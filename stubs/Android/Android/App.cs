@@ -59,8 +59,12 @@ namespace Android.App
             DeviceState.Rotate(wanted);
             // The window takes the turned screen.
             Window.DecorView.Layout(0, 0, DeviceState.Resources.DisplayMetrics.WidthPixels, DeviceState.Resources.DisplayMetrics.HeightPixels);
-            // ConfigurationChanges on the activity says it handles rotation itself.
-            RunOnUiThread(() => OnConfigurationChanged(DeviceState.Resources.Configuration));
+            // ConfigurationChanges on the activity says it handles rotation itself; its views hear of it too.
+            RunOnUiThread(() =>
+            {
+                OnConfigurationChanged(DeviceState.Resources.Configuration);
+                Window.DecorView.DispatchConfigurationChanged(DeviceState.Resources.Configuration);
+            });
         }
 
         public void Finish()

@@ -222,6 +222,8 @@ namespace Android.Views
 
         protected virtual void OnConfigurationChanged(Configuration newConfig) { }
 
+        internal virtual void DispatchConfigurationChanged(Configuration newConfig) => OnConfigurationChanged(newConfig);
+
         public virtual ActionMode StartActionMode(ActionMode.ICallback callback) =>
             Parent?.StartActionModeForChild(this, callback);
 
@@ -297,7 +299,14 @@ namespace Android.Views
                 child.DispatchAttachedToWindow();
         }
 
-        /// <summary>No touch reaches views here; a group that doesn't override takes none.</summary>
+        internal override void DispatchConfigurationChanged(Configuration newConfig)
+        {
+            base.DispatchConfigurationChanged(newConfig);
+            foreach (var child in _children.ToArray())
+                child.DispatchConfigurationChanged(newConfig);
+        }
+
+        /// <summary>A touch is given straight to the view it is meant for, past its groups: none intercepts one.</summary>
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
         /// <summary>Passed up to the window; with no window, no mode starts.</summary>

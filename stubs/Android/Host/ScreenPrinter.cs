@@ -1,7 +1,8 @@
-// Part of the Android stand-in host: with no renderer, "the screen" is told as text. Walks a page's
+// Part of the Android stand-in host: nothing is drawn, so "the screen" is told as text. Walks a page's
 // Forms element tree and writes one line per visible element that shows text (Text, Placeholder,
 // a page's Title), holds items (ItemsSource), an image (its file's name) or a web page (its address),
 // indented under the printed elements above it; what is hidden or slid beside the screen is left out.
+// An element that shows none of these but takes touches through an attached effect prints "(touch)".
 // Elements that an element's renderer shows in its native view without being its children (the cells
 // of a grid's list) follow its children.
 using System.Collections;

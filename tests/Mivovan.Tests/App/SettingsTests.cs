@@ -76,8 +76,9 @@ namespace Mivovan.Tests.AppRuns
             using (var host = AppRun.Launch(data))
             {
                 var page = OpenSettings(host);
-                var autoUpdate = host.Invoke(() => AppRun.Find<CrossCheckBox>(page).ElementAt(2));
-                host.Invoke(() => autoUpdate.Checked = true);
+                // A finger on the third check box, as the launcher's tap gives it (through its touch effect).
+                Assert.True(host.Tap("3:(touch)"));
+                Assert.True(host.Invoke(() => AppRun.Find<CrossCheckBox>(page).ElementAt(2).Checked));
                 Tap(host, host.Invoke(() => Button(page, "Сохранить")));
 
                 AppRun.Until(host, () => !Modal(host).IsVisible);
