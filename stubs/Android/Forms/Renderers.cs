@@ -6,7 +6,6 @@
 // later) and disposes those of children that leave; it is its element's effect control provider,
 // so the element's platform effects get their container and control and are attached.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using AView = global::Android.Views.View;
 using AViewGroup = global::Android.Views.ViewGroup;
