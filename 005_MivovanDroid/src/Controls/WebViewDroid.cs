@@ -56,6 +56,49 @@ namespace Mivovan.Droid.Controls
             _eventBus.Subscribe<ApplySettingMessage>(this);
         }
 
+        protected override void OnElementChanged(ElementChangedEventArgs<WebViewControl> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null || Control != null)
+            {
+                return;
+            }
+
+            // JavaScriptBridge requires a ReaderWebView for Readium and interactive content.
+            var view = Element.InjectReadium || Element.IsInteractive
+                ? new ReaderWebView(Context, Element)
+                : new Android.Webkit.WebView(Context);
+            view.Settings.JavaScriptEnabled = true;
+            view.SetWebViewClient(new WebViewDroidClient(Element));
+
+            var bridge = new JavaScriptBridge(Element, view);
+            var jsPageHelper = new JsPageHelper();
+            jsPageHelper.CurrentPageChanged += _jsPageHelper_CurrentPageChanged;
+            var jsErrorHelper = new JsErrorHelper();
+            jsErrorHelper.Error += JsErrorHelper_Error;
+            jsErrorHelper.Bookmarks += JsErrorHelper_GetBookmarks;
+            jsErrorHelper.Notes += JsErrorHelper_GetNotes;
+            // The project's scripts call the bridge as readingSystem; no script names the two
+            // helpers, so they go under their class names.
+            view.AddJavascriptInterface(bridge, "readingSystem");
+            view.AddJavascriptInterface(jsPageHelper, nameof(JsPageHelper));
+            view.AddJavascriptInterface(jsErrorHelper, nameof(JsErrorHelper));
+
+            _contentLoading = Element.OnContentLoading;
+            Element.CreateCfi = script => Control?.SafeEvaluateJavascript(script);
+            // The bridge keeps the scripts for the page; its postScript runs PaperPageScript when the
+            // page asks.
+            Element.GotoPaperPage = script => bridge.PaperPageScript = script;
+            Element.OnCurrentNotesMessageAction = script => bridge.NotesPostScript = script;
+            SetNativeControl(view);
+
+            if (Element.ClearCookies)
+            {
+                ClearCookies();
+            }
+            LoadSource(Element);
+        }
+
         public void MessageReceived(object message)
         {
             if (message is ApplySettingMessage)
@@ -71,27 +114,32 @@ namespace Mivovan.Droid.Controls
             var webView = sender as WebViewControl;
             if (e.PropertyName.Equals(Xamarin.Forms.WebView.SourceProperty.PropertyName) && webView != null)
             {
-                // Stops the current load before the new one, so the pages do not overlap.
-                Control?.StopLoading();
-                var url = webView.Source as UrlWebViewSource;
-                // Tells listeners that loading has started before the request is sent.
-                _contentLoading?.Invoke(true);
-                if (_authService.IsAuthorize)
-                {
-                    // Signed-in users send their access token as a "Token" Authorization header on
-                    // this first request.
-                    Dictionary<string, string> headers = new Dictionary<string, string>();
-                    headers.Add("Authorization", "Token " + _authService.GetToken().AcсessToken);
-                    // Any URL ending in about:blank is loaded as plain about:blank, so the token
-                    // header goes with it. A null source becomes an empty string only for this
-                    // check.
-                    Control?.LoadUrl((url?.Url ?? "").EndsWith("about:blank") ? "about:blank" : url?.Url, headers);
+                LoadSource(webView);
+            }
+        }
 
-                }
-                else
-                {
-                    Control?.LoadUrl((url?.Url ?? "").EndsWith("about:blank") ? "about:blank" : url?.Url);
-                }
+        private void LoadSource(WebViewControl webView)
+        {
+            // Stops the current load before the new one, so the pages do not overlap.
+            Control?.StopLoading();
+            var url = webView.Source as UrlWebViewSource;
+            // Tells listeners that loading has started before the request is sent.
+            _contentLoading?.Invoke(true);
+            if (_authService.IsAuthorize)
+            {
+                // Signed-in users send their access token as a "Token" Authorization header on
+                // this first request.
+                Dictionary<string, string> headers = new Dictionary<string, string>();
+                headers.Add("Authorization", "Token " + _authService.GetToken().AcсessToken);
+                // Any URL ending in about:blank is loaded as plain about:blank, so the token
+                // header goes with it. A null source becomes an empty string only for this
+                // check.
+                Control?.LoadUrl((url?.Url ?? "").EndsWith("about:blank") ? "about:blank" : url?.Url, headers);
+
+            }
+            else
+            {
+                Control?.LoadUrl((url?.Url ?? "").EndsWith("about:blank") ? "about:blank" : url?.Url);
             }
         }
 
@@ -220,6 +268,35 @@ namespace Mivovan.Droid.Controls
                 Type = BookmarksOrNotesType.Notes,
                 Method = BookmarksOrNotesMethod.Open
             });
+        }
+
+        /// <summary>
+        /// Lets the element decide on each link and tells it of each page's start and end.
+        /// </summary>
+        private class WebViewDroidClient : WebViewClient
+        {
+            private WebViewControl _element;
+
+            public WebViewDroidClient(WebViewControl element)
+            {
+                _element = element;
+            }
+
+            public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url)
+            {
+                return _element.ShouldCancelNavigatingToUrlEvent(url);
+            }
+
+            public override void OnPageStarted(Android.Webkit.WebView view, string url, Bitmap favicon)
+            {
+                _element.OnContentLoading(true);
+            }
+
+            public override void OnPageFinished(Android.Webkit.WebView view, string url)
+            {
+                _element.OnContentLoaded(true, url);
+                _element.OnNativeUrlChanged(url);
+            }
         }
     }
 }

@@ -1,13 +1,12 @@
 // Stand-in for Android starting an app (the system's ActivityThread): it makes the main thread with
 // its looper, creates the activity there and takes it through its life (OnCreate, OnStart, OnResume;
 // OnPause, OnStop, OnDestroy when it finishes), and passes the user's input on: the back button, a
-// finger on what the screen shows, the keyboard into a text field, a link inside a web page, the
-// device turned. The looper runs until the activity has finished; an exception thrown on the main
-// thread ends the app, as a crash would. Used by the launcher and by tests.
+// finger on what the screen shows, the keyboard into a text field, a link or a script line inside a
+// web page, the device turned. The looper runs until the activity has finished; an exception thrown
+// on the main thread ends the app, as a crash would. Used by the launcher and by tests.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -289,18 +288,25 @@ namespace Mivovan.Stubs.Android
         }
 
         /// <summary>
-        /// A link inside the page of the web view on screen: the web view element decides, as its
-        /// web view client asks it (ShouldCancelNavigatingToUrlEvent), whether the link loads in place
-        /// or goes to its view model.
+        /// A link inside the page of the web view on screen: the native web view asks its client
+        /// whether the app takes the link, else it loads the link in place.
         /// </summary>
         public void Open(string url)
         {
-            var web = Invoke(() => ScreenPrinter.Lines(CurrentPage).LastOrDefault(l => l.Element is WebView)?.Element
-                ?? throw new ArgumentException("No web view on screen."));
-            var decide = web.GetType().GetMethod("ShouldCancelNavigatingToUrlEvent", new[] { typeof(string) })
-                ?? throw new ArgumentException("The web view on screen takes no links.");
-            Post(() => decide.Invoke(web, BindingFlags.DoNotWrapExceptions, null, new object[] { url }, null));
+            var web = WebViewOnScreen();
+            Post(() => web.FollowLink(url));
         }
+
+        /// <summary>A script line of the page of the web view on screen.</summary>
+        public void Script(string text)
+        {
+            var web = WebViewOnScreen();
+            Post(() => web.EvaluateJavascript(text, null));
+        }
+
+        private global::Android.Webkit.WebView WebViewOnScreen() =>
+            Invoke(() => ScreenPrinter.NativeWebView(ScreenPrinter.Lines(CurrentPage).LastOrDefault(l => l.Element is WebView)?.Element)
+                ?? throw new ArgumentException("No web view on screen."));
 
         /// <summary>The device turned: the screen follows unless the app holds it in one orientation.</summary>
         public void Rotate(global::Android.Content.Res.Orientation orientation)

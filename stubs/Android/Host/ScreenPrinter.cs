@@ -102,6 +102,10 @@ namespace Mivovan.Stubs.Android
             }
         }
 
+        /// <summary>The native web view that the element's renderer made, or null.</summary>
+        internal static global::Android.Webkit.WebView NativeWebView(Element element) =>
+            (element is VisualElement visual ? Platform.GetRenderer(visual)?.ViewGroup.Children : null)?.OfType<global::Android.Webkit.WebView>().FirstOrDefault();
+
         /// <summary>The platform side of the element's first attached effect (routed by its id), or null.</summary>
         internal static PlatformEffect AttachedEffect(Element element) =>
             element.Effects.OfType<RoutingEffect>().Select(e => s_inner.GetValue(e)).OfType<PlatformEffect>().FirstOrDefault(e => e.Element != null);
@@ -130,7 +134,8 @@ namespace Mivovan.Stubs.Android
             var placeholder = Placeholder(element);
             var items = element.GetType().GetProperty("ItemsSource")?.GetValue(element) as IEnumerable;
             var title = element is Page page ? page.Title : null;
-            var address = ((element as WebView)?.Source as UrlWebViewSource)?.Url;
+            // The address the native view loaded; its element's source until it has one.
+            var address = element is WebView ? NativeWebView(element)?.Url ?? ((element as WebView).Source as UrlWebViewSource)?.Url : null;
             var picture = Picture(element);
             // An area that shows nothing of its own but takes a finger through a touch effect (a check box).
             var touch = AttachedEffect(element) != null && text == null && picture == null ? "(touch)" : null;

@@ -5,6 +5,7 @@
 //   tap TEXT | tap N:TEXT   a finger on what shows TEXT (see AndroidHost.Tap)
 //   type TEXT = VALUE       the keyboard into the text field named or preceded by TEXT, then enter
 //   open URL                a link to URL inside the page of the web view on screen
+//   script TEXT             TEXT as a script line of the page of the web view on screen
 //   rotate landscape | rotate portrait
 //   back | screen | quit    (the end of input quits too)
 // The app's data folder: MIVOVAN_DATA_DIR (else ~/.mivovan-android).
@@ -47,7 +48,7 @@ namespace Mivovan.Launcher
                     {
                         if (!Run(host, verb, argument))
                         {
-                            Console.WriteLine("commands: tap TEXT, tap N:TEXT, type TEXT = VALUE, open URL, rotate landscape|portrait, back, screen, quit");
+                            Console.WriteLine("commands: tap TEXT, tap N:TEXT, type TEXT = VALUE, open URL, script TEXT, rotate landscape|portrait, back, screen, quit");
                             continue;
                         }
                     }
@@ -80,6 +81,9 @@ namespace Mivovan.Launcher
                     return true;
                 case "open" when argument != "":
                     host.Open(argument);
+                    return true;
+                case "script" when argument != "":
+                    host.Script(argument);
                     return true;
                 case "rotate" when argument == "landscape" || argument == "portrait":
                     host.Rotate(argument == "landscape" ? Orientation.Landscape : Orientation.Portrait);

@@ -99,16 +99,13 @@ namespace Mivovan.Tests.AppRuns
             return web;
         }
 
-        /// <summary>The redirect the sign-in page sends back to the app, as the web view reports it.</summary>
-        public static void Redirect(AndroidHost host, WebViewControl web, string query)
-        {
-            host.Invoke(() => web.ShouldCancelNavigatingToUrlEvent("mivovan://oauth/?" + query));
-        }
+        /// <summary>The redirect the sign-in page sends back to the app: a link its web view's client is asked about.</summary>
+        public static void Redirect(AndroidHost host, string query) => host.Open("mivovan://oauth/?" + query);
 
         public static void SignIn(AndroidHost host, string code)
         {
             var web = OpenSignIn(host);
-            Redirect(host, web, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
+            Redirect(host, "code=" + code + "&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
             BagSettled(host);
         }
 
@@ -154,11 +151,11 @@ namespace Mivovan.Tests.AppRuns
                     var state = Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value;
 
                     // The user turned the provider down: the redirect carries no code.
-                    AppRun.Redirect(host, web, "error=access_denied&state=" + state);
+                    AppRun.Redirect(host, "error=access_denied&state=" + state);
                     Assert.False(auth.IsAuthorize);
                     Assert.False(host.IsFinished);
 
-                    AppRun.Redirect(host, web, "code=code-101&state=" + state);
+                    AppRun.Redirect(host, "code=code-101&state=" + state);
                     AppRun.BagSettled(host);
                     Assert.Equal("token-101", auth.GetToken().AcсessToken);
                     AppRun.Until(host, () => host.Screen().Contains("\"Анна\""));

@@ -4,8 +4,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Mivovan.Core.Services.Repository;
 using Mivovan.Stubs.Android;
 using Mivovan.Stubs.Server;
-using Mivovan.ViewModels.EventBus;
-using Mivovan.ViewModels.EventBus.Messages;
 using Mivovan.ViewModels.PageViewModel;
 using Xunit;
 
@@ -27,9 +25,6 @@ namespace Mivovan.Tests.AppRuns
             return reader;
         }
 
-        /// <summary>What the web view's script sends back once asked for a CFI or once text is selected.</summary>
-        private static void FromWebView(object message) => AppRun.Resolve<IEventBusManager>().Send(message);
-
         [Fact]
         public async Task BookmarkAndNoteReachTheServerAndAreDeleted()
         {
@@ -42,7 +37,9 @@ namespace Mivovan.Tests.AppRuns
                     var reader = OpenBook(host, "5001");
 
                     host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
-                    FromWebView(new CFICreatedMessage { CFI = "/6/4!/4/2" });
+                    // The reader's script asks the page for the CFI (readingSystem.addBookmark(getCurrentOffsetCfi(...))),
+                    // which needs a script engine; the page's call with its answer follows.
+                    host.Script("readingSystem.addBookmark('/6/4!/4/2');");
                     AppRun.Until(host, () => store.Bookmarks.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("epubcfi(/6/4!/4/2)", store.Bookmarks["101"][0]["fragment_cfi"].ToString());
 
@@ -51,7 +48,7 @@ namespace Mivovan.Tests.AppRuns
                     host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
                     AppRun.Until(host, () => store.Bookmarks["101"].Count == 0);
 
-                    FromWebView(new CreatedRangeCfiMessage { CFI = "/6/4!/4/2,/1:0,/1:17", Text = "Натуральные числа" });
+                    host.Script("readingSystem.addNotes('/6/4!/4/2,/1:0,/1:17', 'Натуральные числа');");
                     AppRun.Until(host, () => store.Notes.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("Натуральные числа", store.Notes["101"][0]["metadata"]["text"].ToString());
 
@@ -103,7 +100,7 @@ namespace Mivovan.Tests.AppRuns
                 await server.DisposeAsync();
 
                 host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
-                FromWebView(new CFICreatedMessage { CFI = "/6/4!/4/2" });
+                host.Script("readingSystem.addBookmark('/6/4!/4/2');");
                 var queue = AppRun.Resolve<IRepository>().BookmarkQueryRepository;
                 AppRun.Until(host, () => queue.Count() == 1);
 
