@@ -32,8 +32,8 @@ namespace Mivovan.ViewModels.ItemViewModel
         #endregion
         #region constructor
         /// <summary>
-        /// Subscribes to three message types, but MessageReceived acts only on
-        /// CreatedRangeCfiMessage. Unsubscribe must release all three.
+        /// Subscribes to three message types, each of which adds a note. Unsubscribe must release
+        /// all three.
         /// </summary>
         public NotesViewModel(IEventBusManager eventBus, INotesService notesService,
             INavigationService navigationService, IThreadService threadService)
@@ -167,6 +167,10 @@ namespace Mivovan.ViewModels.ItemViewModel
             if (message is CreatedRangeCfiMessage)
             {
                 GetCfiAction(message as CreatedRangeCfiMessage);
+            }
+            else if (message is CreateNotesCfi notesCfi)
+            {
+                _notesService.AddNote(notesCfi.CFI, notesCfi.Text, (notesCfi as CreateNotesWithCommentCfi)?.Comment ?? "");
             }
         }
 

@@ -48,7 +48,7 @@ namespace Mivovan.Tests.AppRuns
                     host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
                     AppRun.Until(host, () => store.Bookmarks["101"].Count == 0);
 
-                    host.Script("readingSystem.addNotes('/6/4!/4/2,/1:0,/1:17', 'Натуральные числа');");
+                    host.Script("readingSystem.addNotesWithComment(\"/6/4!/4/2,/1:0,/1:17\", \"Натуральные числа\");");
                     AppRun.Until(host, () => store.Notes.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("Натуральные числа", store.Notes["101"][0]["metadata"]["text"].ToString());
 
