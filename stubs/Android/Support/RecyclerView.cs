@@ -1,11 +1,13 @@
 // Stand-in for Android.Support.V7.Widget (Xamarin.Android.Support.v7.RecyclerView): RecyclerView
-// with its adapter, layout manager, scroll listeners and decorations. The list asks its adapter for
-// a holder for each item and binds it (again when the adapter's data changes) and lays the item views
-// out in the layout manager's columns; nothing scrolls here, so no scroll event comes.
+// with its adapter, layout manager, scroll listeners and decorations. On its next layout pass after an
+// adapter is set or says its data changed (a message on the main looper, as Android's next frame), the
+// list asks the adapter for a holder for each item and binds it, and lays the item views out in the
+// layout manager's columns; nothing scrolls here, so no scroll event comes.
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
+using Android.OS;
 using Android.Views;
 
 namespace Android.Support.V7.Widget
@@ -16,6 +18,7 @@ namespace Android.Support.V7.Widget
 
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
+        private bool _populateRequested;
         private LayoutManager _layout;
         private ItemAnimator _itemAnimator;
         private int _itemViewCacheSize = 2;
@@ -45,12 +48,21 @@ namespace Android.Support.V7.Widget
             CurrentAdapter = adapter;
             if (adapter != null)
                 adapter.RecyclerView = this;
-            Populate();
+            RequestPopulate();
+        }
+
+        internal void RequestPopulate()
+        {
+            if (_populateRequested)
+                return;
+            _populateRequested = true;
+            new Handler(Looper.MainLooper).Post(Populate);
         }
 
         /// <summary>A holder for each of the adapter's items, bound to its position; the others leave.</summary>
         private void Populate()
         {
+            _populateRequested = false;
             var count = CurrentAdapter?.ItemCount ?? 0;
             for (; _holders.Count > count; _holders.RemoveAt(_holders.Count - 1))
                 RemoveView(_holders[_holders.Count - 1].ItemView);
@@ -130,8 +142,8 @@ namespace Android.Support.V7.Widget
 
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
-            /// <summary>The list rebinds its items to the adapter's data.</summary>
-            public void NotifyDataSetChanged() => RecyclerView?.Populate();
+            /// <summary>The list rebinds its items to the adapter's data on its next layout pass.</summary>
+            public void NotifyDataSetChanged() => RecyclerView?.RequestPopulate();
         }
     }
 
