@@ -147,6 +147,8 @@ namespace Mivovan.Tests.AppRuns
                 using (var host = AppRun.Launch(data))
                 {
                     var auth = AppRun.Resolve<IAuthService>();
+                    // The bag has shown: a page opened while another fades in leaves history out of step.
+                    host.Settle();
                     var web = AppRun.OpenSignIn(host);
                     var state = Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value;
 
@@ -165,6 +167,12 @@ namespace Mivovan.Tests.AppRuns
                     AppRun.Until(host, () => !AppRun.Resolve<SchoolbagPageViewModel>().IsAutorized);
                     Assert.Null(auth.GetToken());
                     Assert.Empty(AppRun.Books());
+                    // Back from the sign-in page that the sign-out opened: the bag's toolbar shows no name.
+                    host.Settle();
+                    host.Back();
+                    host.Settle();
+                    Assert.Contains("Авторизация / Регистрация", host.Screen());
+                    Assert.DoesNotContain("\"Анна\"", host.Screen());
                 }
             }
             finally
