@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Mivovan.Core.Services.Repository;
 using Mivovan.Stubs.Android;
 using Mivovan.Stubs.Server;
+using Mivovan.ViewModels.ItemViewModel;
 using Mivovan.ViewModels.PageViewModel;
 using Xunit;
 
@@ -25,6 +26,13 @@ namespace Mivovan.Tests.AppRuns
             return reader;
         }
 
+        /// <summary>A finger on the text once the screen shows it, as the launcher's tap.</summary>
+        private static void Tap(AndroidHost host, string text)
+        {
+            AppRun.Until(host, () => host.Screen().Contains("\"" + text + "\""));
+            Assert.True(host.Tap(text));
+        }
+
         [Fact]
         public async Task BookmarkAndNoteReachTheServerAndAreDeleted()
         {
@@ -36,24 +44,31 @@ namespace Mivovan.Tests.AppRuns
                     AppRun.SignIn(host, "code-101");
                     var reader = OpenBook(host, "5001");
 
-                    host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
-                    // The reader's script asks the page for the CFI (readingSystem.addBookmark(getCurrentOffsetCfi(...))),
-                    // which needs a script engine; the page's call with its answer follows.
+                    // The bar's add button: the reader's script asks the page for the CFI
+                    // (readingSystem.addBookmark(getCurrentOffsetCfi(...))), which needs a script engine;
+                    // the page's call with its answer follows.
+                    Tap(host, "Закладки");
+                    Tap(host, "Добавить закладку");
                     host.Script("readingSystem.addBookmark('/6/4!/4/2');");
                     AppRun.Until(host, () => store.Bookmarks.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("epubcfi(/6/4!/4/2)", store.Bookmarks["101"][0]["fragment_cfi"].ToString());
 
-                    // Once the server's copy is back, the same button on this page removes it.
-                    AppRun.Until(host, () => reader.Bookmarks.ContainsBookmark && reader.Bookmarks.Items.Count == 1 && reader.Bookmarks.Items[0].ServerId != null);
-                    host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                    // Once the server's copy is back, the list shows it and its delete icon removes it.
+                    AppRun.Until(host, () => host.Screen().Contains("\"Удалить закладку\"") && reader.Bookmarks.Items.Count == 1 && reader.Bookmarks.Items[0].ServerId != null);
+                    Tap(host, "Q");
                     AppRun.Until(host, () => store.Bookmarks["101"].Count == 0);
 
                     host.Script("readingSystem.addNotesWithComment(\"/6/4!/4/2,/1:0,/1:17\", \"Натуральные числа\");");
                     AppRun.Until(host, () => store.Notes.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("Натуральные числа", store.Notes["101"][0]["metadata"]["text"].ToString());
 
+                    // The notes list: a new comment and enter send the note again; its delete icon removes it.
+                    Tap(host, "Заметки");
+                    AppRun.Until(host, () => host.Screen().Contains("\"Натуральные числа\"") && reader.Notes.Items[0].ServerId != null);
+                    host.Type("Натуральные числа", "Проверить");
+                    AppRun.Until(host, () => store.Notes["101"].Count == 1 && store.Notes["101"][0]["comment"]?.ToString() == "Проверить");
                     AppRun.Until(host, () => reader.Notes.Items.Count == 1 && reader.Notes.Items[0].ServerId != null);
-                    host.Invoke(() => reader.Notes.DeleteCommand.Execute(reader.Notes.Items[0]));
+                    Tap(host, "Q");
                     AppRun.Until(host, () => store.Notes["101"].Count == 0);
                 }
             }
@@ -74,12 +89,20 @@ namespace Mivovan.Tests.AppRuns
                     AppRun.SignIn(host, "code-101");
                     var reader = OpenBook(host, "5001");
 
-                    host.Invoke(() => reader.Search.SearchCommand.Execute("натуральн"));
-                    AppRun.Until(host, () => reader.Search.Items.Count > 0);
+                    Tap(host, "Поиск");
+                    AppRun.Until(host, () => host.Screen().Contains("CrossEntry"));
+                    host.Type("Поиск", "натуральн");
+                    AppRun.Until(host, () => reader.Search.Items.Count > 0 && host.Screen().Contains("называют натуральными"));
 
                     Assert.All(reader.Search.Items, i => Assert.Equal(1, i.PaperPageNumber));
                     Assert.Equal(new[] { "Натуральные", "натуральными", "Натуральные" }, reader.Search.Items.Select(i => i.Word));
                     Assert.Contains("называют натуральными", reader.Search.Items[1].FullText);
+
+                    // A row's tap goes to its page.
+                    var page = 0;
+                    AppRun.Resolve<IBookSearchService>().GotToPaperPage += (sender, number) => page = number;
+                    Assert.True(host.Tap("2:называют натуральными"));
+                    AppRun.Until(host, () => page == 1);
                 }
             }
             finally
