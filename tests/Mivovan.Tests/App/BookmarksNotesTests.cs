@@ -65,9 +65,10 @@ namespace Mivovan.Tests.AppRuns
                     // The notes list: a new comment and enter send the note again; its delete icon removes it.
                     Tap(host, "Заметки");
                     AppRun.Until(host, () => host.Screen().Contains("\"Натуральные числа\"") && reader.Notes.Items[0].ServerId != null);
+                    var first = host.Invoke(() => reader.Notes.Items[0].ServerId);
                     host.Type("Натуральные числа", "Проверить");
                     AppRun.Until(host, () => store.Notes["101"].Count == 1 && store.Notes["101"][0]["comment"]?.ToString() == "Проверить");
-                    AppRun.Until(host, () => reader.Notes.Items.Count == 1 && reader.Notes.Items[0].ServerId != null);
+                    AppRun.Until(host, () => reader.Notes.Items.Count == 1 && reader.Notes.Items[0].ServerId is string id && id != first);
                     Tap(host, "Q");
                     AppRun.Until(host, () => store.Notes["101"].Count == 0);
                 }
