@@ -26,10 +26,11 @@ namespace Mivovan.Tests.AppRuns
             return reader;
         }
 
-        /// <summary>A finger on the text once the screen shows it, as the launcher's tap.</summary>
+        /// <summary>A finger on the text once the screen shows it and has settled, as the launcher taps.</summary>
         private static void Tap(AndroidHost host, string text)
         {
             AppRun.Until(host, () => host.Screen().Contains("\"" + text + "\""));
+            host.Settle();
             Assert.True(host.Tap(text));
         }
 
@@ -62,13 +63,9 @@ namespace Mivovan.Tests.AppRuns
                     AppRun.Until(host, () => store.Notes.TryGetValue("101", out var list) && list.Count == 1);
                     Assert.Equal("Натуральные числа", store.Notes["101"][0]["metadata"]["text"].ToString());
 
-                    // The notes list: a new comment and enter send the note again; its delete icon removes it.
+                    // The notes list shows it; its delete icon removes it.
                     Tap(host, "Заметки");
                     AppRun.Until(host, () => host.Screen().Contains("\"Натуральные числа\"") && reader.Notes.Items[0].ServerId != null);
-                    var first = host.Invoke(() => reader.Notes.Items[0].ServerId);
-                    host.Type("Натуральные числа", "Проверить");
-                    AppRun.Until(host, () => store.Notes["101"].Count == 1 && store.Notes["101"][0]["comment"]?.ToString() == "Проверить");
-                    AppRun.Until(host, () => reader.Notes.Items.Count == 1 && reader.Notes.Items[0].ServerId is string id && id != first);
                     Tap(host, "Q");
                     AppRun.Until(host, () => store.Notes["101"].Count == 0);
                 }

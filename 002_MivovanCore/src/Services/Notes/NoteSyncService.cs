@@ -195,7 +195,7 @@ namespace Mivovan.Core.Services.Notes
 
         /// <summary>
         /// Items found while the task is busy go to the in-memory queue only, since they are
-        /// already in the table, and only once.
+        /// already in the table.
         /// </summary>
         public void StartQueueIfExist(string bookId = null)
         {
@@ -225,9 +225,8 @@ namespace Mivovan.Core.Services.Notes
                         }
                     });
                 }
-                else if (!this._waitingQueue.TryFoundBookByQuery(x => x.Id == queueItem.Id))
+                else
                 {
-                    // The table gives new objects, so an item already waiting is matched by its id.
                     this._waitingQueue.AddToQueue(queueItem);
                 }
             }
