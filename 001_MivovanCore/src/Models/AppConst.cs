@@ -140,10 +140,9 @@ namespace Mivovan.Core.Models
         private string GetClientId()
         {
             var result = "";
-            // This check compares against the full URLs with their scheme. The checks below
-            // compare against bare domains. Both fall back to production values for any other
-            // BaseUrl.
-            if (BaseUrl.Contains(TestUrl) || BaseUrl.Contains(StageUrl))
+            // This check and the checks below compare against bare domains. All fall back to
+            // production values for any other BaseUrl.
+            if (BaseUrl.Contains(TestDomain) || BaseUrl.Contains(StageDomain))
             {
                 result = _appConst.ClientIdTest;
             }
