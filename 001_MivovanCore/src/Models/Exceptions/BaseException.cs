@@ -42,9 +42,8 @@ namespace Mivovan.Core.Models.Exceptions
         /// </summary>
         public static string GetMessageFromCode(string code)
         {
-            // ContainsKey throws on a null key, so a null code never reaches the IsNullOrEmpty
-            // check.
-            if (!ErrorsApiDictionary.ContainsKey(code))
+            // ContainsKey throws on a null key, so a null code is caught before the lookup.
+            if (code == null || !ErrorsApiDictionary.ContainsKey(code))
             {
                 return string.IsNullOrEmpty(code) ? "Unknown Server Error" : code;
             }
