@@ -31,8 +31,8 @@ namespace Mivovan.Core.Models
             foreach (var item in collection)
                 Items.Add(item);
             suppressEvents = false;
-            // This reports the whole batch as one Add, without a starting index.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, collection));
+            // A single Reset is raised so that every listener reloads the added items.
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void RemoveRange(IEnumerable<T> collection)
