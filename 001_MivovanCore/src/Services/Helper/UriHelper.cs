@@ -30,7 +30,9 @@ namespace Mivovan.Core.Services.Helper
                     url = url.Replace("/s3storage/media/efu/", "");
                     // In the efu form the first slash that is left is dropped, which joins the
                     // first two path segments into one.
-                    url = url.Remove(url.IndexOf("/"), 1);
+                    var firstSlash = url.IndexOf("/");
+                    if (firstSlash >= 0)
+                        url = url.Remove(firstSlash, 1);
                 }
                 else if (url.Contains("/media/reader/"))
                 {
