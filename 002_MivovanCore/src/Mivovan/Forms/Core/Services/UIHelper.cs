@@ -161,7 +161,7 @@ namespace Mivovan.Forms.Core.Services
         public static VisualElement GetParentContentPageElement(this VisualElement view)
         {
             var StackLayoutParent = view.Parent;
-            Element contentViewModal = view;
+            Element contentViewModal = StackLayoutParent?.FindByName<ContentView>("ModalView");
             // Climbs until an ancestor has a named element "ModalView" in its name scope.
             while (StackLayoutParent != null && StackLayoutParent.FindByName<ContentView>("ModalView") == null)
             {
@@ -172,8 +172,8 @@ namespace Mivovan.Forms.Core.Services
 
             }
 
-            // When the direct parent already finds "ModalView", the loop never runs and the
-            // element itself is returned.
+            // When the direct parent already finds "ModalView", the loop never runs and that
+            // ContentView is returned.
             return contentViewModal as VisualElement;
         }
 
