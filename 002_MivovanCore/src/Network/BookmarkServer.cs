@@ -52,10 +52,10 @@ namespace Mivovan.Core.Network
         public DateTime updated_at { get; set; }
 
         /// <summary>
-        /// Same rule as created_at; a live bookmark with no deletion date reads as
+        /// Unlike created_at, a JSON null is ignored; a live bookmark with no deletion date reads as
         /// DateTime.MinValue.
         /// </summary>
-        [JsonProperty("deleted_at")]
+        [JsonProperty("deleted_at", NullValueHandling = NullValueHandling.Ignore)]
         public DateTime deleted_at { get; set; }
     }
 }
