@@ -239,12 +239,11 @@ namespace Mivovan.Core.Network
         }
 
         /// <summary>
-        /// This returns a null Task, not a Task holding null, so awaiting the result throws
-        /// NullReferenceException.
+        /// This returns a completed Task holding null, so awaiting the result yields null.
         /// </summary>
         public Task<SearchResponse> SearchText(string catalogId, string searchText)
         {
-            return null;
+            return Task.FromResult<SearchResponse>(null);
         }
 
         public async Task<SetupCollectionResponse> GetSetupCollection()
