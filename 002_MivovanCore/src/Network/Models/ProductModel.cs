@@ -50,9 +50,9 @@ namespace Mivovan.Core.Network.Models
             get
             {
                 var result = "";
-                // First() throws when Contentables is non-null but empty; only the first
+                // Empty when Contentables is null or empty; only the first
                 // contentable's authors and publisher are used.
-                var author = Contentables?.First().Authors;
+                var author = Contentables?.FirstOrDefault()?.Authors;
                 foreach (var publisher in author ?? Enumerable.Empty<Author>())
                     result += (string.IsNullOrEmpty(result) ? "" : ", ") + publisher.LastName + " " +
                               publisher.FirstName + ". " + publisher.MiddleName + ".";
@@ -61,9 +61,9 @@ namespace Mivovan.Core.Network.Models
         }
 
         /// <summary>
-        /// Null when Contentables is null; throws on an empty list.
+        /// Null when Contentables is null or empty.
         /// </summary>
-        [JsonIgnore] public string Publishers => Contentables?.First().Publisher;
+        [JsonIgnore] public string Publishers => Contentables?.FirstOrDefault()?.Publisher;
     }
 
     public class Meta
