@@ -189,9 +189,9 @@ namespace Mivovan.Core.Network.Models
             get
             {
                 var tmp = new List<string>();
-                // Throws if UnitsOrig is null; a JSON array that is present but empty gives an
-                // empty list.
-                foreach (var unit in UnitsOrig)
+                // A null UnitsOrig gives an empty list, as does a JSON array that is present but
+                // empty.
+                foreach (var unit in UnitsOrig ?? new List<object>())
                 {
                     try
                     {
