@@ -84,7 +84,7 @@ namespace Mivovan.Core.Network
             var response = await this._requestManager.Request<ShowcaseResponse>(loginRequest
                 , templateValues: new Dictionary<string, string>
                 {
-                    {"{page}", $"?page=1"},
+                    {"{page}", $"?page={page}"},
                     {"{title}", $"&title={WebUtility.UrlEncode(title)}"},
                     {"{authors}", $"&authors={WebUtility.UrlEncode(authors)}"}
 
@@ -262,7 +262,7 @@ namespace Mivovan.Core.Network
             if (!response.IsSuccess)
                 throw new GetAccountIdException(response.Errors.FirstOrDefault()?.Detail ?? AccountIdErrorMessage);
 
-            return response?.Data?.First(i => !i.IsCompany)?.Id;
+            return response?.Data?.FirstOrDefault(i => !i.IsCompany)?.Id;
         }
 
         /// <summary>
