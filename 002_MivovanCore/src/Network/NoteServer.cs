@@ -45,8 +45,8 @@ namespace Mivovan.Core.Network
         public string PackageUuid { get; set; }
 
         /// <summary>
-        /// Non-nullable dates: a JSON null fails deserialization and a missing value stays
-        /// DateTime.MinValue.
+        /// Non-nullable dates: a JSON null fails deserialization (except for deleted_at, where
+        /// it is ignored) and a missing value stays DateTime.MinValue.
         /// </summary>
         [JsonProperty("created_at")]
         public DateTime CreatedAt { get; set; }
@@ -54,7 +54,7 @@ namespace Mivovan.Core.Network
         [JsonProperty("updated_at")]
         public DateTime UpdatedAt { get; set; }
 
-        [JsonProperty("deleted_at")]
+        [JsonProperty("deleted_at", NullValueHandling = NullValueHandling.Ignore)]
         public DateTime DeletedAt { get; set; }
 
         /// <summary>
