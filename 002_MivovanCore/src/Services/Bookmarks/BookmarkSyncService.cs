@@ -27,6 +27,7 @@ namespace Mivovan.Core.Services.Bookmarks
 
         private BookmarkQueueTask _bookmarkQueueTask;
         private IWaitingQueue<BookmarkQueueTableEntity> _waitingQueue;
+        private BookmarkQueueTableEntity _runningItem;
         #endregion
 
 
@@ -73,6 +74,7 @@ namespace Mivovan.Core.Services.Bookmarks
             if (_waitingQueue.HasNext())
             {
                 BookmarkQueueTableEntity item = _waitingQueue.DequeueNext();
+                _runningItem = item;
                 _bookmarkQueueTask.Start(item);
             }
         }
@@ -88,6 +90,7 @@ namespace Mivovan.Core.Services.Bookmarks
             if (_waitingQueue.HasNext())
             {
                 BookmarkQueueTableEntity item = _waitingQueue.DequeueNext();
+                _runningItem = item;
                 _bookmarkQueueTask.Start(item);
             }
             else
@@ -144,11 +147,12 @@ namespace Mivovan.Core.Services.Bookmarks
                     return;
             }
 
-            // When the task is idle the item starts at once and is not written to the database, so
-            // it is lost if the app stops before it completes.
+            // When the task is idle the item is written to the database and starts at once.
             if (!_bookmarkQueueTask.IsWorking)
             {
                 //if Queue is empty, just start task
+                _repository.BookmarkQueryRepository.Create(item);
+                _runningItem = item;
                 _bookmarkQueueTask.Start(item);
                 return;
             }
@@ -162,7 +166,7 @@ namespace Mivovan.Core.Services.Bookmarks
         }
 
         /// <summary>
-        /// With no bookId every stored item is replayed; it runs on authorization and whenever a
+        /// With no bookId every stored item of the current user is replayed; it runs on authorization and whenever a
         /// book still has pending items.
         /// </summary>
         public void StartQueueIfExist(string bookId = null)
@@ -170,18 +174,24 @@ namespace Mivovan.Core.Services.Bookmarks
             List<BookmarkQueueTableEntity> items;
             if (bookId == null)
             {
-                items = _repository.BookmarkQueryRepository.GetAll().ToList();
+                items = _repository.BookmarkQueryRepository.GetWhere(x => x.UserId == _authService.UserId).ToList();
             }
             else
             {
-                items = _repository.BookmarkQueryRepository.GetWhere(x => x.BookUdid == bookId).ToList();
+                items = _repository.BookmarkQueryRepository.GetWhere(x => x.BookUdid == bookId && x.UserId == _authService.UserId).ToList();
             }
             //we need to load all bookmarks queries
             foreach (var item in items)
             {
+                if (IsPending(item))
+                {
+                    continue;
+                }
+
                 if (!_bookmarkQueueTask.IsWorking)
                 {
                     //if Queue is empty, just start task
+                    _runningItem = item;
                     _bookmarkQueueTask.Start(item);
                 }
                 else
@@ -261,6 +271,27 @@ namespace Mivovan.Core.Services.Bookmarks
         #endregion
 
         #region Helper Methods
+
+        private bool IsPending(BookmarkQueueTableEntity item)
+        {
+            Func<BookmarkQueueTableEntity, bool> same = x => x != null && x.ActionType == item.ActionType &&
+                                                             x.BookUdid == item.BookUdid &&
+                                                             x.ContentJSON == item.ContentJSON &&
+                                                             x.UserId == item.UserId;
+            if (_bookmarkQueueTask.IsWorking && same(_runningItem))
+            {
+                return true;
+            }
+
+            try
+            {
+                return _waitingQueue.TryFoundBookByQuery(x => same(x));
+            }
+            catch
+            {
+                return false;
+            }
+        }
 
         private string CreateServerJSON(BookmarkLocal bookmark)
         {
