@@ -434,6 +434,8 @@ namespace Mivovan.Core.Services.Container
         internal ZipEntry GetEntry(string path)
         {
             ZipEntry entry = null;
+            if (_zipFile == null)
+                return null;
 
 
             // Zip entry names carry no leading slash, so "/p.html" is looked up as "p.html".
@@ -464,7 +466,7 @@ namespace Mivovan.Core.Services.Container
         /// </summary>
         public async Task Close()
         {
-            _zipFile.Close();
+            _zipFile?.Close();
         }
 
         public void Dispose()
