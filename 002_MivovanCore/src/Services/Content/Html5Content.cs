@@ -81,7 +81,7 @@ namespace Mivovan.Core.Services.Content
                 if (onlinePath.Contains(_div))
                     _params = param;
                 else
-                    _params = onlinePath.Contains(_div_partner) ? _div_partner+param : _div_eris+param;
+                    _params = RemovedDelimiter(onlinePath, url) + param;
             }
 
             // This is checked after "path=", so an address holding both ends with these parameters
@@ -89,13 +89,22 @@ namespace Mivovan.Core.Services.Content
             if(onlinePath.Contains("endpoint="))
             {
                 BookUtilities.ContentType = BookContentType.Syratix;
-                var strParam = param.Split(new[] { "&endpoint=" },StringSplitOptions.None);
-                var optParams = strParam[0] + "&endpoint=" + WebUtility.UrlEncode(strParam[1]);
+                var endpointSep = param.Contains("&endpoint=") ? "&endpoint=" : "endpoint=";
+                var strParam = param.Split(new[] { endpointSep },StringSplitOptions.None);
+                var optParams = strParam[0] + endpointSep + WebUtility.UrlEncode(strParam[1]);
                 if (onlinePath.Contains(_div))
                     _params = optParams;
                 else
-                    _params = onlinePath.Contains(_div_partner) ? _div_partner + optParams : _div_teplohod+optParams;
+                    _params = RemovedDelimiter(onlinePath, url) + optParams;
             }
+        }
+
+        private string RemovedDelimiter(string onlinePath, string[] url)
+        {
+            var rest = onlinePath.Substring(url[0].Length);
+            if (rest.StartsWith(_div_partner, StringComparison.Ordinal))
+                return _div_partner;
+            return rest.StartsWith(_div_eris, StringComparison.Ordinal) ? _div_eris : _div_teplohod;
         }
 
         public bool IsPdf => false;
