@@ -103,7 +103,7 @@ namespace Mivovan.Core.Services.DownloadService
 
         /// <summary>
         /// Returns at once if a download is already running. The loop ends only on cancel or when
-        /// the response stream is drained, so a failing server is retried without limit.
+        /// the whole file has been written, so a failing server is retried without limit.
         /// </summary>
         public async Task Start(string url, string localfilepath, bool forceLoad)
         {
@@ -113,6 +113,7 @@ namespace Mivovan.Core.Services.DownloadService
             }
             _isWorking = true;
             _isCompleated = false;
+            _isCancel = false;
 
             var isException = false;
 
@@ -231,8 +232,10 @@ namespace Mivovan.Core.Services.DownloadService
                                             {
                                                 var locationToken = IsSameOrigin(url, newUrl) ? bookToken : "";
                                                 var locationMsg = FileRequest(newUrl, locationToken, userAgentString, offset);
-                                                handler.AllowAutoRedirect = true;
-                                                var locationResponse = await client.SendAsync(locationMsg, HttpCompletionOption.ResponseHeadersRead);
+                                                var locationHandler = _httpClientHandlerProvider.GetHandler(HttpClientHandlerType.DownloadService);
+                                                locationHandler.CookieContainer = handler.CookieContainer;
+                                                locationHandler.AllowAutoRedirect = true;
+                                                var locationResponse = await new HttpClient(locationHandler, true).SendAsync(locationMsg, HttpCompletionOption.ResponseHeadersRead);
                                                 if (locationResponse != null)
                                                 {
                                                     tmpResponse = locationResponse;
@@ -255,7 +258,7 @@ namespace Mivovan.Core.Services.DownloadService
                                     {
                                         // On 206 the server's range start replaces the local
                                         // offset and the total length comes from Content-Range.
-                                        offset = (int)responseHeaders.ContentRange.From;
+                                        offset = responseHeaders.ContentRange.From.Value;
                                         originSize = responseHeaders.ContentRange.Length.Value;
                                     }
                                     else
@@ -563,8 +566,9 @@ namespace Mivovan.Core.Services.DownloadService
                 }
                 else
                 {
-                    // A zero-length read marks the transfer complete and ends the outer loop.
-                    _isCompleated = true;
+                    // A zero-length read after every byte is written marks the transfer complete
+                    // and ends the outer loop.
+                    _isCompleated = outputFileStream.Position >= originSize;
                 }
             } while (count > 0);
         }
