@@ -95,10 +95,10 @@ namespace Mivovan.Core.Services.DownloadService
                     return true;
                 }
                 var task = new BookDownloadTask(_fileManager, _logger, _analytics, _httphandler, _bookChanged, _authService, this, _appVersion, _appSettings, _networkConnection, _lowSpaceCallback);
-                Task.Factory.StartNew(() => task.Start(book, OnStoped), System.Threading.CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-                // The task is registered after it is started, still under the lock, so a second
+                // The task is registered before it is started, still under the lock, so a second
                 // call for the same Udid sees it.
                 _downloadTasks[book.Udid] = task;
+                Task.Factory.StartNew(() => task.Start(book, OnStoped), System.Threading.CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             }
             return true;
         }
@@ -160,7 +160,8 @@ namespace Mivovan.Core.Services.DownloadService
             // A null udid removes nothing but still raises the events below and asks for the next
             // book.
             if (udid != null)
-                _downloadTasks.Remove(udid);
+                lock (_downloadLockObject)
+                    _downloadTasks.Remove(udid);
             // нет загрузки книга, отправляем событие
             if (_downloadTasks == null || _downloadTasks.Count < 1)
             {
