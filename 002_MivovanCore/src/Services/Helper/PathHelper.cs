@@ -18,7 +18,7 @@ namespace Mivovan.Core.Services.Helper
 
 		public static string AlternateMapPath(string relativePath)
 		{
-			var result = Paths.AlternateDataDirectoryPath == null ? 
+			var result = Paths.AlternateAppDirectoryPath == null ? 
 				relativePath : Path.Combine(Paths.AlternateAppDirectoryPath, relativePath);
 
 			return result;
