@@ -149,7 +149,12 @@ namespace Mivovan.Core.Services.HttpService
                         // Buffers exactly the requested bytes, e.g. from 100 to 199 gives 100
                         // bytes.
                         var yy = new byte[to - from + 1];
-                        stream.Read(yy, 0, yy.Length);
+                        int filled = 0;
+                        int readCount;
+                        while (filled < yy.Length && (readCount = stream.Read(yy, filled, yy.Length - filled)) > 0)
+                        {
+                            filled += readCount;
+                        }
                         outputStream = new MemoryStream(yy);
                         outputStream.Position = 0;
                     }
