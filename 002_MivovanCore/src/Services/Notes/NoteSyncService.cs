@@ -170,8 +170,8 @@ namespace Mivovan.Core.Services.Notes
                     return;
             }
 
-            // Only items that wait are stored in the table; an item started at once is not, so it
-            // is not replayed if the request fails.
+            // Every item is stored in the table, so an item is replayed if the request fails.
+            this._repository.NoteQueryRepository.Create(noteQueueEntity);
             if (!this._noteQueueTask.IsWorking)
             {
                 Task.Run(async () =>
@@ -189,7 +189,6 @@ namespace Mivovan.Core.Services.Notes
             else
             {
                 this._waitingQueue.AddToQueue(noteQueueEntity);
-                this._repository.NoteQueryRepository.Create(noteQueueEntity);
             }
         }
 
@@ -209,10 +208,12 @@ namespace Mivovan.Core.Services.Notes
                 taks = this._repository.NoteQueryRepository.GetWhere(x => x.BookUdid == bookId).ToList();
             }
 
+            var started = false;
             foreach (var queueItem in taks)
             {
-                if (!this._noteQueueTask.IsWorking)
+                if (!started && !this._noteQueueTask.IsWorking)
                 {
+                    started = true;
                     Task.Run(async () =>
                     {
                         try
