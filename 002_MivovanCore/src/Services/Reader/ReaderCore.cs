@@ -228,17 +228,16 @@ namespace Mivovan.Core.Services.Reader
                         // Only the part of the online path after the index file name is checked.
                         // If it holds "&endpoint=", everything after that marker is URL-encoded
                         // and put back in place within fullUrl. If "&endpoint=" is missing but
-                        // "endpoint=" is present, the second split element does not exist and the
-                        // outer catch reports a navigation error.
+                        // "endpoint=" is present, everything after "endpoint=" is encoded instead.
                         var splitOnlinePath = _onlinePath.Split(new[] { separateString }, StringSplitOptions.None);
                         if (splitOnlinePath.Count() > 1)
                         {
                             var toReplace = splitOnlinePath[1];
                             if (toReplace.Contains("endpoint="))
                             {
-                                var searchString = "&endpoint=";
+                                var searchString = toReplace.Contains("&endpoint=") ? "&endpoint=" : "endpoint=";
                                 var splitedUrlAfterSeparatedString = toReplace.Split(new[] { searchString }, StringSplitOptions.None);
-                                var afterFix = $"{splitedUrlAfterSeparatedString[0]}&endpoint={WebUtility.UrlEncode(splitedUrlAfterSeparatedString[1])}";
+                                var afterFix = $"{splitedUrlAfterSeparatedString[0]}{searchString}{WebUtility.UrlEncode(splitedUrlAfterSeparatedString[1])}";
                                 fullUrl = fullUrl.Replace(toReplace, afterFix);
                             }
                         }
@@ -562,12 +561,12 @@ namespace Mivovan.Core.Services.Reader
         /// <summary>
         /// Because the table is rebuilt by deleting everything and inserting again, the open book
         /// is written first and the others follow in their previous order. Rows of other users are
-        /// deleted by DeleteAll and are not written back.
+        /// written back as well.
         /// </summary>
         public void SortLocalBooks()                    //перемещает открытую книгу в начало списка
         {
             _repository.BookRepository.Delete(_localBook.Id);
-            var list = _repository?.BookRepository?.GetWhere(x => x.UserId == _authService.UserId).ToList();
+            var list = _repository?.BookRepository?.GetAll().ToList();
             _repository.BookRepository.DeleteAll();
             _repository.BookRepository.Create(_localBook);
 
