@@ -340,8 +340,9 @@ namespace Mivovan.Core.Services.SchoolBagService
             }
             else
             {
-                var booksView = _localBooks.Where(i => (i.Title ?? string.Empty).ToLower().Contains(searchText))
+                var booksView = _localBooks.Where(i => (i.Nomenklatura ?? string.Empty).ToLower().Contains(searchText))
                     .ToList();
+                result = new List<IEntity>(booksView);
             }
 
             if (cancellationToken.IsCancellationRequested) return;
@@ -742,7 +743,7 @@ namespace Mivovan.Core.Services.SchoolBagService
         {
             var files = await _fileManager.GetFilesIn(PathHelper.BundlesStoragePath);
 
-            if (files == null || !files.Any() || _localBooks == null) return;
+            if (files == null || !files.Any() || _localBooks == null || !_localBooks.Any()) return;
             // The lock keeps two low-space events from deleting the same files at the same time.
             // It only orders calls within this service.
             lock (lockobject)
@@ -750,7 +751,7 @@ namespace Mivovan.Core.Services.SchoolBagService
                 foreach (var file in files)
                 {
                     var localBook = _localBooks?.FirstOrDefault(x => x?.Udid == Path.GetFileName(file));
-                    if (localBook == null)
+                    if (localBook == null && _localDemoBooks?.Any(x => x?.Udid == Path.GetFileName(file)) != true)
                     {
                         _fileManager.DeleteFile(file);
                     }
