@@ -83,6 +83,7 @@ namespace Mivovan.Core.Services.SchoolBagService
 
             // A new sort reloads from the first page, because LoadShopHandler increments _page
             // before the request.
+            _isLoading = false;
             _page = 0;
             LoadShop();
         }
