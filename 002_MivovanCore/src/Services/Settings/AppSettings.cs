@@ -65,9 +65,9 @@ namespace Mivovan.Core.Services.Settings
 			}
 			catch (Exception e)
 			{
-				// A failed save resets the settings in memory to defaults.
-				this._settings = new SettingsEntity();
+				// A failed save keeps the settings in memory and passes the error to the caller.
                 _logger.Debug(e);
+				throw;
 			}
 		}
 
