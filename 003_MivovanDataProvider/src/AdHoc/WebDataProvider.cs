@@ -62,10 +62,19 @@ namespace Mivovan.DataProvider.AdHoc
             // blockSize becomes the minimum download size per missing range, not a fixed block
             // size.
             _fileCache = new FileCache(dataFilePath, blockFilePath, temporaryCache, blockSize, maximumCacheSize);
-            // The cache sits between the archive reader and the network, so every range the reader
-            // asks for is first looked up locally.
-            _sourceStream = new FileCacheStream(new BundleServerConnectionStream(uri, timeout), _fileCache);
-            _dataStream = IO.DataStream.Open(_sourceStream, false, cryptKeyForPath);
+            try
+            {
+                // The cache sits between the archive reader and the network, so every range the reader
+                // asks for is first looked up locally.
+                _sourceStream = new FileCacheStream(new BundleServerConnectionStream(uri, timeout), _fileCache);
+                _dataStream = IO.DataStream.Open(_sourceStream, false, cryptKeyForPath);
+            }
+            catch
+            {
+                _sourceStream?.Dispose();
+                _fileCache.Dispose();
+                throw;
+            }
         }
 
         public bool TemporaryCache
@@ -545,7 +554,10 @@ namespace Mivovan.DataProvider.AdHoc
                     switch (dataPart.DataSourceType)
                     {
                         case DataSourceType.Cache:
-                            FindAndCopy(dataPart.DataOffset, buffer, bufferOffset + temGradedSize, realNeedSize);
+                            if (realNeedSize > 0)
+                            {
+                                FindAndCopy(dataPart.DataOffset, buffer, bufferOffset + temGradedSize, realNeedSize);
+                            }
                             break;
                         case DataSourceType.Empty:
                             // A missing part is fetched in full and appended as one cache block,
@@ -560,7 +572,10 @@ namespace Mivovan.DataProvider.AdHoc
                                 Array.Resize(ref tempBuffer, checked((int)dataPart.DataSize));
                             }
                             var realReadSize = source.CopyStreamTo(tempBuffer, 0, dataPart.DataSize);
-                            Append(dataPart.DataOffset, tempBuffer, 0, realReadSize);
+                            if (realReadSize > 0)
+                            {
+                                Append(dataPart.DataOffset, tempBuffer, 0, realReadSize);
+                            }
                             realNeedSize = Math.Min(realNeedSize, realReadSize);
                             Buffer.BlockCopy(
                                 tempBuffer,
