@@ -106,7 +106,7 @@ namespace Mivovan.DataProvider.Misc
 
             using (var outputStream = new MemoryStream())
             using (var cryptStream = new CryptoStream(outputStream, this._encryptor, CryptoStreamMode.Write))
-            using (var textWriter = new StreamWriter(cryptStream))
+            using (var textWriter = new StreamWriter(cryptStream, this._encoding))
             {
                 textWriter.Write(text);
                 textWriter.Flush();
