@@ -58,7 +58,7 @@ namespace Mivovan.DataProvider.Misc
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(data, ptr, true);
+                Marshal.StructureToPtr(data, ptr, false);
                 Marshal.Copy(ptr, buffer, offset, size);
             }
             finally
@@ -99,6 +99,14 @@ namespace Mivovan.DataProvider.Misc
             if (data == null)
             {
                 throw new ArgumentNullException("data");
+            }
+
+            int size = Marshal.SizeOf(typeof(T));
+            if (data.Length < size)
+            {
+                var padded = new byte[size];
+                Buffer.BlockCopy(data, 0, padded, 0, data.Length);
+                data = padded;
             }
 
             GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
@@ -154,7 +162,7 @@ namespace Mivovan.DataProvider.Misc
 
             var partBuffer = new byte[partLength];
             int partOffset = 0;
-            while (partOffset < buffer.Length)
+            while (partOffset + partLength <= count)
             {
                 Buffer.BlockCopy(buffer, partOffset, partBuffer, 0, partLength);
                 yield return FromBytes<T>(partBuffer);
