@@ -43,6 +43,8 @@ namespace Mivovan.Droid.Controls
             {
                 oldCrossEntry.PropertyChanged
                     -= CrossEntry_PropertyChanged;
+                oldCrossEntry.Unfocused
+                    -= CrossEntry_Unfocused;
             }
 
             if (Control == null)
@@ -66,10 +68,10 @@ namespace Mivovan.Droid.Controls
             crossEntry.PropertyChanged
                 += CrossEntry_PropertyChanged;
 
-            Control.FocusChange
-                -= ControlOnFocusChange;
-            Control.FocusChange
-                += ControlOnFocusChange;
+            crossEntry.Unfocused
+                -= CrossEntry_Unfocused;
+            crossEntry.Unfocused
+                += CrossEntry_Unfocused;
 
             // _ctx is also used later to reach the input method service, so focus changes depend
             // on this cast yielding an Activity.
@@ -99,6 +101,12 @@ namespace Mivovan.Droid.Controls
             Android.Views.View.FocusChangeEventArgs focusChangeEventArgs)
         {
             HideKeyboardWithoutFocus(sender);
+        }
+
+        private void CrossEntry_Unfocused(object sender,
+            Xamarin.Forms.FocusEventArgs e)
+        {
+            HideKeyboardWithoutFocus(Control);
         }
 
         private void HideKeyboardWithoutFocus(object sender)
