@@ -19,7 +19,7 @@ namespace Mivovan.Droid.Controls
             base.OnElementChanged(e);
 
             // Empty or whitespace text leaves the base renderer's plain text in place.
-            if (string.IsNullOrWhiteSpace(Element.Text))
+            if (Element == null || string.IsNullOrWhiteSpace(Element.Text))
             {
                 return;
             }
