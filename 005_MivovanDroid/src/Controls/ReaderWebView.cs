@@ -115,7 +115,7 @@ namespace Mivovan.Droid.Controls
             {
                 var uri = new Uri(addres, UriKind.Absolute);
                 var indexDir
-                    = uri.Segments.First() == "/" ? uri.Segments[1] : string.Empty;
+                    = uri.Segments.Length > 1 && uri.Segments.First() == "/" ? uri.Segments[1] : string.Empty;
                 var currDir = uri.AbsolutePath.TrimStart('/').Replace(indexDir, string.Empty);
                 if (string.IsNullOrWhiteSpace(currDir)) { return string.Empty; }
                 if (currDir.Last() != '/') { currDir += "/"; }
@@ -243,7 +243,7 @@ namespace Mivovan.Droid.Controls
             {
                 var uri = new Uri(addres, UriKind.Absolute);
                 var indexDir
-                    = uri.Segments.First() == "/" ? uri.Segments[1] : string.Empty;
+                    = uri.Segments.Length > 1 && uri.Segments.First() == "/" ? uri.Segments[1] : string.Empty;
                 var currDir = uri.AbsolutePath.TrimStart('/').Replace(indexDir, string.Empty);
                 if (string.IsNullOrWhiteSpace(currDir)) { return string.Empty; }
                 if (currDir.Last() != '/') { currDir += "/"; }
