@@ -23,10 +23,10 @@ using YandexMetricaPCL;
 
 namespace Mivovan.Droid {
   /// <summary>
-  /// SingleTask keeps one instance, and listing Orientation and KeyboardHidden here routes rotation
+  /// SingleTask keeps one instance, and listing Orientation, ScreenSize and KeyboardHidden here routes rotation
   /// to OnConfigurationChanged instead of recreating the activity.
   /// </summary>
-  [Activity( Label = "MIVOVAN", Icon = "@drawable/ic_launcher", Theme = "@style/ActivityTheme", Exported = false, WindowSoftInputMode = SoftInput.AdjustPan, LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden )]
+  [Activity( Label = "MIVOVAN", Icon = "@drawable/ic_launcher", Theme = "@style/ActivityTheme", Exported = false, WindowSoftInputMode = SoftInput.AdjustPan, LaunchMode = LaunchMode.SingleTask, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.KeyboardHidden )]
   public class MainActivity : FormsAppCompatActivity, IEventBusSubscriber {
     private const string APPMETRICA_APIKEY = "YOUR_APPMETRICA_API_KEY";
     public static Context AppContext { get; internal set; }
@@ -51,7 +51,7 @@ namespace Mivovan.Droid {
                                 Math.Sqrt( Math.Pow( ( Resources.DisplayMetrics.WidthPixels / Resources.DisplayMetrics.Xdpi ), 2 ) + Math.Pow( ( Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Ydpi ), 2 ) ),
                                 ( Resources.DisplayMetrics.Xdpi + Resources.DisplayMetrics.Ydpi ) / 2,
                                 Resources.DisplayMetrics.Density );
-      Android.Webkit.WebView.SetWebContentsDebuggingEnabled( true );
+      Android.Webkit.WebView.SetWebContentsDebuggingEnabled( ( ApplicationInfo.Flags & ApplicationInfoFlags.Debuggable ) != 0 );
       // Must run before LoadApplication, since OnBackPressed ignores the back button while this
       // helper is null.
       _modalHelper = ModalScrollViewHelper.AssistActivity( this );

@@ -1,4 +1,5 @@
-// Stand-in for Android.Content.PM (Mono.Android): the manifest enums an activity declares.
+// Stand-in for Android.Content.PM (Mono.Android): the manifest enums an activity declares and the
+// app's ApplicationInfo (a release build: no flags set).
 using System;
 
 namespace Android.Content.PM
@@ -8,6 +9,18 @@ namespace Android.Content.PM
     {
         KeyboardHidden = 0x20,
         Orientation = 0x80,
+        ScreenSize = 0x400,
+    }
+
+    [Flags]
+    public enum ApplicationInfoFlags
+    {
+        Debuggable = 0x2,
+    }
+
+    public class ApplicationInfo
+    {
+        public ApplicationInfoFlags Flags { get; set; }
     }
 
     public enum LaunchMode

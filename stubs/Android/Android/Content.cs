@@ -23,6 +23,8 @@ namespace Android.Content
 
         public string PackageName => DeviceState.PackageName;
 
+        public Android.Content.PM.ApplicationInfo ApplicationInfo { get; } = new Android.Content.PM.ApplicationInfo();
+
         /// <summary>The app's private files folder.</summary>
         public Java.IO.File FilesDir => new Java.IO.File(DeviceState.FilesFolder);
 
