@@ -25,7 +25,8 @@ namespace Mivovan.Droid.Services
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                (await OpenRead(path)).CopyTo(ms);
+                using (var stream = await OpenRead(path))
+                    stream.CopyTo(ms);
                 return ms.ToArray();
             }
         }
