@@ -54,9 +54,10 @@ namespace Mivovan.Droid.Services
                     return;
             }
 
-            // Only the action is set, so the service handling these strings must declare them in
-            // its intent filter.
+            // Only the action and this app's package are set, so the service handling these strings
+            // must declare them in its intent filter.
             var serviceIntent = new Intent(action);
+            serviceIntent.SetPackage(context.PackageName);
             context.StartService(serviceIntent);
         }
     }

@@ -72,6 +72,14 @@ namespace Android.Content
 
         public string Action { get; set; }
 
+        public string Package { get; private set; }
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
+            return this;
+        }
+
         public Intent PutExtra(string name, Android.OS.IParcelable value)
         {
             _extras[name] = value;
