@@ -440,7 +440,7 @@ namespace Mivovan.Forms.Core.Resources.StyleResources
 					new Setter
 					{
 						Property = ListView.SeparatorVisibilityProperty,
-						Value = false,
+						Value = SeparatorVisibility.None,
 					}
 			}
 			};
