@@ -89,6 +89,7 @@ namespace Mivovan.Forms.Core.Views.Behavior
             base.OnAttachedTo(bindable);
             // OnDetachingFrom removes this subscription, so the two must stay paired.
             bindable.BindingContextChanged += OnBindingContextChanged;
+            BindingContext = bindable.BindingContext;
 
             var tapRecognizer = new TapGestureRecognizer();
             tapRecognizer.Tapped += TapGestureRecognizerOnTapped;
@@ -112,6 +113,7 @@ namespace Mivovan.Forms.Core.Views.Behavior
 
         void OnBindingContextChanged(object sender, EventArgs e)
         {
+            BindingContext = ((BindableObject)sender).BindingContext;
             OnBindingContextChanged();
         }
 
