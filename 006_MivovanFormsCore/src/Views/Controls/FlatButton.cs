@@ -34,22 +34,22 @@ namespace Mivovan.Forms.Core.Views.Controls
         private bool disposedValue;
 
         /// <summary>
-        /// Instance fields rather than static, so each button creates its own property identity.
+        /// Static fields, so all buttons share one property identity.
         /// </summary>
-        public BindableProperty DisabledContentProperty = BindableProperty.Create(
+        public static BindableProperty DisabledContentProperty = BindableProperty.Create(
             propertyName: "DisabledContent",
             returnType: typeof(View),
             declaringType: typeof(FlatButton),
             defaultValue: null,
             defaultBindingMode: BindingMode.OneWay,
             validateValue: null,
-            propertyChanged: null,
+            propertyChanged: EnabledContentPropertyChanged,
             propertyChanging: null,
             coerceValue: null,
             defaultValueCreator: null
         );
 
-        public BindableProperty EnabledContentProperty = BindableProperty.Create(
+        public static BindableProperty EnabledContentProperty = BindableProperty.Create(
             propertyName: "EnabledContent",
             returnType: typeof(View),
             declaringType: typeof(FlatButton),
@@ -101,8 +101,8 @@ namespace Mivovan.Forms.Core.Views.Controls
                 GestureRecognizers.Add(gesture);
             }
 
-            // Android takes clicks from a tap recognizer alone; other platforms rely on the touch
-            // effect's TouchUp, so each tap raises OnClick once per path.
+            // Android takes clicks from a tap recognizer alone; other platforms add the touch
+            // effect, whose TouchUp raises OnClick except on WPF and GTK.
             if (Device.RuntimePlatform == "Android")
             {
                 TapGestureRecognizer gesture = new TapGestureRecognizer();
@@ -190,7 +190,8 @@ namespace Mivovan.Forms.Core.Views.Controls
             if (!IsEnabled)
                 return;
 
-            OnClick();
+            if (Device.RuntimePlatform != "WPF" && Device.RuntimePlatform != "GTK")
+                OnClick();
             try
             {
                 this.ScaleTo(1, 100);
@@ -271,9 +272,9 @@ namespace Mivovan.Forms.Core.Views.Controls
                 UpdateIsEnabled();
 
         /// <summary>
-        /// The view is chosen from IsEnabled alone; CanExecute only triggers the refresh.
+        /// The view is chosen from IsEnabled and the command's CanExecute.
         /// </summary>
-        void UpdateContent() => Content = IsEnabled ? EnabledContent : DisabledContent;
+        void UpdateContent() => Content = IsEnabled && Command?.CanExecute(CommandParameter) != false ? EnabledContent : DisabledContent;
 
         /// <summary>
         /// Content is swapped only when both views are set, so a button given one of them keeps
@@ -310,7 +311,7 @@ namespace Mivovan.Forms.Core.Views.Controls
         /// </summary>
         protected virtual void OnClick()
         {
-            if (!IsEnabled)
+            if (!IsEnabled || Command?.CanExecute(CommandParameter) == false)
                 return;
 
             if (!HoldFocusOnModalView)
@@ -335,8 +336,7 @@ namespace Mivovan.Forms.Core.Views.Controls
         }
 
         /// <summary>
-        /// Only EnabledContent triggers a refresh here; setting DisabledContent takes effect at the
-        /// next enabled or command change.
+        /// Setting either EnabledContent or DisabledContent triggers a refresh here.
         /// </summary>
         private static void EnabledContentPropertyChanged(BindableObject bindable, object oldvalue, object newvalue)
         {
@@ -361,6 +361,9 @@ namespace Mivovan.Forms.Core.Views.Controls
                         _touchEffect.MoveEvent -= TouchEffect_MoveEvent;
                         Effects.Remove(_touchEffect);
                     }
+
+                    if (Command != null)
+                        Command.CanExecuteChanged -= CommandCanExecuteChanged;
 
                     // The invocation list is copied before the loop so that removing handlers does
                     // not alter what is being iterated.
