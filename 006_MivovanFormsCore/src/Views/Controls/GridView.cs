@@ -316,7 +316,7 @@ namespace Mivovan.Forms.Core.Views.Controls
             {
                 // The args carry the Add action with no changed items, so handlers cannot tell
                 // which or how many items were added.
-                bindableControl.ItemsAdded?.Invoke(bindableControl, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+                bindableControl.ItemsAdded?.Invoke(bindableControl, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new List<object>()));
             }
         }
 
