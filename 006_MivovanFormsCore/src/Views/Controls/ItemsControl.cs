@@ -12,15 +12,15 @@ namespace Mivovan.Forms.Core.Views.Controls
     public class ItemsControl: StackLayout
     {
         /// <summary>
-        /// Static, so it is shared by every ItemsControl: a change in any bound observable
-        /// collection makes every live instance rebuild its children.
+        /// Static, so it is shared by every ItemsControl; instances observe their own
+        /// collection directly and do not subscribe to it.
         /// </summary>
         private static event EventHandler<NotifyCollectionChangedEventArgs> _collectionChanged;
 
         public static readonly BindableProperty ItemTemplateProperty =
             BindableProperty.Create<ItemsControl, DataTemplate>(w => w.ItemTemplate, 
                 null,
-                propertyChanged: (bindable, oldvalue, newvalue) => ((ItemsControl)bindable).OnSizeChanged());
+                propertyChanged: (bindable, oldvalue, newvalue) => ((ItemsControl)bindable).FillData());
 
 
         public static readonly BindableProperty ItemsSourceProperty =
@@ -45,12 +45,12 @@ namespace Mivovan.Forms.Core.Views.Controls
             // Unsubscribe from the old collection so its changes stop triggering rebuilds.
             if (oldvalue != null && oldvalue is INotifyCollectionChanged)
             {
-                ((INotifyCollectionChanged)oldvalue).CollectionChanged -= ItemsSource_OnItemChanged;
+                ((INotifyCollectionChanged)oldvalue).CollectionChanged -= ((ItemsControl)bindable).OnCollectionChanged;
             }
 
             if (newvalue != null && newvalue is INotifyCollectionChanged)
             {
-                ((INotifyCollectionChanged)newvalue).CollectionChanged += ItemsSource_OnItemChanged;
+                ((INotifyCollectionChanged)newvalue).CollectionChanged += ((ItemsControl)bindable).OnCollectionChanged;
             }
 
             ((ItemsControl)bindable).FillData();
@@ -58,8 +58,7 @@ namespace Mivovan.Forms.Core.Views.Controls
 
         public ItemsControl()
         {
-            // The subscription is never removed, so instances stay referenced by the static event.
-            _collectionChanged += OnCollectionChanged;
+            // Collection changes are observed per instance in ItemsSource_OnPropertyChanged.
         }
 
         private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
