@@ -247,8 +247,8 @@ namespace Mivovan.Forms.Core.Views.Controls
 		{
 			_isModalState = true;
 
-			// On WPF and GTK the content tree is rebuilt; these new instances do not get the tap
-			// recognizer, close command or parent style set in ModalOpen.
+			// On WPF and GTK the content tree is rebuilt; these new instances get the same tap
+			// recognizer, close command and parent style as in ModalOpen.
 			if (Device.RuntimePlatform == Device.WPF || Device.RuntimePlatform == Device.GTK)
 			{
 				_modalContent = new ModalViewContent();
@@ -257,7 +257,13 @@ namespace Mivovan.Forms.Core.Views.Controls
 				{
 					Content = _modalContent
 				};
-
+				ModalParent.Style = Mivovan.Forms.Core.Resources.StyleResources.ModalStyleResources.ModalParentViewStyle;
+				tapClose = new TapGestureRecognizer
+				{
+					Command = new Command(Close),
+				};
+				ModalParent.GestureRecognizers.Add(tapClose);
+				ModalContent.CloseButton.Command = new Command(Close);
 
 				Content = ModalParent;
 			}
