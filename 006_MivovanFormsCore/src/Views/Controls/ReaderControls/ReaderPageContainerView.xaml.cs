@@ -9,6 +9,8 @@ namespace Mivovan.Forms.Core.Views.Controls.ReaderControls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReaderPageContainerView : StackLayout
     {
+        private ReaderPageContainerViewModel _subscribedViewModel;
+
         public ReaderPageContainerView()
         {
             InitializeComponent();
@@ -22,10 +24,17 @@ namespace Mivovan.Forms.Core.Views.Controls.ReaderControls
         {
             base.OnBindingContextChanged();
 
+            if (_subscribedViewModel != null)
+            {
+                _subscribedViewModel.WebViewModels.CollectionChanged -= ReaderPageContainerOnCollectionChanged;
+                _subscribedViewModel = null;
+            }
+
             if (BindingContext is ReaderPageContainerViewModel viewModel)
             {
                 viewModel.WebViewModels.CollectionChanged -= ReaderPageContainerOnCollectionChanged;
                 viewModel.WebViewModels.CollectionChanged += ReaderPageContainerOnCollectionChanged;
+                _subscribedViewModel = viewModel;
             }
         }
 
