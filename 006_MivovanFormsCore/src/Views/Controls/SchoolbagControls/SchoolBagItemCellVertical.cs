@@ -23,12 +23,13 @@ namespace Mivovan.Forms.Core.Views.Controls.SchoolbagControls
                 return;
             }
 
-            // Each context change adds another tap recognizer without removing earlier ones, so a
-            // reused cell gains one per book bound.
+            // Each context change replaces the earlier tap recognizer, so a
+            // reused cell keeps only the one for the book currently bound.
             if (BindingContext is BookItemViewModel)
             {
                 BookItemViewModel model = BindingContext as BookItemViewModel;
 
+                View.GestureRecognizers.Clear();
                 View.GestureRecognizers.Add(new TapGestureRecognizer { Command = model?.BookClickCommand });
             }
         }
