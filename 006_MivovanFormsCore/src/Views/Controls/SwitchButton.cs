@@ -160,9 +160,10 @@ namespace Mivovan.Forms.Core.Views.Controls
             // value when this handler runs, so both give the same state.
             switchButton.ApplyContent(switchButton.IsPressed ? switchButton.PressedContent : switchButton.NormalContent);
 
-            // Only the change to true sends a message; the change to false sends none, so closing
-            // relies on whoever turned IsPressed off, usually a CloseModalWindowMessage.
-            if ((bool)newValue)
+            // The change to true sends a message; the change to false sends one only when
+            // HoldFocusOnModalView is set, otherwise closing relies on whoever turned IsPressed
+            // off, usually a CloseModalWindowMessage.
+            if ((bool)newValue || switchButton.HoldFocusOnModalView)
             {
                 switchButton.ShowFlyout();
             }
