@@ -190,7 +190,7 @@ namespace Mivovan.Forms.Core.Views.Controls
         /// </summary>
         private void CreateCfiAction(CreateCFIMessage message)
         {
-            if (string.IsNullOrWhiteSpace(_currentUrl))
+            if (message == null || _disposedValue || string.IsNullOrWhiteSpace(_currentUrl))
             {
                 return;
             }
