@@ -37,7 +37,7 @@ namespace Mivovan.Forms.Core.Views.Controls
 		public static readonly BindableProperty ItemTemplateProperty =
 			BindableProperty.Create(nameof(ItemTemplate),
 									typeof(DataTemplate), typeof(WrapPanel), null,
-									propertyChanged: (bindable, oldvalue, newvalue) => (bindable as WrapPanel)?.OnSizeChanged());
+									propertyChanged: (bindable, oldvalue, newvalue) => (bindable as WrapPanel)?.FillData());
 
 		public DataTemplate ItemTemplate
 		{
@@ -66,23 +66,21 @@ namespace Mivovan.Forms.Core.Views.Controls
 			{
 				if (oldvalue is INotifyCollectionChanged)
 				{
-					((INotifyCollectionChanged) oldvalue).CollectionChanged -= ItemsSource_OnItemChanged;
+					((INotifyCollectionChanged) oldvalue).CollectionChanged -= ((WrapPanel) bindable).OnCollectionChanged;
 				}
 			}
 			if (newvalue != null)
 			{
 				if (newvalue is INotifyCollectionChanged)
 				{
-					((INotifyCollectionChanged) newvalue).CollectionChanged += ItemsSource_OnItemChanged;
+					((INotifyCollectionChanged) newvalue).CollectionChanged += ((WrapPanel) bindable).OnCollectionChanged;
 				}
 			}
 			((WrapPanel) bindable).FillData();
 		}
 		public WrapPanel()
 		{
-			// The instance listens on a static event, so every panel rebuilds when any panel's
-			// observed collection raises CollectionChanged.
-			_collectionChanged += OnCollectionChanged;
+			// Each panel listens only on its own observed collection; see ItemsSource_OnPropertyChanged.
 		}
 
 		private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
@@ -92,12 +90,14 @@ namespace Mivovan.Forms.Core.Views.Controls
 
 		/// <summary>
 		/// Rebuilds every child from scratch; a null ItemsSource leaves the panel empty.
-		/// ItemTemplate must be set whenever items exist, because CreateContent is called on it for
+		/// Without an ItemTemplate the panel stays empty; CreateContent is called on it for
 		/// each item.
 		/// </summary>
 		private void FillData()
 		{
 			Children.Clear();
+			if (ItemTemplate == null)
+				return;
 			(ItemsSource?? Enumerable.Empty<object>()).Cast<object>().ToList().ForEach(e =>
 			                                            {
 				                                            var t = ItemTemplate.CreateContent() as View;
@@ -160,9 +160,8 @@ namespace Mivovan.Forms.Core.Views.Controls
 			{
 				SizeRequest s = child.GetSizeRequest(widthConstraint, heightConstraint);
 				width = Math.Max(width, s.Request.Width);
-				// Unlike the horizontal measure, no Spacing is added between stacked children
-				// here.
-				double newHeight = currentHeight + s.Request.Height;
+				// Spacing is added between stacked children, as layout does.
+				double newHeight = currentHeight + (currentHeight > 0 ? Spacing : 0) + s.Request.Height;
 				if (newHeight > heightConstraint)
 				{
 					columns++;
@@ -180,9 +179,9 @@ namespace Mivovan.Forms.Core.Views.Controls
 			if (columns > 1)
 			{
 				currentHeight = Math.Max(currentHeight, maxWidth);
-				// Uses the widest child for every column, e.g. widest 50 across 3 columns gives a
-				// requested width of 150.
-				width = width * columns;
+				// Uses the widest child for every column with Spacing only between columns, e.g.
+				// widest 50, Spacing 6 across 3 columns gives a requested width of 162.
+				width = (width + Spacing) * columns - Spacing;
 			}
 			return new SizeRequest(new Size(width, currentHeight), new Size(minWidth, minHeight));
 
@@ -248,9 +247,8 @@ namespace Mivovan.Forms.Core.Views.Controls
 					{
 						yPos = y;
 						xPos += maxColWidth + Spacing;
-						// The width of the child that starts the new column is lost here, so the
-						// next column advances by the widest of its later children.
-						maxColWidth = 0;
+						// The child that starts the new column counts toward that column's width.
+						maxColWidth = childWidth;
 					}
 					var bounds = new Rectangle(xPos, yPos, childWidth, childHeight);
 					LayoutChildIntoBoundingRegion(child, bounds);
@@ -274,9 +272,9 @@ namespace Mivovan.Forms.Core.Views.Controls
 					{
 						xPos = x;
 						yPos += maxRowHeight + Spacing;
-						// As in the vertical case, the first child of the new row does not count
+						// As in the vertical case, the first child of the new row counts
 						// toward that row's height.
-						maxRowHeight = 0;
+						maxRowHeight = childHeight;
 					}
 
 					var bounds = new Rectangle(xPos, yPos, childWidth, childHeight);
