@@ -23,7 +23,7 @@ namespace Mivovan.Forms.Core.Views.Converters
             var boolValue = false;
             try
             {
-                boolValue = (bool)value;
+                boolValue = value is bool && (bool)value;
             }
             catch (InvalidCastException) {}
 
