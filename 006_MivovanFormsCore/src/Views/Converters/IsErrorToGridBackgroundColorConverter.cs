@@ -20,7 +20,7 @@ namespace Mivovan.Forms.Core.Views.Converters
             {
                 isError = (bool)value;
             }
-            catch (InvalidCastException)
+            catch (Exception ex) when (ex is InvalidCastException || ex is NullReferenceException)
             {
                 return defaultColor;
             }
