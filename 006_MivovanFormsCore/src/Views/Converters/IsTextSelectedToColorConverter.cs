@@ -18,7 +18,7 @@ namespace Mivovan.Forms.Core.Views.Converters
             {
                 isSelected = (bool)value;
             }
-            catch (InvalidCastException)
+            catch (Exception e) when (e is InvalidCastException || e is NullReferenceException)
             {
                 return defaultColor;
             }
