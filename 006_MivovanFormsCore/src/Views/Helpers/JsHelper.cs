@@ -27,9 +27,9 @@ namespace Mivovan.Forms.Core.Views.Helpers
 
             this._currentPage = currentPage;
 
-			// Sender is null, and there is no null check, so a subscriber must be attached before
-			// the first change is reported.
-			CalnorexCurrentPageChanged.Invoke(null, currentPage);
+			// Sender is null; when no subscriber is attached, the change is recorded
+			// and nothing is raised.
+			CalnorexCurrentPageChanged?.Invoke(null, currentPage);
 		}
 		#endregion
 	}
