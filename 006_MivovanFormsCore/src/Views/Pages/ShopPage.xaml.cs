@@ -57,6 +57,8 @@ namespace Mivovan.Forms.Core.Views.Pages
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
+
             // Any binding context that is not a ShopPageViewModel is ignored, so _viewModel keeps
             // its previous value.
             if (!(BindingContext is ShopPageViewModel viewModel))
