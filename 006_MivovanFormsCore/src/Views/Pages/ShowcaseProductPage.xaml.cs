@@ -20,6 +20,7 @@ namespace Mivovan.Forms.Core.Views.Pages
 
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             var model = BindingContext as ShowcaseProductPageViewModel;
             // The XAML-assigned context may not be this view model; then the binding alone stays
             // in effect.
@@ -31,6 +32,7 @@ namespace Mivovan.Forms.Core.Views.Pages
             // updates from the view model's current Cover whenever the binding context is
             // replaced.
             coverImage.SetValue(CrossCachedImage.SourceProperty, model.Cover);
+            coverImage.SetBinding(CrossCachedImage.SourceProperty, "Cover");
         }
 	}
 }
