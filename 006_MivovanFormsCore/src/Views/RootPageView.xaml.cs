@@ -67,6 +67,8 @@ namespace Mivovan.Forms.Core.Views
 
         private bool _sizeChanged = false;
 
+        private bool _leftMenuItemClickedSubscribed;
+
         /// <summary>
         /// Shared cancellation source for the timed cart notification.
         /// </summary>
@@ -437,11 +439,15 @@ namespace Mivovan.Forms.Core.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            RootViewModel.LeftMenuItemCicked += (sender, eventArgs) =>
+            if (!_leftMenuItemClickedSubscribed)
             {
-                var task = LeftPanel.SwipeIsOpen();
-                UpdatePanelState(task);
-            };
+                _leftMenuItemClickedSubscribed = true;
+                RootViewModel.LeftMenuItemCicked += (sender, eventArgs) =>
+                {
+                    var task = LeftPanel.SwipeIsOpen();
+                    UpdatePanelState(task);
+                };
+            }
 
             // Startup order: a launch argument opens the reader with the first argument, else the
             // schoolbag if enabled, else the demo page.
