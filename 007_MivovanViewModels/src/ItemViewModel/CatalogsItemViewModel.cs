@@ -231,8 +231,8 @@ namespace Mivovan.ViewModels.ItemViewModel
                 OnPropertyChanged(nameof(Authors));
                 // Set after _authors, so MultilineAuthors always follows Authors. ", " is replaced
                 // before "," so "A, B,C" becomes three lines instead of leaving a leading space. A
-                // null value throws here, after the null has already been stored and raised.
-                MultilineAuthors = value.Replace(", ", "\n").Replace(",", "\n");
+                // null value gives a null MultilineAuthors.
+                MultilineAuthors = value?.Replace(", ", "\n").Replace(",", "\n");
             }
         }
 
