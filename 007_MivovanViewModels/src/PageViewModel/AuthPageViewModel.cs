@@ -204,9 +204,8 @@ namespace Mivovan.ViewModels.PageViewModel
             if (string.IsNullOrEmpty(e))
                 return;
 
-            // Keys and values come back percent-decoded. A duplicate parameter name makes
-            // ToDictionary throw, and that throw happens before the try block, so it escapes this
-            // async void handler instead of being reported.
+            // Keys and values come back percent-decoded. For a repeated parameter name the first
+            // value is kept.
             KeyValuePair<string, string> code = GetParams(e).FirstOrDefault(x => x.Key == "code");
 
             if (string.IsNullOrEmpty(code.Value))
@@ -291,9 +290,10 @@ namespace Mivovan.ViewModels.PageViewModel
             // string.
             return Regex.Matches(uri, @"[\?&](([^&=]+)=([^&=#]*))")
                 .Cast<Match>()
+                .GroupBy(m => Uri.UnescapeDataString(m.Groups[2].Value))
                 .ToDictionary(
-                    m => Uri.UnescapeDataString(m.Groups[2].Value),
-                    m => Uri.UnescapeDataString(m.Groups[3].Value)
+                    g => g.Key,
+                    g => Uri.UnescapeDataString(g.First().Groups[3].Value)
                 );
         }
 
@@ -303,12 +303,27 @@ namespace Mivovan.ViewModels.PageViewModel
             if (msg != null)
             {
                 // A token can also come in from another part of the app through the event bus. The
-                // returned task is not awaited, so any exception from SaveToken is never observed
-                // here.
+                // returned task is not awaited; errors are handled inside SaveTokenFromMessage.
                 var auth = msg.Auth;
                 // ReSharper disable once UnusedVariable
-                Task task = SaveToken(auth);
+                Task task = SaveTokenFromMessage(auth);
             }
+        }
+
+        private async Task SaveTokenFromMessage(AuthResponse auth)
+        {
+            try
+            {
+                await SaveToken(auth);
+            }
+            catch (Exception ex)
+            {
+                SendErrorAnalytics();
+                _logger.Error(ex);
+                SendNotificationMessage("Неизвестная ошибка");
+            }
+
+            AuthWaiting = false;
         }
 
         /// <summary>
