@@ -385,7 +385,7 @@ namespace Mivovan.ViewModels.PageViewModel
             {
                 // Progress is a fraction from 0 to 1, rounded to two places first. For example,
                 // 0.504 rounds to 0.5, which shows as "50%". A negative progress shows as "0%".
-                var progressInPercent = 100 * Math.Round(Progress, 2);
+                var progressInPercent = Math.Round(100 * Math.Round(Progress, 2));
                 if (progressInPercent >= 0)
                 {
                     ProgressInPercent = progressInPercent + "%";
