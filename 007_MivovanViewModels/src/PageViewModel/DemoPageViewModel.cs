@@ -257,21 +257,23 @@ namespace Mivovan.ViewModels.PageViewModel
                 }
                 else
                 {
-                    IsErrorViewVisible = false;
-                    BookEmpyListVisible = false;
+                    var isEmpty = !DemoItemsViewModel.DemoItemViewModels.Any();
+                    var noConnection = isEmpty && !_networkConnection.CheckNetworkConnection();
+                    IsErrorViewVisible = noConnection;
+                    BookEmpyListVisible = isEmpty && !noConnection;
+                    BookListVisible = !isEmpty;
                     TitleState = string.Empty;
                     LoadState = string.Empty;
                 }
             }
             else
             {
-                // This branch runs only when DemoItemViewModels is null, so the Any() call below
-                // throws. UpdateBagItems catches that exception and logs it, which leaves
-                // WaiterEnable on.
+                // This branch runs only when DemoItemViewModels is null, so it is treated as an
+                // empty collection.
                 TitleState = "Учебники";
                 LoadState = string.Empty;
 
-                if (DemoItemsViewModel.DemoItemViewModels.Any())
+                if (DemoItemsViewModel.DemoItemViewModels?.Any() == true)
                 {
                     BookListVisible = true;
                     BookEmpyListVisible = false;
