@@ -113,8 +113,9 @@ namespace Mivovan.ViewModels.PageViewModel.ReaderPageModels
 
 				for (var i = 0; i < urls.Count; i++)
 				{
-					// AcceptAllNavigations is only ever set to true here. A view that was reused
-					// keeps the true value from its earlier address.
+					// AcceptAllNavigations is set again for every address, so a reused view does
+					// not keep the value from its earlier address.
+					WebViewModels[i].AcceptAllNavigations = false;
 					if (urls[i].StartsWith(_appConst.BaseUrl))
 					{
 						if (_appConst.ReaderWhiteList.Any(x => urls[i].Contains(x)) ||
