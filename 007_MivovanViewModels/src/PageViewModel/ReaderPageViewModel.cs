@@ -918,7 +918,7 @@ namespace Mivovan.ViewModels.PageViewModel
             InitAndSubscribeReaderPageSlide();
             SubscribetoReaderCore();
             SubscribeBookmarksAndNotes();
-            IsDemo = _book.IsDemo;
+            IsDemo = _book?.IsDemo ?? false;
 
             this.MoveNext = new ActionCommand(GoToRightHandler);
             this.MovePrev = new ActionCommand(GoToLeftHandler);
