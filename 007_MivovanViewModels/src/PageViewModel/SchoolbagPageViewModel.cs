@@ -765,9 +765,15 @@ namespace Mivovan.ViewModels.PageViewModel
                 {
                     _logger.Debug(wsEx);
                 }
+                catch (OperationCanceledException oce)
+                {
+                    _logger.Debug(oce);
+                }
                 catch (Exception e)
                 {
                     _logger.Debug(e);
+                    WaiterEnable = false;
+                    SendNotificationMessage(e.Message);
                 }
             });
         }
