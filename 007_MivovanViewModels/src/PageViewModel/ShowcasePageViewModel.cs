@@ -360,9 +360,9 @@ namespace Mivovan.ViewModels.PageViewModel
 
 		private async void OnLoadMoreCommand()
 		{
-			// More pages load only when the count is a multiple of 100, so a short last page stops
+			// More pages load only when the count is a multiple of 32, so a short last page stops
 			// paging. An empty list (0) passes this check.
-			if (CatalogItems.Count % 100 != 0) return;
+			if (CatalogItems.Count % 32 != 0) return;
 			_page++;
 			// Paging always loads without search filters, even when a search produced the current
 			// list.
