@@ -28,6 +28,7 @@ namespace Mivovan.Core.Services.Notes
 
         private NoteQueueTask _noteQueueTask;
         private IWaitingQueue<NoteQueueTableEntity> _waitingQueue;
+        private NoteQueueTableEntity _runningItem;
         private readonly Mivovan.Core.Models.Interfaces.ILogger _logger;
 
         public NoteSyncService(INetworkService networkService, IAuthService authService, IRepository repository, Mivovan.Core.Models.Interfaces.ILogger logger)
@@ -46,7 +47,7 @@ namespace Mivovan.Core.Services.Notes
         }
 
         /// <summary>
-        /// Signing in replays every stored queue item.
+        /// Signing in replays every stored queue item of the user.
         /// </summary>
         private void authService_OnAutorizeChange(object sender, bool e)
         {
@@ -63,9 +64,11 @@ namespace Mivovan.Core.Services.Notes
         private void _noteQueueTask_OnError(object sender, NoteQueueTableEntity e)
         {
             this._repository.NoteQueryRepository.Update(e);
+            _runningItem = null;
             if (_waitingQueue.HasNext())
             {
                 var nextTask = _waitingQueue.DequeueNext();
+                _runningItem = nextTask;
                 Task.Run(async () =>
                 {
                     try
@@ -87,9 +90,11 @@ namespace Mivovan.Core.Services.Notes
         private void _noteQueueTask_OnFinished(object sender, NoteQueueTableEntity e)
         {
             this._repository.NoteQueryRepository.Delete(e);
+            _runningItem = null;
             if (_waitingQueue.HasNext())
             {
                 var nextTask = _waitingQueue.DequeueNext();
+                _runningItem = nextTask;
                 Task.Run(async () =>
                 {
                     try
@@ -174,6 +179,7 @@ namespace Mivovan.Core.Services.Notes
             this._repository.NoteQueryRepository.Create(noteQueueEntity);
             if (!this._noteQueueTask.IsWorking)
             {
+                _runningItem = noteQueueEntity;
                 Task.Run(async () =>
                 {
                     try
@@ -201,19 +207,25 @@ namespace Mivovan.Core.Services.Notes
             List<NoteQueueTableEntity> taks;
             if (bookId == null)
             {
-                taks = this._repository.NoteQueryRepository.GetAll().ToList();
+                taks = this._repository.NoteQueryRepository.GetWhere(x => x.UserId == _authService.UserId).ToList();
             }
             else
             {
-                taks = this._repository.NoteQueryRepository.GetWhere(x => x.BookUdid == bookId).ToList();
+                taks = this._repository.NoteQueryRepository.GetWhere(x => x.BookUdid == bookId && x.UserId == _authService.UserId).ToList();
             }
 
             var started = false;
             foreach (var queueItem in taks)
             {
+                if (IsPending(queueItem))
+                {
+                    continue;
+                }
+
                 if (!started && !this._noteQueueTask.IsWorking)
                 {
                     started = true;
+                    _runningItem = queueItem;
                     Task.Run(async () =>
                     {
                         try
@@ -231,6 +243,15 @@ namespace Mivovan.Core.Services.Notes
                     this._waitingQueue.AddToQueue(queueItem);
                 }
             }
+        }
+
+        /// <summary>
+        /// The item is the one running or already waits; the running one stays set until its
+        /// result is written to the table.
+        /// </summary>
+        private bool IsPending(NoteQueueTableEntity item)
+        {
+            return _runningItem?.Id == item.Id || _waitingQueue.TryFoundBookByQuery(x => x.Id == item.Id);
         }
 
         /// <summary>
