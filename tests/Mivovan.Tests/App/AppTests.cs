@@ -14,6 +14,7 @@ using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Auth;
 using Mivovan.Core.Services.DataBase;
 using Mivovan.Core.Services.Repository;
+using Mivovan.Core.Services.SchoolBagService;
 using Mivovan.Droid;
 using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views.Controls;
@@ -233,6 +234,12 @@ namespace Mivovan.Tests.AppRuns
 
                 host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchClearCommand).Command.Execute(null));
                 AppRun.Until(host, () => AppRun.Books().Count == 3);
+
+                // A load from the server with the number keeps to the search too.
+                var loads = new List<LoadSchoolBagItemsCallbackModel>();
+                await AppRun.Resolve<ISchoolBagService>().LoadSchoolBagItems(loads.Add, true, "120504");
+                Assert.True(loads.Last().fromServer);
+                Assert.Equal(new[] { "Биология. 7 класс" }, loads.Last().SchoolBagItems.OfType<BookEntity>().Select(b => b.Title));
             }
             await server.DisposeAsync();
 
