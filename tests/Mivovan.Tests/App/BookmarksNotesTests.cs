@@ -1,11 +1,14 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Mivovan.Core.Services.Repository;
+using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.Stubs.Android;
 using Mivovan.Stubs.Server;
 using Mivovan.ViewModels.ItemViewModel;
 using Mivovan.ViewModels.PageViewModel;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Mivovan.Tests.AppRuns
@@ -133,6 +136,40 @@ namespace Mivovan.Tests.AppRuns
                 OpenBook(host, "5001");
                 AppRun.Until(host, () => store.Bookmarks.TryGetValue("101", out var list) && list.Count == 1);
                 AppRun.Until(host, () => queue.Count() == 0);
+            }
+            await server.DisposeAsync();
+        }
+
+        [Fact]
+        public async Task BookmarkQueuedByOneUserIsNotSentForTheNextUser()
+        {
+            var (server, _, data) = await AppRun.StartServer();
+            var port = Program.GetPort(server);
+            using (var host = AppRun.Launch(data))
+            {
+                AppRun.SignIn(host, "code-101");
+                var reader = OpenBook(host, "5001");
+                await server.DisposeAsync();
+                host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                host.Script("readingSystem.addBookmark('/6/4!/4/2');");
+                AppRun.Until(host, () => AppRun.Resolve<IRepository>().BookmarkQueryRepository.Count() == 1);
+            }
+
+            // User 101 signs out on the next start, and user 102 signs in once the server is back.
+            using (var host = AppRun.Launch(data))
+            {
+                host.Settle();
+                host.Invoke(() => AppRun.Resolve<UserMenuPageViewModel>().GoToLogoutCommand.Execute(null));
+                WebViewControl web = null;
+                AppRun.Until(host, () => (web = AppRun.Find<WebViewControl>(host.CurrentPage).SingleOrDefault()) != null &&
+                    ((web.Source as UrlWebViewSource)?.Url ?? "").Contains("state="));
+                server = await Program.StartAsync(port);
+                var store = server.Services.GetRequiredService<Store>();
+                host.Settle();
+                AppRun.Redirect(host, "code=code-102&state=" + Regex.Match(((UrlWebViewSource)web.Source).Url, "state=([^&]+)").Groups[1].Value);
+                AppRun.BagSettled(host);
+                Assert.False(store.Bookmarks.TryGetValue("102", out var sent) && sent.Count > 0);
+                Assert.Equal(1, AppRun.Resolve<IRepository>().BookmarkQueryRepository.Count());
             }
             await server.DisposeAsync();
         }
