@@ -551,7 +551,7 @@ namespace Mivovan.Core.Services.DownloadService
                 if (count > 0)
                 {
                     outputFileStream.Write(buffer, 0, count);
-                    offset = (int)outputFileStream.Position;
+                    offset = outputFileStream.Position;
                     var progress = (double)outputFileStream.Position / originSize;
 
                     _callback.OnDownloadProgressChanged(progress, outputFileStream.Position);

@@ -148,14 +148,14 @@ namespace Mivovan.Core.Services.HttpService
 
                         // Buffers exactly the requested bytes, e.g. from 100 to 199 gives 100
                         // bytes.
-                        var yy = new byte[to - from + 1];
+                        var rangeBytes = new byte[to - from + 1];
                         int filled = 0;
                         int readCount;
-                        while (filled < yy.Length && (readCount = stream.Read(yy, filled, yy.Length - filled)) > 0)
+                        while (filled < rangeBytes.Length && (readCount = stream.Read(rangeBytes, filled, rangeBytes.Length - filled)) > 0)
                         {
                             filled += readCount;
                         }
-                        outputStream = new MemoryStream(yy);
+                        outputStream = new MemoryStream(rangeBytes);
                         outputStream.Position = 0;
                     }
                     else
@@ -177,9 +177,9 @@ namespace Mivovan.Core.Services.HttpService
                     // reported length changes between reads.
                     if (length != outputStream.Length)
                     {
-                        byte[] yy = new byte[length];
-                        outputStream.Read(yy, 0, yy.Length);
-                        outputStream = new MemoryStream(yy);
+                        byte[] bytes = new byte[length];
+                        outputStream.Read(bytes, 0, bytes.Length);
+                        outputStream = new MemoryStream(bytes);
                         outputStream.Position = 0;
                     }
 

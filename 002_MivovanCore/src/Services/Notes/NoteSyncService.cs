@@ -204,18 +204,18 @@ namespace Mivovan.Core.Services.Notes
         /// </summary>
         public void StartQueueIfExist(string bookId = null)
         {
-            List<NoteQueueTableEntity> taks;
+            List<NoteQueueTableEntity> queueItems;
             if (bookId == null)
             {
-                taks = this._repository.NoteQueryRepository.GetWhere(x => x.UserId == _authService.UserId).ToList();
+                queueItems = this._repository.NoteQueryRepository.GetWhere(x => x.UserId == _authService.UserId).ToList();
             }
             else
             {
-                taks = this._repository.NoteQueryRepository.GetWhere(x => x.BookUdid == bookId && x.UserId == _authService.UserId).ToList();
+                queueItems = this._repository.NoteQueryRepository.GetWhere(x => x.BookUdid == bookId && x.UserId == _authService.UserId).ToList();
             }
 
             var started = false;
-            foreach (var queueItem in taks)
+            foreach (var queueItem in queueItems)
             {
                 if (IsPending(queueItem))
                 {
