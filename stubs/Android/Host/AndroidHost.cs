@@ -164,7 +164,7 @@ namespace Mivovan.Stubs.Android
 
         /// <summary>
         /// Waits until what the screen shows has settled: the same for two and a half seconds (a
-        /// loading spinner keeps turning, so the app need not go idle; 005's grid holds its cells
+        /// loading spinner keeps turning, so the app need not go idle; Mivovan.Droid's grid holds its cells
         /// back for two seconds after its layout changes), at most timeoutMs.
         /// </summary>
         public void Settle(int timeoutMs = 15000)

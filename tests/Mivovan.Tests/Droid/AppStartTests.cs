@@ -16,7 +16,7 @@ using Xunit;
 namespace Mivovan.Tests.Droid
 {
     /// <summary>
-    /// The app started as Android starts it: MainActivity on a fresh data folder, with 005's Setup.
+    /// The app started as Android starts it: MainActivity on a fresh data folder, with Mivovan.Droid's Setup.
     /// </summary>
     [Collection("App")]
     public class AppStartTests : IDisposable
