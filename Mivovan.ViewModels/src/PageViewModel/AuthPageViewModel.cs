@@ -37,6 +37,7 @@ namespace Mivovan.ViewModels.PageViewModel
         private bool _isAuthorize;
         private bool _authWaiting;
         private string _url;
+        private string _state;
         private WebViewModel _webViewModel = new WebViewModel { AcceptAllNavigations = true, ClearCookies = true };
 
         public AuthPageViewModel(INavigationService navigationService,
@@ -164,6 +165,7 @@ namespace Mivovan.ViewModels.PageViewModel
                     await Task.Delay(300);
                 }
                 string url = _oAuthService.GetVerifyAuthorizationUrl();
+                _state = GetParams(url).FirstOrDefault(x => x.Key == "state").Value;
                 if (Device.OS == TargetPlatform.iOS)
                     url += "&silent=true";
                 WebViewModel.Url = url;
@@ -227,9 +229,9 @@ namespace Mivovan.ViewModels.PageViewModel
 
             try
             {
-                // Only the app's own redirect URI carries a code meant for the token exchange;
-                // codes on any other page are ignored.
-                if (!e.Contains("mivovan://oauth"))
+                // Only the app's own redirect URI carries a code meant for the token exchange, and
+                // only with the state of the authorize URL this page opened; any other is ignored.
+                if (!e.Contains("mivovan://oauth") || GetParams(e).FirstOrDefault(x => x.Key == "state").Value != _state)
                     return;
 
                 IsAuthorize = false;

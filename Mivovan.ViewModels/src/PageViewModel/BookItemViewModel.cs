@@ -22,6 +22,7 @@ namespace Mivovan.ViewModels.PageViewModel
     {
         private readonly ISchoolBagService _schoolbagService;
         private readonly IDownloadService _downloadService;
+        private readonly EventHandler<Action<BookEntity>> _bookChange;
         private readonly IRepository _repository;
         private readonly IEventBusManager _eventBusManager;
         private readonly INavigationService _navigationService;
@@ -174,16 +175,22 @@ namespace Mivovan.ViewModels.PageViewModel
             OpenBookInfoCommand = new ActionCommand(OpenBookInfoAction);
             BookSelectedCommand = new ActionCommand(BookSelect);
 
-            _downloadService.BookChange += DownloadService_BookChange;
+            // The service holds this item weakly, so an item that nothing else holds is collected.
+            var item = new WeakReference<BookItemViewModel>(this);
+            _bookChange = (sender, e) =>
+            {
+                if (item.TryGetTarget(out var target))
+                    target.DownloadService_BookChange(sender, e);
+            };
+            _downloadService.BookChange += _bookChange;
         }
 
         /// <summary>
-        /// The handler is removed only when this object is finalized. Until then the subscription
-        /// stays on the download service.
+        /// The handler is removed when this object is finalized.
         /// </summary>
         ~BookItemViewModel()
         {
-            _downloadService.BookChange -= DownloadService_BookChange;
+            _downloadService.BookChange -= _bookChange;
         }
 
         /// <summary>

@@ -11,8 +11,11 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Mivovan.Core.Models;
 using Mivovan.Core.Models.Interfaces;
+using Mivovan.Core.Network.Interfaces;
+using Mivovan.Core.Network.Models;
 using Mivovan.Core.Services.Auth;
 using Mivovan.Core.Services.DataBase;
+using Mivovan.Core.Services.DownloadService;
 using Mivovan.Core.Services.Repository;
 using Mivovan.Core.Services.SchoolBagService;
 using Mivovan.Droid;
@@ -20,8 +23,10 @@ using Mivovan.Forms.Core.DIContainer;
 using Mivovan.Forms.Core.Views.Controls;
 using Mivovan.Stubs.Android;
 using Mivovan.Stubs.Server;
+using Mivovan.ViewModels.EventBus;
 using Mivovan.ViewModels.ItemViewModel;
 using Mivovan.ViewModels.PageViewModel;
+using Mivovan.ViewModels.Services.ViewModelNavigation;
 using SQLite;
 using Xamarin.Forms;
 using Xunit;
@@ -158,9 +163,18 @@ namespace Mivovan.Tests.AppRuns
                     Assert.False(auth.IsAuthorize);
                     Assert.False(host.IsFinished);
 
+                    // A code with a state the page did not ask for is not exchanged.
+                    AppRun.Redirect(host, "code=code-102&state=forged");
+                    host.Settle();
+                    Assert.Null(auth.GetToken());
+
                     AppRun.Redirect(host, "code=code-101&state=" + state);
                     AppRun.BagSettled(host);
                     Assert.Equal("token-101", auth.GetToken().AcсessToken);
+                    // The stored expiry keeps its date: a lifetime of a day ends a day later.
+                    var token = new Token { UserId = "101", AcсessToken = "token-101", TokenType = auth.GetToken().TokenType, ExpiresIn = "86400" };
+                    await AppRun.Resolve<IRepository>().SaveToken(token);
+                    Assert.True(DateTime.Parse(token.ExpiresIn) > DateTime.Now.AddHours(23));
                     AppRun.Until(host, () => host.Screen().Contains("\"Анна\""));
                     Assert.Equal(AppRun.Titles(store, "101"), AppRun.Books().Select(b => b.Title));
 
@@ -212,6 +226,11 @@ namespace Mivovan.Tests.AppRuns
     {
         public void Dispose() => AppRun.EndProcess();
 
+        /// <summary>A book item made as the bag's list makes one, held by nothing but the answer.</summary>
+        private static WeakReference NewBookItem() => new WeakReference(new BookItemViewModel(AppRun.Resolve<ISchoolBagService>(),
+            AppRun.Resolve<IDownloadService>(), AppRun.Resolve<IRepository>(), AppRun.Resolve<INetworkConnection>(),
+            AppRun.Resolve<INavigationService>(), AppRun.Resolve<IEventBusManager>(), AppRun.Resolve<IAppSettings>()));
+
         [Fact]
         public async Task BagListsSearchesByNumberAndShowsKeptBooksWithTheServerStopped()
         {
@@ -234,6 +253,12 @@ namespace Mivovan.Tests.AppRuns
 
                 host.Invoke(() => AppRun.Find<FlatButton>(host.CurrentPage).First(f => f.Command == bag.SearchClearCommand).Command.Execute(null));
                 AppRun.Until(host, () => AppRun.Books().Count == 3);
+
+                // An item the list no longer holds is not kept alive by the download service.
+                var left = NewBookItem();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.False(left.IsAlive);
 
                 // A load from the server with the number keeps to the search too.
                 var loads = new List<LoadSchoolBagItemsCallbackModel>();

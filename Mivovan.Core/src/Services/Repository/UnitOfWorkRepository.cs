@@ -87,10 +87,9 @@ namespace Mivovan.Core.Services.Repository
                 // ExpiresIn comes in as a number of seconds from now. For example, 3600 at
                 // 10:15:00 gives 11:15:00. Text that is not a whole number makes int.Parse throw.
                 expiresTime = expiresTime.AddSeconds(int.Parse(token.ExpiresIn));
-                // Only the local time of day is kept, not the date, so an expiry that passes
-                // midnight cannot be told apart from an earlier time. The caller's token object is
-                // changed in place.
-                getToken.ExpiresIn = expiresTime.ToString("HH:mm:ss");
+                // The local date and time are kept, so an expiry that passes midnight stays later
+                // than the issue time. The caller's token object is changed in place.
+                getToken.ExpiresIn = expiresTime.ToString("s");
 
                 var repos = AuthEntityRepository;
                 // Keeps one row per user: an existing row is updated, and otherwise a new row is
