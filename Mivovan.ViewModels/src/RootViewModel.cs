@@ -92,10 +92,8 @@ namespace Mivovan.ViewModels
       _toolbarViewModel.BackClick = new ActionCommand(BackClick);
       _toolbarViewModel.MenuClick = new ActionCommand(NavigateClick);
 
-      // InitModels already calls CheckApiSettings, so running it again here starts a second
-      // fetch-and-notify pass whose result is not awaited.
+      // InitModels starts the one fetch-and-notify pass of the start.
       InitModels();
-      CheckApiSettings();
     }
 
     public MenuItemViewModel DemoMenuItem
@@ -597,8 +595,7 @@ namespace Mivovan.ViewModels
       // with a synchronisation context this can deadlock if LoadSettings resumes on it.
       _appSettings.LoadSettings().GetAwaiter().GetResult();
 
-      // This pass starts before the menu items exist, so its flags may be overwritten by the
-      // constructor's later pass.
+      // This pass starts before the menu items exist; the flags it sets are this view model's own.
       CheckApiSettings();
 
       // Each item is replaced by a new instance, and the setter raises a change notice so a view

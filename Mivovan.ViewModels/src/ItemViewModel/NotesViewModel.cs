@@ -240,8 +240,8 @@ namespace Mivovan.ViewModels.ItemViewModel
         }
 
         /// <summary>
-        /// No message handler calls this, so CreateNotesWithCommentCfi messages are subscribed to
-        /// but never acted on.
+        /// No message handler calls this: MessageReceived saves a CreateNotesWithCommentCfi
+        /// message, with its comment, in its CreateNotesCfi branch.
         /// </summary>
         private void CreateNoteWithComment(CreateNotesWithCommentCfi cfiMessage)
         {

@@ -127,6 +127,12 @@ namespace Mivovan.Tests.AppRuns
                 host.Script("readingSystem.addBookmark('/6/4!/4/2');");
                 var queue = AppRun.Resolve<IRepository>().BookmarkQueryRepository;
                 AppRun.Until(host, () => queue.Count() == 1);
+                // Deleted before the server has it: its create is dropped and no delete is queued.
+                host.Invoke(() => reader.Bookmarks.DeleteCommand.Execute(reader.Bookmarks.Items[0]));
+                AppRun.Until(host, () => queue.Count() == 0);
+                host.Invoke(() => reader.Bookmarks.AddCommand.Execute(null));
+                host.Script("readingSystem.addBookmark('/6/4!/4/2');");
+                AppRun.Until(host, () => queue.Count() == 1);
 
                 // The server is back; the queue for a book is replayed when the book is opened.
                 server = await Program.StartAsync(port);

@@ -1,15 +1,19 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Mivovan.Core.Services.Auth;
 using Mivovan.Droid;
 using Mivovan.Forms.Core.DIContainer;
+using Mivovan.Forms.Core.Services;
 using Mivovan.Forms.Core.Views;
 using Mivovan.Forms.Core.Views.Pages;
 using Mivovan.Stubs.Android;
 using Mivovan.Tests.AppRuns;
 using Mivovan.ViewModels.PageViewModel;
+using Mivovan.ViewModels.Services.ViewModelNavigation;
 using Xamarin.Forms;
 using Xunit;
 
@@ -44,6 +48,30 @@ namespace Mivovan.Tests.Droid
             Assert.Same(AppContainer.Container.Resolve<SchoolbagPageViewModel>(), host.Invoke(() => page.BindingContext));
             Assert.False(AppContainer.Container.Resolve<IAuthService>().IsAuthorize);
             Assert.Null(host.Crash);
+        }
+
+        [Fact]
+        public async Task NoticeTheServerTurnsOnShowsOnceOnStart()
+        {
+            var (server, store, data) = await AppRun.StartServer();
+            store.Setup.Single(s => s.Key == "notify_enable").Value = "true";
+            store.Setup.Single(s => s.Key == "notify_only_old_builds").Value = "false";
+            // The setup list is kept for the process once fetched.
+            UIHelper.SetupCollection = null;
+            try
+            {
+                using var host = AppRun.Launch(data);
+                var shown = 0;
+                AppRun.Resolve<INavigationService>().OnNavigationChanged += (sender, page) => shown += page == typeof(DialogModalPageViewModel) ? 1 : 0;
+                AppRun.Until(host, () => host.Screen().Contains("Сервис временно работает с ограничениями."));
+                Thread.Sleep(2000);
+                Assert.Equal(1, shown);
+            }
+            finally
+            {
+                UIHelper.SetupCollection = null;
+                await server.DisposeAsync();
+            }
         }
 
         [Fact]

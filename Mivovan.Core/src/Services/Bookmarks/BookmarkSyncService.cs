@@ -131,8 +131,15 @@ namespace Mivovan.Core.Services.Bookmarks
                     break;
 
                 case BookmarkActionType.Delete:
-                    // A delete carries only the server id, so a bookmark without a ServerId queues
-                    // a null payload.
+                    // A delete carries only the server id. A bookmark without a ServerId has not
+                    // reached the server: its stored create is dropped instead.
+                    if (bookmark.ServerId == null)
+                    {
+                        json = CreateServerJSON(bookmark);
+                        _repository.BookmarkQueryRepository.DeleteWhere(x => x.ActionType == BookmarkActionType.Create &&
+                                                                             x.ContentJSON == json && x.UserId == bookmark.UserId);
+                        return;
+                    }
                     json = bookmark.ServerId;
                     item = new BookmarkQueueTableEntity
                     {
