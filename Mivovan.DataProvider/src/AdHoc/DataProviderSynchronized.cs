@@ -293,8 +293,7 @@ namespace Mivovan.DataProvider.AdHoc
         private class DataProviderStreamSynchronized: Stream
         {
             /// <summary>
-            /// The entry stream returned by the wrapped provider. Disposing this wrapper does not
-            /// dispose it, because Dispose is not overridden.
+            /// The entry stream returned by the wrapped provider. Disposing this wrapper disposes it.
             /// </summary>
             private readonly Stream _sourceStream;
             private readonly object _syncRoot;
@@ -365,6 +364,14 @@ namespace Mivovan.DataProvider.AdHoc
             {
                 lock ( _syncRoot )
                     _sourceStream.Write( buffer, offset, count );
+            }
+
+            protected override void Dispose( bool disposing )
+            {
+                if ( disposing )
+                    lock ( _syncRoot )
+                        _sourceStream.Dispose();
+                base.Dispose( disposing );
             }
         }
     }

@@ -1536,7 +1536,7 @@ namespace Mivovan.DataProvider.AdHoc
                     throw new ArgumentOutOfRangeException(nameof(offset));
                 }
 
-                if (origin == SeekOrigin.End && offset > Length)
+                if (origin == SeekOrigin.End && -offset > Length)
                 {
                     throw new ArgumentOutOfRangeException(nameof(offset));
                 }
@@ -1556,9 +1556,9 @@ namespace Mivovan.DataProvider.AdHoc
                         calculatedPosition = _currentPosition + offset;
                         break;
                     case SeekOrigin.End:
-                        // From End, a positive offset counts backwards from the end. Example:
-                        // Length 1000 with offset 10 gives 990.
-                        calculatedPosition = Length - offset;
+                        // From End the offset is added to the length, as Stream.Seek defines. Example:
+                        // Length 1000 with offset -10 gives 990.
+                        calculatedPosition = Length + offset;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(origin), origin, null);

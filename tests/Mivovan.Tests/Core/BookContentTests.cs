@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Mivovan.Core.Models.Interfaces;
 using Mivovan.Core.Services.Container;
+using Mivovan.Core.Services.Content;
+using Mivovan.Core.Services.Helper;
 using Mivovan.Core.Services.HttpService;
 using Mivovan.Core.Services.KeySource.Interfaces;
 using Xunit;
@@ -73,6 +76,18 @@ namespace Mivovan.Tests.Core
         {
             var response = (await Provider()).GetResponse(new CrossRequest { Uri = "/5820-97e7/missing.css" });
             Assert.Equal(404, response.StatusCode);
+        }
+    }
+
+    /// <summary>An online book's start page, as Html5Content gives it to the reader.</summary>
+    public class OnlineBookContentTests
+    {
+        [Fact]
+        public async Task Partner_address_with_only_a_token_keeps_it_on_the_start_page()
+        {
+            var book = new OpenBookInfo { Path = "https://partner.test/book/?token=abc", OnlinePath = "https://partner.test/book/?token=abc" };
+            var pages = await new Html5Content(null, null, book, ContentTypeByPath.Web).TryGetPages();
+            Assert.Equal("index.html?token=abc", pages.Single().DocRef);
         }
     }
 }

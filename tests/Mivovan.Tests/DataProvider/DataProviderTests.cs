@@ -94,10 +94,15 @@ namespace Mivovan.Tests.DataProvider
             var path = WriteContainer(null);
             using (var dp = (Mivovan.DataProvider.AdHoc.DataProvider)new FileDataProvider().Init(path, ContainerOpenMode.Open,
                 ContainerAccessMode.ReadWrite, ContainerShareMode.None, null, false))
-            using (var stream = dp.CreateDataEntryStream(dp.GetEntryList()[0], ContainerAccessMode.Write))
             {
-                var error = Assert.Throws<InvalidOperationException>(() => stream.Read(new byte[1], 0, 1));
-                Assert.Equal("Данный поток не поддерживает чтение.", error.Message);
+                Stream stream;
+                using (stream = dp.CreateDataEntryStream(dp.GetEntryList()[0], ContainerAccessMode.Write))
+                {
+                    var error = Assert.Throws<InvalidOperationException>(() => stream.Read(new byte[1], 0, 1));
+                    Assert.Equal("Данный поток не поддерживает чтение.", error.Message);
+                }
+                // The entry's own stream closes with the one the provider handed out.
+                Assert.False(stream.CanWrite);
             }
             File.Delete(path);
         }

@@ -75,6 +75,9 @@ namespace Mivovan.Core.Services.Content
         private void SetParams(string onlinePath, string[] url)
         {
             var param = url[1];
+            // Every address keeps its parameters, a partner's "?token=" alone too; "path=" and
+            // "endpoint=" below also set the content type.
+            _params = onlinePath.Contains(_div) ? param : RemovedDelimiter(onlinePath, url) + param;
             if (onlinePath.Contains("path="))
             {
                 BookUtilities.ContentType = BookContentType.Calnorex;

@@ -221,17 +221,8 @@ namespace Mivovan.Core.Services.DownloadService
                     OnDownloadStopped();
                     break;
                 case DownloadStatus.Complete:
-                    // OnDownloadCompleted is async void, so the move to storage may still be
-                    // running when the version and state below change.
+                    // The version and state change once the move to storage is done.
                     OnDownloadCompleted();
-                    // The local version must take DownloadingVersion before ResetVersions zeroes
-                    // it.
-                    ChangeLocalVersion();
-                    ResetVersions();
-                    // Update only when the server is newer than a version that exists; a
-                    // LocalVersion of 0 means nothing was ever installed.
-                    var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.ReadyForOpen;
-                    ChangeBookState(newStatus);
                     break;
                 case DownloadStatus.Downloading:
                     ChangeBookState(BookStatus.Downloading);
@@ -265,6 +256,14 @@ namespace Mivovan.Core.Services.DownloadService
                     await Task.Delay(TimeSpan.FromSeconds(10));
                 }
             } while (!moveCompleteSuccessfull);
+            // The local version must take DownloadingVersion before ResetVersions zeroes
+            // it.
+            ChangeLocalVersion();
+            ResetVersions();
+            // Update only when the server is newer than a version that exists; a
+            // LocalVersion of 0 means nothing was ever installed.
+            var newStatus = Book.ServerVersion > Book.LocalVersion && Book.LocalVersion != 0 ? BookStatus.Update : BookStatus.ReadyForOpen;
+            ChangeBookState(newStatus);
             _analytics.LogEvent("download_book_finished", new Dictionary<string, string>
             {
                 { "book_udid", Book.Udid},

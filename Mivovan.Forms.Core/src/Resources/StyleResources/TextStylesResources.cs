@@ -70,7 +70,8 @@ namespace Mivovan.Forms.Core.Resources.StyleResources
             var commentToNoteTextStyle = new Style(typeof(Label));
             commentToNoteTextStyle.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 14 });
             commentToNoteTextStyle.Setters.Add(new Setter { Property = Label.FontAttributesProperty, Value = FontAttributes.Italic });
-            commentToNoteTextStyle.Setters.Add(new Setter { Property = Label.FontProperty, Value = Font.OfSize("Regular", NamedSize.Default) });
+            // The family alone: a Font setter would reset the size and attributes set above.
+            commentToNoteTextStyle.Setters.Add(new Setter { Property = Label.FontFamilyProperty, Value = "Regular" });
             return commentToNoteTextStyle;
         }
 
