@@ -226,7 +226,7 @@ namespace Mivovan.Tests.AppRuns
     {
         public void Dispose() => AppRun.EndProcess();
 
-        /// <summary>A book item made as the bag's list makes one, held by nothing but the answer.</summary>
+        /// <summary>A book item made as the bag's list makes one; only the weak reference returned points at it.</summary>
         private static WeakReference NewBookItem() => new WeakReference(new BookItemViewModel(AppRun.Resolve<ISchoolBagService>(),
             AppRun.Resolve<IDownloadService>(), AppRun.Resolve<IRepository>(), AppRun.Resolve<INetworkConnection>(),
             AppRun.Resolve<INavigationService>(), AppRun.Resolve<IEventBusManager>(), AppRun.Resolve<IAppSettings>()));
